@@ -1,0 +1,45 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace MiteRia.Complementos.CCE20
+{
+	[Serializable]
+	[DesignerCategory("code")]
+	[GeneratedCode("xsd", "4.0.30319.17929")]
+	[DebuggerStepThrough]
+	[XmlType(Namespace = "http://www.sat.gob.mx/ComercioExterior20", AnonymousType = true)]
+	public sealed class ComercioExteriorReceptor
+	{
+		private ComercioExteriorReceptorDomicilio domicilioField;
+
+		private string numRegIdTribField;
+
+		public ComercioExteriorReceptorDomicilio Domicilio
+		{
+			get
+			{
+				return domicilioField;
+			}
+			set
+			{
+				domicilioField = value;
+			}
+		}
+
+		[XmlAttribute]
+		public string NumRegIdTrib
+		{
+			get
+			{
+				return numRegIdTribField;
+			}
+			set
+			{
+				numRegIdTribField = value;
+			}
+		}
+	}
+}

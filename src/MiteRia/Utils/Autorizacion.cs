@@ -1,0 +1,7 @@
+namespace MiteRia.Utils {
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    internal class Autorizacion {
+    }
+}
