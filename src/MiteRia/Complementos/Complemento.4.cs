@@ -1,11 +1,8 @@
-using Generales;
 using System;
 using App.Documents;
 using MiteRia.Complementos.CCE20;
 using MiteRia.Complementos.Nomina12;
 using MiteRia.Utils;
-using MiteRia.Security;
-using MiteRia.Properties;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 

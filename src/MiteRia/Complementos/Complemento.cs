@@ -1,24 +1,11 @@
 using System;
 using System.Xml;
-using MiteRia.Comprobante._32;
 using MiteRia.Utils;
 using MiteRia.Returns;
 using MiteRia.Complementos;
-using MiteRia.Complementos.v10;
 using MiteRia.Complementos.Cce11;
-using MiteRia.Complementos.ServiciosParcialesConstruccion;
-using MiteRia.Complementos.detallista;
-using MiteRia.Complementos.TuristaPasajeroExtranjero;
 using MiteRia.Complementos.Nomina12;
-using MiteRia.Complementos.EstadoDeCuentaCombustible12;
-using MiteRia.Complementos.VentaVehiculos11;
-using MiteRia.Complementos.ImpuestosLocales10;
-using MiteRia.Complementos.LeyendasFiscales10;
-using MiteRia.Complementos.PlataformasTecnologicas10;
-using MiteRia.Complementos.INE11;
-using MiteRia.Complementos.Divisas10;
 using MiteRia.Complementos.CCE20;
-using MiteRia.Complementos.acreditamientoieps10;
 using App.Documents;
 
 

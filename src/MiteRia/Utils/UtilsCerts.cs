@@ -70,7 +70,7 @@ namespace MiteRia.Utils
         public static bool generaPemDeKey(string rutaKey, string pwdCert, string rutaOpenssl, string rutaDepositarPem)
         {
             ProcessStartInfo cmdProc = new ProcessStartInfo();
-            cmdProc.FileName = '"' + rutaOpenssl + '"';
+            cmdProc.FileName = rutaOpenssl;
             cmdProc.Arguments = " pkcs8 " + "-passin env:OPENSSL_PASSIN -inform DER -in \"" + rutaKey + "\" -out \"" + rutaDepositarPem + "\"";
             cmdProc.EnvironmentVariables["OPENSSL_PASSIN"] = pwdCert ?? "";
             cmdProc.CreateNoWindow = true;
@@ -101,7 +101,7 @@ namespace MiteRia.Utils
         public static bool generaPemDeCert(string rutaCert, string rutaOpenssl, string rutaDepositarPem)
         {
             ProcessStartInfo cmdProc = new ProcessStartInfo();
-            cmdProc.FileName = '"' + rutaOpenssl + '"';
+            cmdProc.FileName = rutaOpenssl;
             cmdProc.Arguments = string.Format(" x509 -inform DER -in \"{0}\" -out \"{1}\"", rutaCert, rutaDepositarPem);
             cmdProc.CreateNoWindow = true;
             cmdProc.UseShellExecute = false;
@@ -142,7 +142,7 @@ string rutaOpenssl, string rutaDepositarPfx)
             File.WriteAllText(pathPassword, pwdCert);
 
             ProcessStartInfo cmdProc = new ProcessStartInfo();
-            cmdProc.FileName = '"' + rutaOpenssl + '"';
+            cmdProc.FileName = rutaOpenssl;
             cmdProc.Arguments = string.Format(" pkcs12 -export -out \"{0}\" -inkey \"{1}\" -in \"{2}\" -passout file:\"{3}\"",
                                               rutaDepositarPfx,
                                               rutaKeyPem,
@@ -203,7 +203,7 @@ string rutaOpenssl, string rutaDepositarPfx)
                     return false;
                 }
 
-                cmdProc.FileName = '"' + rutaOpenssl + '"';
+                cmdProc.FileName = rutaOpenssl;
                 // Only standard output is redirected. It is read to the end before disposing, so
                 // the process has exited by then.
                 cmdProc.Arguments = " x509 -inform DER -in \"" + rutaCert + "\" -noout -modulus";
@@ -571,7 +571,7 @@ string rutaOpenssl, string rutaDepositarPfx)
 
             if (File.Exists(rutaPem))
             {
-                cmdProc.FileName = '"' + rutaOpenssl + '"';
+                cmdProc.FileName = rutaOpenssl;
                 cmdProc.Arguments = " dgst " + tipoDigest + " -sign \"" + rutaPem + "\" -out \"" + rutaDepositarSelloBin + "\" \"" + rutaCadOrig + "\"";
                 cmdProc.CreateNoWindow = true;
                 cmdProc.UseShellExecute = false;
@@ -593,7 +593,7 @@ string rutaOpenssl, string rutaDepositarPfx)
                 // file is not read.
                 if (Archivos.IsReady(rutaDepositarSelloBin))
                 {
-                    cmdProc.FileName = '"' + rutaOpenssl + '"';
+                    cmdProc.FileName = rutaOpenssl;
                     cmdProc.Arguments = " enc -base64 -in \"" + rutaDepositarSelloBin + "\" -out \"" + rutaDepositarSello + "\"";
                     cmdProc.CreateNoWindow = true;
                     cmdProc.UseShellExecute = false;

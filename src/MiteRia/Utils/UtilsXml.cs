@@ -998,7 +998,7 @@ namespace MiteRia.Utils
         /// </summary>
         public static string ApplicationPath()
         {   //' ---Funcion para obtener el path donde se encuentra la aplicación.
-            return System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.Replace(@"file:///", ""));
+            return System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
         }
 
         /// <summary>
