@@ -10,7 +10,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace MiteRia.Validaciones
 {
-    internal class ValidaCfdi33
+    public class ValidaCfdi33
     {
         internal static readonly string vbCrLf = Environment.NewLine;
         private XmlDocument xmlCfdi;
@@ -1410,7 +1410,7 @@ namespace MiteRia.Validaciones
                 {
                     msgError += formaMsgError("CFDI33105", String.Format("El Certificado no cumple con alguno de los valores permitidos: El Certificado no pertenece a <{0}> sino a <{1}>", rfcEmisor, rfcReceptorDelCert));
                 }
-                if (UtilsCerts.getTipoCertificado(cerEmisor) != CatalogosBdSat_DAL.tipoCertificado.CSD)
+                if (UtilsCerts.getTipoCertificado(cerEmisor) != UtilsCerts.tipoCertificado.CSD)
                 {
                     msgError += formaMsgError("CFDI33105", String.Format("El Certificado no cumple con alguno de los valores permitidos: El certificado debe ser del tipo 'Certificado de Sello Digital'", ""));
                 }

@@ -11,7 +11,7 @@ using MiteRia.Extensiones;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaCfdi40
+    public class ValidaCfdi40
     {
         XmlDocument xmlCfdi = null;
 
@@ -326,7 +326,7 @@ namespace MiteRia.Validaciones
                     {
                         msgError += formaMsgError("CFDI40106", string.Format("El Certificado no cumple con alguno de los valores permitidos: El Certificado no pertenece a <{0}> sino a <{1}>", rfcEmisor, nombreDelContribuyente));
                     }
-                    if (UtilsCerts.getTipoCertificado(x509Cer) != UtilsCerts.tipoCertificado.csd)
+                    if (UtilsCerts.getTipoCertificado(x509Cer) != UtilsCerts.tipoCertificado.CSD)
                     {
                         msgError += formaMsgError("CFDI40106", string.Format("El Certificado no cumple con alguno de los valores permitidos: El certificado debe ser del tipo 'Certificado de Sello Digital'"));
                     }
@@ -1081,7 +1081,7 @@ namespace MiteRia.Validaciones
                     Catalogos40BdSAT_DAL.tipoAparicionComplemento aparicionDelComplemento = Catalogos40BdSAT_DAL.tipoAparicionComplemento.Opcional;
                     // The catalog reports which complement the ClaveProdServ is tied to and
                     // whether it is required. The error is raised only for Requerido.
-                    complRequerido = consultaCatSat40.getComplementoPorClaveProdServ(cProdServ, out aparicionDelComplemento);
+                    complRequerido = consultaCatSat40.getComplementoPorClaveProdServ(cProdServ, ref aparicionDelComplemento);
                     switch (complRequerido)
                     {
                         case Catalogos40BdSAT_DAL.cfdiComplementos.no_encontrado:
@@ -1132,7 +1132,7 @@ namespace MiteRia.Validaciones
                     Catalogos40BdSAT_DAL.tipoAparicionImpuesto iepsTrasladadoPosibilidadParaClaveProdServ = Catalogos40BdSAT_DAL.tipoAparicionImpuesto.Opcional;
                     // A false result means the ClaveProdServ is missing from the tax table; the
                     // IVA and IEPS rules are then skipped for this concept.
-                    if (!consultaCatSat40.getImpuestosPorClaveProdServ(cProdServ, out ivaTrasladadoPosibilidadParaClaveProdServ, out iepsTrasladadoPosibilidadParaClaveProdServ))
+                    if (!consultaCatSat40.getImpuestosPorClaveProdServ(cProdServ, ref ivaTrasladadoPosibilidadParaClaveProdServ, ref iepsTrasladadoPosibilidadParaClaveProdServ))
                     {
                         msgError += formaMsgError("CFDI40999", string.Format("Error no clasificado. No se encontró el campo {1} <{0}> para analizar impuestos aplicables", cProdServ, "ClaveProdServ"));
                     }
@@ -1426,7 +1426,7 @@ namespace MiteRia.Validaciones
                     if (conceptoTraslado.Attributes["TasaOCuota"] != null &&
                         !consultaCatSat40.esTasaOCuotaCorrectaParaTrasladoYFactor(conceptoTraslado.Attributes["TasaOCuota"].Value, Impuesto, TipoFactor))
                     {   //verificamos los limites permitidos..si es tazaok
-                        if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(Impuesto, TipoFactor, out trasTasaOCuotaMinPermitida, out trasTasaOCuotaMaxPermitida))
+                        if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(Impuesto, TipoFactor, ref trasTasaOCuotaMinPermitida, ref trasTasaOCuotaMaxPermitida))
                         {
                             if (!(trasTasaOCuotaMinPermitida <= Convert.ToDecimal(conceptoTraslado.Attributes["TasaOCuota"].Value) && Convert.ToDecimal(conceptoTraslado.Attributes["TasaOCuota"].Value) <= trasTasaOCuotaMaxPermitida))
                             {
@@ -1558,7 +1558,7 @@ namespace MiteRia.Validaciones
                 if (!consultaCatSat40.esTasaOCuotaCorrectaParaRetencionFijoYFactor(conceptosRetencion.Attributes["TasaOCuota"].Value, conceptosRetencion.Attributes["Impuesto"].Value, conceptosRetencion.Attributes["TipoFactor"].Value))
                 {
                     //consultar los limites permitidos...
-                    if (consultaCatSat40.getRangoParaTasaOCuotaRetencion(conceptosRetencion.Attributes["Impuesto"].Value, conceptosRetencion.Attributes["TipoFactor"].Value, out retTasaOCuotaMinPermitida, out retTasaOCuotaMaxPermitida))
+                    if (consultaCatSat40.getRangoParaTasaOCuotaRetencion(conceptosRetencion.Attributes["Impuesto"].Value, conceptosRetencion.Attributes["TipoFactor"].Value, ref retTasaOCuotaMinPermitida, ref retTasaOCuotaMaxPermitida))
                     {
                         if (!(retTasaOCuotaMinPermitida <= Convert.ToDecimal(conceptosRetencion.Attributes["TasaOCuota"].Value) && Convert.ToDecimal(conceptosRetencion.Attributes["TasaOCuota"].Value) <= retTasaOCuotaMaxPermitida))
                         {
@@ -1865,7 +1865,7 @@ namespace MiteRia.Validaciones
 
                     if (!esNumDecimalesCorrectoPorMoneda(impRetIndexTipoFactor))
                     {
-                        msgError += formaMsgError("CFDI40210", String.Format("El valor del campo {4} <{0}> correspondiente a {5} <{6}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impRetIndexTipoFactor, Moneda, cantDecimMoneda, "Importe", "Retención", impRetIndexImp));
+                        msgError += formaMsgError("CFDI40210", String.Format("El valor del campo {3} <{0}> correspondiente a {4} <{5}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impRetIndexTipoFactor, Moneda, cantDecimMoneda, "Importe", "Retención", impRetIndexImp));
                     }
 
                     //para la validacion... se considera solo COMPROBANTE.CONCEPTOS.CONCEPTO.IMPUESTOS.RETENCIONES
@@ -1901,8 +1901,8 @@ namespace MiteRia.Validaciones
             string impTraTipoFactorImpIndex;
             string impTraTasaIndex;
 
-            decimal limInfTras;
-            decimal limSupTras;
+            decimal limInfTras = 0;
+            decimal limSupTras = 0;
 
 
             // TotalImpuestosTrasladados must exist when at least one non-Exento summary traslado
@@ -1947,7 +1947,7 @@ namespace MiteRia.Validaciones
 
                     if (!esNumDecimalesCorrectoPorMoneda(impTraTasaIndex))
                     {
-                        msgError += formaMsgError("CFDI40214", string.Format("El valor del campo {4} <{0}> correspondiente a {5} <{6}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impTraTasaIndex, Moneda, cantDecimMoneda, "Base", "Traslado", impTraImpuestoIndex));
+                        msgError += formaMsgError("CFDI40214", string.Format("El valor del campo {3} <{0}> correspondiente a {4} <{5}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impTraTasaIndex, Moneda, cantDecimMoneda, "Base", "Traslado", impTraImpuestoIndex));
                     }
 
                     //para la validacion... se considera solo COMPROBANTE.CONCEPTOS.CONCEPTO.IMPUESTOS.TRASLADOS.TRASLADO.BASE
@@ -1993,7 +1993,7 @@ namespace MiteRia.Validaciones
                     }
                     if (traslado.Attributes["TasaOCuota"] != null && !consultaCatSat40.esTasaOCuotaCorrectaParaTrasladoYFactor(traslado.Attributes["TasaOCuota"].Value, impTraImpuestoIndex, traslado.Attributes["TipoFactor"].Value))
                     {
-                        if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(traslado.Attributes["Impuesto"].Value, traslado.Attributes["TipoFactor"].Value, out limInfTras, out limSupTras))
+                        if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(traslado.Attributes["Impuesto"].Value, traslado.Attributes["TipoFactor"].Value, ref limInfTras, ref limSupTras))
                         {
                             if (!(limInfTras <= Convert.ToDecimal(traslado.Attributes["TasaOCuota"].Value) && Convert.ToDecimal(traslado.Attributes["TasaOCuota"].Value) <= limSupTras))
                             {
@@ -2011,7 +2011,7 @@ namespace MiteRia.Validaciones
                         //validamos aqui que los importes estén en los rangos permitido...
                         if (!esNumDecimalesCorrectoPorMoneda(traslado.Attributes["Importe"].Value))
                         {
-                            msgError += formaMsgError("CFDI40220", String.Format("El valor del campo {4} <{0}> correspondiente a {5} <{6}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", traslado.Attributes["Importe"].Value, Moneda, cantDecimMoneda, "Importe", "Traslado", impTraImpuestoIndex));
+                            msgError += formaMsgError("CFDI40220", String.Format("El valor del campo {3} <{0}> correspondiente a {4} <{5}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", traslado.Attributes["Importe"].Value, Moneda, cantDecimMoneda, "Importe", "Traslado", impTraImpuestoIndex));
                         }
                         // Summary amounts are grouped by Impuesto and TasaOCuota only, so rows
                         // with the same rate but different TipoFactor are summed together.
@@ -2047,7 +2047,7 @@ namespace MiteRia.Validaciones
             decimal max_NomTotalSueldos = 0;
             decimal max_NomTotalSepIndmn_TotalJubPenRet = 0;
 
-            maxVal = consultaCatSat40.getValorMaximoPorTipoComprobante(getStringTipoComprobante(), out max_NomTotalSueldos, out max_NomTotalSepIndmn_TotalJubPenRet);
+            maxVal = consultaCatSat40.getValorMaximoPorTipoComprobante(getStringTipoComprobante(), ref max_NomTotalSueldos, ref max_NomTotalSepIndmn_TotalJubPenRet);
             if (TipoComprobante == ComprobanteType.Nomina)
             {   //validamos que en nomina[totSueldos, totSep.../totJub..] esté dentro de rango.
                 // Both operands are plain bools, so the non-short-circuit & gives the same result

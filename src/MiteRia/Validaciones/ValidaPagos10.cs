@@ -8,7 +8,7 @@ using MiteRia.Extensiones;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaPagos10
+    public class ValidaPagos10
     {
         internal readonly static string vbCrLf = System.Environment.NewLine;
 

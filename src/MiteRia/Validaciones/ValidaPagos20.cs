@@ -12,7 +12,7 @@ using System.Text.RegularExpressions;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaPagos20
+    public class ValidaPagos20
     {
         XmlDocument xmlCfdi = null;
         XDocument xDocCfdi = null;
@@ -705,7 +705,7 @@ namespace MiteRia.Validaciones
             // EquivalenciaVigente stay 0, and the range check below is not applied.
             if (MonedaP == "EUR" || MonedaP == "JPY" || MonedaP == "USD" || MonedaP == "GBP")
             {
-                consultaCatSat40.getTipoCambioOficialPorMoneda(MonedaP, out EquivalenciaVigente, out TipoRef);
+                consultaCatSat40.getTipoCambioOficialPorMoneda(MonedaP, ref EquivalenciaVigente, ref TipoRef);
             }
             if (ndPago.Attributes["TipoCambioP"] != null)
             {
@@ -716,9 +716,9 @@ namespace MiteRia.Validaciones
             numDecimPorMonedaP = consultaCatSat40.getDecimalesPorMoneda(MonedaP);
 
             //Extrae valor máximo de PAGOS por tipo de comprobante
-            montoMaximoBase64 = consultaCatSat40.getValorMaximoPorTipoComprobante("P", out limiteMontoConfirmacionPago, out numDecimalCalculoImppag);
+            montoMaximoBase64 = consultaCatSat40.getValorMaximoPorTipoComprobante("P", ref limiteMontoConfirmacionPago, ref numDecimalCalculoImppag);
 
-            consultaCatSat40.getPatronCuentaOrdenanteYBenefByFormaPago(ndPago.Attributes["FormaDePagoP"].Value, out cadPatronCtaOrdenante, out cadPatronCtaBeneficiario);
+            consultaCatSat40.getPatronCuentaOrdenanteYBenefByFormaPago(ndPago.Attributes["FormaDePagoP"].Value, ref cadPatronCtaOrdenante, ref cadPatronCtaBeneficiario);
             
             nodosDoctosRels = ndPago.SelectNodes("./pago20:DoctoRelacionado", nms);
             totalImpPagados = 0;
@@ -1218,7 +1218,7 @@ namespace MiteRia.Validaciones
             {
 
                 decimal limSup = 0, limInf = 0;
-                if (consultaCatSat40.getRangoParaTasaOCuotaRetencion(ImpuestoDR, cadTipoFactorDR, out limInf, out limSup))
+                if (consultaCatSat40.getRangoParaTasaOCuotaRetencion(ImpuestoDR, cadTipoFactorDR, ref limInf, ref limSup))
                 {
                     if (!((limInf <= TasaOCuotaDREnDecimal) && (TasaOCuotaDREnDecimal <= limSup)))
                     {
@@ -1322,7 +1322,7 @@ namespace MiteRia.Validaciones
                 {
 
                     decimal limSup = 0, limInf = 0;
-                    if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(cadImpuestoDR, cadTipoFactorDR, out limInf, out limSup))
+                    if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(cadImpuestoDR, cadTipoFactorDR, ref limInf, ref limSup))
                     {
                         if (!((limInf <= TasaOCuotaDREnDecimal) && (TasaOCuotaDREnDecimal <= limSup)))
                         {
@@ -1563,7 +1563,7 @@ namespace MiteRia.Validaciones
             {
 
                 decimal limSup = 0, limInf = 0;
-                if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(ImpuestoP, TipoFactorP, out limInf, out limSup))
+                if (consultaCatSat40.getRangoParaTasaOCuotaTraslado(ImpuestoP, TipoFactorP, ref limInf, ref limSup))
                 {
                     if (!((limInf <= Convert.ToDecimal(TasaOCuotaP)) && (Convert.ToDecimal(TasaOCuotaP) <= limSup)))
                     {
