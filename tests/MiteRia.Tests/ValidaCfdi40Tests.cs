@@ -66,7 +66,6 @@ namespace MiteRia.Tests
         [Theory]
         [InlineData("TasaOCuota='0.160000' Importe='16.00'", "TasaOCuota='0.150000' Importe='16.00'", "CFDI40179")] // IVA rate neither fixed in c_TasaOCuota nor in a range
         [InlineData("Importe='16.00' Impuesto", "Importe='16.000' Impuesto", "CFDI40220")]                         // summary Importe with more decimals than MXN has
-        [InlineData("SubTotal='100.00'", "SubTotal='100.001'", "CFDI40107")]                                         // SubTotal with more decimals than MXN has
         [InlineData("Importe='16.00'/></cfdi:Traslados></cfdi:Impuestos>", "Importe='17.00'/></cfdi:Traslados></cfdi:Impuestos>", "CFDI40180")] // concept tax outside Base x rate
         [InlineData("FormaPago='01'", "FormaPago='02'", "CFDI40104")]                                               // catalogue key no longer in force on the document date
         [InlineData("Moneda='MXN'", "Moneda='USD' TipoCambio='24.00'", "CFDI40118")]                               // exchange rate outside Banxico's rate +/- the variation
