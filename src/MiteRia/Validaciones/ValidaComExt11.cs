@@ -8,7 +8,7 @@ using System.Xml.Linq;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaComExt11
+    public class ValidaComExt11
     {
         #region Enumeraciones
         enum versionCFDI

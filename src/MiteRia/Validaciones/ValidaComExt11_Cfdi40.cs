@@ -10,7 +10,7 @@ using MiteRia.Utils;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaComExt11_Cfdi40
+    public class ValidaComExt11_Cfdi40
     {
         private XmlDocument xmlCfdi;
         private XDocument xDocCfdi;

@@ -12,7 +12,7 @@ using MiteRia.Utils;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaComExt20
+    public class ValidaComExt20
     {
         internal static readonly string vbCrLf = Environment.NewLine;
 

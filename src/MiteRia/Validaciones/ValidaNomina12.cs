@@ -9,7 +9,7 @@ using MiteRia.Extensiones;
 
 namespace MiteRia.Validaciones
 {
-    internal class ValidaNomina12
+    public class ValidaNomina12
     {
         internal static readonly string vbCrLf = Environment.NewLine;
 
@@ -36,8 +36,8 @@ namespace MiteRia.Validaciones
 
         /// <summary>
         /// Reads the CFDI version from the root attribute "version" (3.2) or "Version" (3.3). The
-        /// connection string is required, but the catalogue lookup object is only built on the
-        /// "Version" path, using the root Fecha attribute as the catalogue date.
+        /// connection string is required; the catalogue lookup object uses the root fecha/Fecha
+        /// attribute as the catalogue date.
         /// </summary>
         public ValidaNomina12(XmlDocument xml, string pCadConex)
         {
@@ -49,25 +49,22 @@ namespace MiteRia.Validaciones
                 throw new Exception("El XML del Cfdi y la Cadena de Conexion es requerido");
             }
 
-            // The attribute's casing decides which branch runs: lower-case "version" skips
-            // building consultaCatSat, so every later catalogue check would run against an unset
-            // field.
+            // The attribute's casing tells 3.2 ("version", "fecha") from 3.3 ("Version", "Fecha").
             if (xml.DocumentElement.HasAttribute("version"))
                 ver = xml.DocumentElement.Attributes["version"].Value;
             else if (xml.DocumentElement.HasAttribute("Version"))
             {
                 ver = xml.DocumentElement.Attributes["Version"].Value;
-                //Obtiene la fecha del documento
-                consultaCatSat = new CatalogosBdSat_DAL(pCadConex, Convert.ToDateTime(xml.DocumentElement.Attributes["Fecha"].Value));
             }
             else
             {
                 throw new Exception("Imposible determinar la versión del CFDI.");
             }
 
-            // Fecha is read with that exact casing, so a root element without it throws here; this
-            // date selects the revision rules for OtroPago, SubsidioAlEmpleo and TipoRegimen.
-            this.fechaEmisionCfdi = Convert.ToDateTime(xml.DocumentElement.Attributes["Fecha"].Value);
+            // A root element without the date throws here; this date selects the revision rules for
+            // OtroPago, SubsidioAlEmpleo and TipoRegimen, and is the catalogue date.
+            this.fechaEmisionCfdi = Convert.ToDateTime(xml.DocumentElement.Attributes[xml.DocumentElement.HasAttribute("version") ? "fecha" : "Fecha"].Value);
+            consultaCatSat = new CatalogosBdSat_DAL(pCadConex, this.fechaEmisionCfdi);
             this.xmlCfdi = xml;
             // Only "3.2" and "3.3" are accepted. Any other value throws after the fields above
             // have already been set.

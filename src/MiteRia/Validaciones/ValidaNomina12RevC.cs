@@ -7,7 +7,7 @@ using MiteRia.Extensiones;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaNomina12RevC
+    public class ValidaNomina12RevC
     {
         internal static readonly string vbCrLf = Environment.NewLine;
         private versionCFDI version;
