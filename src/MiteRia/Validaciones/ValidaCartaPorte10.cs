@@ -17,7 +17,7 @@ namespace MiteRia.Validaciones {
     /// such as the transport flags and the accumulated messages, so it must not be shared between
     /// threads or reused for another document.
     /// </summary>
-    internal class ValidaCartaPorte10 {
+    public class ValidaCartaPorte10 {
 
         #region Nombres Constantes
 

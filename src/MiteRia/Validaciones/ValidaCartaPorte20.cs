@@ -17,7 +17,7 @@ namespace MiteRia.Validaciones
     /// appends a line "CODE - text" to msgError, and validation continues so that every breach is
     /// reported together.
     /// </summary>
-    class ValidaCartaPorte20
+    public class ValidaCartaPorte20
     {
         internal static readonly string vbCrLf = Environment.NewLine;
         /// <summary>

@@ -11,7 +11,7 @@ using System.Globalization;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaCartaPorte30
+    public class ValidaCartaPorte30
     {
         private enum OrigenDestinoNodoType
         {

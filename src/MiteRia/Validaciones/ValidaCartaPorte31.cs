@@ -12,7 +12,7 @@ using MiteRia.Utils;
 
 namespace MiteRia.Validaciones
 {
-    class ValidaCartaPorte31
+    public class ValidaCartaPorte31
     {
         enum OrigenDestinoNodoType { ORIGEN, DESTINO };
 

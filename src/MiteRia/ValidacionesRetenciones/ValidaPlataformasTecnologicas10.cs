@@ -11,7 +11,7 @@ using MiteRia.Extensiones;
 
 namespace MiteRia.ValidacionesRetenciones
 {
-    class ValidaPlataformasTecnologicas10
+    public class ValidaPlataformasTecnologicas10
     {
         /// <summary>
         /// With truncar false, the MonTotServSIVA and Importe checks round with tipoRedondeo

@@ -8,7 +8,7 @@ namespace MiteRia.ValidacionesRetenciones
     /// <summary>
     /// Holds one receipt's XML, namespaces and catalog access for validation.
     /// </summary>
-    class ValidaRetenciones
+    public class ValidaRetenciones
     {
         private XmlDocument xmlReten;
         private XDocument xDocReten;
