@@ -9,7 +9,7 @@ using System.Xml.Linq;
 
 namespace MiteRia.Utils
 {
-    partial class Cfdi40ToXml
+    public partial class Cfdi40ToXml
     {
         // nuevos atributos para cfdi 4.0
         private static string rutaNamespaceCfdi = "http://www.sat.gob.mx/cfd/4";
@@ -444,10 +444,35 @@ namespace MiteRia.Utils
             
             if (conc.Parte != null)
             {
-                // The element returned for Parte is not added to the item node.
-                EscribeNodoParteConcepto(conc.Parte);               
+                nodo.Add(EscribeNodoParteConcepto(conc.Parte));
             }
            return nodo;
+        }
+
+        private static XElement[] EscribeNodoParteConcepto(ComprobanteConceptoParte[] partes)
+        {
+            List<XElement> nodos = new List<XElement>();
+            foreach (ComprobanteConceptoParte parte in partes)
+            {
+                if (parte == null)
+                    continue;
+                XElement nodo = new XElement(nsCfdi + "Parte");
+                ProcesaAtributoParaNodo(ref nodo, "ClaveProdServ", parte.ClaveProdServ);
+                ProcesaAtributoParaNodo(ref nodo, "NoIdentificacion", parte.NoIdentificacion);
+                ProcesaAtributoParaNodo(ref nodo, "Cantidad", parte.Cantidad.ToString(NumberFormatInfo.InvariantInfo));
+                ProcesaAtributoParaNodo(ref nodo, "Unidad", parte.Unidad);
+                ProcesaAtributoParaNodo(ref nodo, "Descripcion", parte.Descripcion);
+                if (parte.ValorUnitarioSpecified)
+                {
+                    ProcesaAtributoParaNodo(ref nodo, "ValorUnitario", parte.ValorUnitario.ToString(NumberFormatInfo.InvariantInfo));
+                }
+                if (parte.ImporteSpecified)
+                {
+                    ProcesaAtributoParaNodo(ref nodo, "Importe", parte.Importe.ToString(NumberFormatInfo.InvariantInfo));
+                }
+                nodos.Add(nodo);
+            }
+            return nodos.ToArray();
         }
 
         private static XElement EscribeNodoACuentaTerceros(Cfdi40_Concepto_ACuentaTerceros ACT)

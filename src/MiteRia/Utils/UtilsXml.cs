@@ -22,7 +22,7 @@ namespace MiteRia.Utils
     /// original string through a stylesheet, seal invoices and withholding receipts with the
     /// issuer's key, and verify existing seals.
     /// </summary>
-    static class UtilsXml
+    public static class UtilsXml
     {
         #region Complements XML
 

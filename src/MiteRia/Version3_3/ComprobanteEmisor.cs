@@ -1,0 +1,61 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Xml.Serialization;
+
+namespace MiteRia.Version3_3
+{
+	[Serializable]
+	[DesignerCategory("code")]
+	[GeneratedCode("xsd", "4.0.30319.17929")]
+	[DebuggerStepThrough]
+	[XmlType(AnonymousType = true, Namespace = "http://www.sat.gob.mx/cfd/3")]
+	public sealed class ComprobanteEmisor
+	{
+		private string rfcField;
+
+		private string nombreField;
+
+		private string regimenFiscalField;
+
+		[XmlAttribute]
+		public string Rfc
+		{
+			get
+			{
+				return rfcField;
+			}
+			set
+			{
+				rfcField = value;
+			}
+		}
+
+		[XmlAttribute]
+		public string Nombre
+		{
+			get
+			{
+				return nombreField;
+			}
+			set
+			{
+				nombreField = value;
+			}
+		}
+
+		[XmlAttribute]
+		public string RegimenFiscal
+		{
+			get
+			{
+				return regimenFiscalField;
+			}
+			set
+			{
+				regimenFiscalField = value;
+			}
+		}
+	}
+}
