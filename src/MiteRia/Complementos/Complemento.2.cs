@@ -1,4 +1,5 @@
 using App.Documents;
+using MiteRia.DAL;
 using MiteRia.Complementos.CCE20;
 using System;
 
@@ -73,7 +74,7 @@ namespace MiteRia.Complementos
                 {
                     // For the issuer, colonia, localidad and municipio must match the official
                     // catalogs, unlike the receiver's free-text checks.
-                    if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Colonia, pDomColonia))
+                    if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Colonia, pDomColonia))
                     {
                         // XmlSerializer writes an optional value only when its Specified flag is
                         // true, so the flag is set together with the value.
@@ -86,7 +87,7 @@ namespace MiteRia.Complementos
 
                 if (!string.IsNullOrEmpty(pDomLocalidad))
                 {
-                    if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Localidad, pDomLocalidad))
+                    if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Localidad, pDomLocalidad))
                     {
                         ForeignTrade.Emisor.Domicilio.LocalidadSpecified = true;
                         ForeignTrade.Emisor.Domicilio.Localidad = pDomLocalidad;
@@ -105,7 +106,7 @@ namespace MiteRia.Complementos
 
                 if (!string.IsNullOrEmpty(pDomMunicipio))
                 {
-                    if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Municipio, pDomMunicipio))
+                    if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Municipio, pDomMunicipio))
                     {
                         ForeignTrade.Emisor.Domicilio.MunicipioSpecified = true;
                         ForeignTrade.Emisor.Domicilio.Municipio = pDomMunicipio;
@@ -116,7 +117,7 @@ namespace MiteRia.Complementos
 
                 if (!string.IsNullOrEmpty(pDomEstado))
                 {
-                    if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Estado, pDomEstado))
+                    if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.C_Estado, pDomEstado))
                         ForeignTrade.Emisor.Domicilio.Estado = pDomEstado;
                     else
                         throw new ArgumentException(string.Format(StringResources.GetString(10875), pDomEstado), StringResources.GetString(30435));
@@ -126,7 +127,7 @@ namespace MiteRia.Complementos
 
                 if (!string.IsNullOrEmpty(pDomPais))
                 {
-                    if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Pais, pDomPais))
+                    if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Pais, pDomPais))
                         ForeignTrade.Emisor.Domicilio.Pais = pDomPais;
                     else
                         throw new ArgumentException(string.Format(StringResources.GetString(10875), pDomPais), StringResources.GetString(30636));
@@ -136,7 +137,7 @@ namespace MiteRia.Complementos
 
                 if (!string.IsNullOrEmpty(pDomCP))
                 {
-                    if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.CodigoPostal, pDomCP))
+                    if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_CodigoPostal, pDomCP))
                         ForeignTrade.Emisor.Domicilio.CodigoPostal = pDomCP;
                     else
                         throw new ArgumentException(string.Format(StringResources.GetString(10875), pDomCP), StringResources.GetString(30849));
@@ -165,7 +166,7 @@ namespace MiteRia.Complementos
                 throw new Exception(string.Format(StringResources.GetString(40885),pNumRegIdTrib));
             if (string.IsNullOrEmpty(pResidenciaFiscal))
                 throw new Exception(string.Format(StringResources.GetString(41077),pResidenciaFiscal));
-            else if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Pais, pResidenciaFiscal))
+            else if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Pais, pResidenciaFiscal))
             {
                 // Each call appends one owner and keeps call order; duplicates are not rejected.
                 // For example, two existing owners become three.
@@ -283,7 +284,7 @@ namespace MiteRia.Complementos
                     throw new Exception(string.Format(StringResources.GetString(42885), pDomEstado));
 
                 // Only the country is checked against the catalog for the receiver.
-                if (catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Pais, pDomPais))
+                if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Pais, pDomPais))
                     ForeignTrade.Receptor.Domicilio.Pais = pDomPais;
                 else
                     throw new ArgumentException(string.Format(StringResources.GetString(10875), pDomPais),StringResources.GetString(30636));

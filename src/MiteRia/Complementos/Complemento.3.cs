@@ -1,4 +1,5 @@
 using App.Documents;
+using MiteRia.DAL;
 
 namespace MiteRia.Complementos
 {
@@ -55,7 +56,7 @@ namespace MiteRia.Complementos
 						{
 							throw new System.Exception(string.Format(StringResources.GetString(45537), (object)pDomEstado));
 						}
-						if (!catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Country, pDomPais))
+						if (!catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Pais, pDomPais))
 						{
 							throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pDomPais), StringResources.GetString(30636));
 						}
@@ -151,7 +152,7 @@ namespace MiteRia.Complementos
 					{
 						throw new System.Exception(string.Format(StringResources.GetString(45537), (object)pDomEstado));
 					}
-					if (!catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.Country, pDomPais))
+					if (!catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Pais, pDomPais))
 					{
 						throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pDomPais), StringResources.GetString(30636));
 					}
@@ -205,7 +206,7 @@ namespace MiteRia.Complementos
 			// at the end of the method.
 			if (AddressValidation.IsValidIdentification(pNoIdentificacion))
 			{
-				if (!string.IsNullOrEmpty(pFraccionAranc) && !catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.TariffFraction, pFraccionAranc))
+				if (!string.IsNullOrEmpty(pFraccionAranc) && !catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_FraccionArancelaria, pFraccionAranc))
 				{
 					throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pFraccionAranc), StringResources.GetString(36330));
 				}
@@ -224,7 +225,7 @@ namespace MiteRia.Complementos
 						throw new System.Exception(string.Format(StringResources.GetString(36484), (object)num));
 					}
 				}
-				if (!string.IsNullOrEmpty(pUnidadAduana) && !catalogValidator.IsInCatalog(DocumentOptions.CatalogCodes.CustomsUnit, pUnidadAduana))
+				if (!string.IsNullOrEmpty(pUnidadAduana) && !catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_UnidadAduana, pUnidadAduana))
 				{
 					throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pUnidadAduana), StringResources.GetString(36593));
 				}

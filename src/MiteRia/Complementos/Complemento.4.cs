@@ -1,5 +1,6 @@
 using System;
 using App.Documents;
+using MiteRia.DAL;
 using MiteRia.Complementos.CCE20;
 using MiteRia.Complementos.Nomina12;
 using MiteRia.Utils;
@@ -94,14 +95,14 @@ namespace MiteRia.Complementos
             // Payroll is replaced before any check. A failed call leaves a new, partly filled
             // Payroll and drops the one before it.
             this.Payroll = new Nomina();
-            this.Payroll.Version = Versioning.ExecuteConstant("Version", Literals.version_nomina_12, true);
+            this.Payroll.Version = UtilsXml.escribeAtributoConReglasA20CFDI("Version", Literals.version_nomina_12, true);
             if (string.IsNullOrEmpty(pTipoNomina))
             {
                 throw new Exception(string.Format("El Atributo Tipo de Nómina es requerido."));
             }
             // When catalogValidator is null, every catalog check in this region is skipped and
             // only the non-empty checks apply.
-            if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.PayrollType, pTipoNomina))
+            if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_TipoNomina, pTipoNomina))
             {
                 throw new ArgumentException(string.Format("{0} no es un Valor Válido para el Tipo de Nómina.", pTipoNomina), "pTipoNomina");
             }
@@ -206,7 +207,7 @@ namespace MiteRia.Complementos
             {
                 throw new Exception(string.Format("Falta el Origen del Recurso {0}", pOrigenRecurso));
             }
-            if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.ResourceOrigin, pOrigenRecurso))
+            if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_OrigenRecurso, pOrigenRecurso))
             {
                 throw new ArgumentException(string.Format("{0} no es un Valor Válido para la Entidad de Origen Recurso.", pOrigenRecurso), "pOrigenRecurso");
             }
@@ -275,7 +276,7 @@ namespace MiteRia.Complementos
             {
                 throw new Exception(string.Format("Tipo de Contrato es requerido."));
             }
-            if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.ContractType, pTipoContrato))
+            if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_TipoContrato, pTipoContrato))
             {
                 throw new ArgumentException(string.Format("{0} no es un Valor Válido para Tipo de Contrato.", pTipoContrato), "pTipoContrato");
             }
@@ -298,7 +299,7 @@ namespace MiteRia.Complementos
             }
             if (!string.IsNullOrEmpty(pTipoJornada))
             {
-                if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.WorkdayType, pTipoJornada))
+                if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_TipoJornada, pTipoJornada))
                 {
                     throw new ArgumentException(string.Format("{0} no es un Valor Válido para el Tipo de Jornada.", pTipoJornada), "pTipoJornada");
                 }
@@ -309,7 +310,7 @@ namespace MiteRia.Complementos
             {
                 throw new Exception(string.Format("Tipo de Régimen es requerido."));
             }
-            if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.RegimeType, pTipoRegimen))
+            if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_TipoRegimen, pTipoRegimen))
             {
                 throw new ArgumentException(string.Format("{0} no es un Valor Válido para el Tipo de Régimen.", pTipoRegimen), "pTipoRegimen");
             }
@@ -342,7 +343,7 @@ namespace MiteRia.Complementos
             }
             if (!string.IsNullOrEmpty(pRiesgo))
             {
-                if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.PositionRisk, pRiesgo))
+                if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_RiesgoPuesto, pRiesgo))
                 {
                     throw new ArgumentException(string.Format("{0} no es un Valor Válido para el Riesgo del Puesto.", pRiesgo), "pRiesgo");
                 }
@@ -355,14 +356,14 @@ namespace MiteRia.Complementos
             {
                 throw new Exception(string.Format("Periodicidad de pago es requerido."));
             }
-            if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.PaymentFrequency, pPeriodiciadPago))
+            if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_PeriodicidadPago, pPeriodiciadPago))
             {
                 throw new ArgumentException(string.Format("{0} no es un Valor Válido para la Periodicidad de Pago.", pPeriodiciadPago), "pPeriodiciadPago");
             }
             this.Payroll.Receptor.PeriodicidadPago = pPeriodiciadPago;
             if (!string.IsNullOrEmpty(pBanco))
             {
-                if (this.catalogValidator != null && !this.catalogValidator.IsValidCatalogValue(DocumentOptions.CatalogCodes.Bank, pBanco))
+                if (this.catalogValidator != null && !this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Banco, pBanco))
                 {
                     throw new ArgumentException(string.Format("{0} no es un Valor Válido para el Banco.", pBanco), "pBanco");
                 }

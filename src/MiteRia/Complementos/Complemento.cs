@@ -6,6 +6,7 @@ using MiteRia.Complementos;
 using MiteRia.Complementos.Cce11;
 using MiteRia.Complementos.Nomina12;
 using MiteRia.Complementos.CCE20;
+using MiteRia.DAL;
 using App.Documents;
 
 
@@ -13,7 +14,70 @@ namespace MiteRia.Complementos
 {
     public sealed partial class Complemento
     {
+        private CatalogosBdSat_DAL catalogValidator;
+        private namespaces namespaceInfo;
+        private namespaces nomina12Namespaces;
+        private Cce11.ComercioExterior cce11ComercioExterior;
+        private CCE20.ComercioExterior ForeignTrade;
+        private Nomina12.Nomina Payroll;
+        private cartaporte30.CartaPorte CartaPorte;
+        private cartaporte31.CartaPorte CartaPorteDocument;
+
+        /// <summary>
+        /// The catalogue checks read the SAT catalogue database at cadConex, with the validity
+        /// dates of fechaCfdi.
+        /// </summary>
+        public Complemento(string cadConex, DateTime fechaCfdi)
+        {
+            catalogValidator = new CatalogosBdSat_DAL(cadConex, fechaCfdi);
+            namespaceInfo = new namespaces("cce20", "http://www.sat.gob.mx/ComercioExterior20", "http://www.sat.gob.mx/ComercioExterior20 http://www.sat.gob.mx/sitio_internet/cfd/ComercioExterior20/ComercioExterior20.xsd");
+            nomina12Namespaces = new namespaces("nomina12", "http://www.sat.gob.mx/nomina12", "http://www.sat.gob.mx/nomina12 http://www.sat.gob.mx/sitio_internet/cfd/nomina/nomina12.xsd");
+        }
+
+        private static string NullIfEmpty(string valor)
+        {
+            return string.IsNullOrEmpty(valor) ? null : valor;
+        }
+
+        private static string NormalizarTexto(string valor)
+        {
+            return string.IsNullOrEmpty(valor) ? null : NullIfEmpty(UtilsXml.escribeAtributoConReglasA20CFDI("", valor, false));
+        }
+
         #region Complemento Comercio Exterior 1.1
+
+        /// <summary>
+        /// Starts a new Comercio Exterior 1.1 complement, replacing any earlier one, and returns it
+        /// for Cce11ToXml.GeneraXmlParaCce11. A null or empty argument leaves its attribute out.
+        /// </summary>
+        public Cce11.ComercioExterior Cce11_Define_ComercioExterior(string pMotivoTrasl, string pTipoOperacion, string pClavePedim, int? pCertifOrigen,
+                                                    string pNumCertifOrigen, string pNumExportadorConf, string pIncoterm, int? pSubdivision,
+                                                    string pObservaciones, decimal? pTipoCambioUSD, decimal? pTotalUSD)
+        {
+            cce11ComercioExterior = new Cce11.ComercioExterior
+            {
+                Version = "1.1",
+                MotivoTraslado = NullIfEmpty(pMotivoTrasl),
+                MotivoTrasladoSpecified = !string.IsNullOrEmpty(pMotivoTrasl),
+                TipoOperacion = NullIfEmpty(pTipoOperacion),
+                ClaveDePedimento = NullIfEmpty(pClavePedim),
+                ClaveDePedimentoSpecified = !string.IsNullOrEmpty(pClavePedim),
+                CertificadoOrigen = pCertifOrigen.GetValueOrDefault(),
+                CertificadoOrigenSpecified = pCertifOrigen.HasValue,
+                NumCertificadoOrigen = NullIfEmpty(pNumCertifOrigen),
+                NumeroExportadorConfiable = NullIfEmpty(pNumExportadorConf),
+                Incoterm = NullIfEmpty(pIncoterm),
+                IncotermSpecified = !string.IsNullOrEmpty(pIncoterm),
+                Subdivision = pSubdivision.GetValueOrDefault(),
+                SubdivisionSpecified = pSubdivision.HasValue,
+                Observaciones = NullIfEmpty(pObservaciones),
+                TipoCambioUSD = pTipoCambioUSD.GetValueOrDefault(),
+                TipoCambioUSDSpecified = pTipoCambioUSD.HasValue,
+                TotalUSD = pTotalUSD.GetValueOrDefault(),
+                TotalUSDSpecified = pTotalUSD.HasValue
+            };
+            return cce11ComercioExterior;
+        }
 
 
 
@@ -34,7 +98,7 @@ namespace MiteRia.Complementos
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.CeroNull_Msg), pNoIdentificacion));
 
             if (string.IsNullOrEmpty(pFraccionAranc) == false)
-                if (catalogValidator.ItemExisteEnCollecion(DocumentOptions.CatalogCodes.cce_fraccionarancelaria, pFraccionAranc) == false)
+                if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_FraccionArancelaria, pFraccionAranc) == false)
                     throw new ArgumentException(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pFraccionAranc), StringEnum.GetStringValue(CFDI_Messages.FraccionArancelaria));
 
             if (pCantidadAduana.HasValue == true) 
@@ -45,12 +109,12 @@ namespace MiteRia.Complementos
                 if (CantidadAduanaValintern < 0.001m)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.CeroNull_Msg), CantidadAduanaValintern));
 
-                if (Versioning.TieneRestriccionNumerica(CantidadAduanaValintern.ToString(), Versioning.TipoRestriccionNumero.decimales, 22, false, 6, true) == true)
+                if (UtilsXml.TieneRestriccionNumerica(CantidadAduanaValintern.ToString(), UtilsXml.TipoRestriccionNumero.decimales, 22, false, 6, true) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), CantidadAduanaValintern));
             }
 
             if (string.IsNullOrEmpty(pUnidadAduana) == false)
-                if (catalogValidator.ItemExisteEnCollecion(DocumentOptions.CatalogCodes.cce_unidadaduana, pUnidadAduana) == false)
+                if (catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_UnidadAduana, pUnidadAduana) == false)
                     throw new ArgumentException(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pUnidadAduana), StringEnum.GetStringValue(CFDI_Messages.cce_UnidadAduana));
 
             if (pValorUnitAduana.HasValue == true)
@@ -61,18 +125,18 @@ namespace MiteRia.Complementos
 
                 // The unit value is limited to 18 digits with 6 decimals, while the customs
                 // quantity above allows 22.
-                if (Versioning.TieneRestriccionNumerica(ValorUnitAduanaValintern.ToString(), Versioning.TipoRestriccionNumero.decimales, 18, false, 6, true) == true)
+                if (UtilsXml.TieneRestriccionNumerica(ValorUnitAduanaValintern.ToString(), UtilsXml.TipoRestriccionNumero.decimales, 18, false, 6, true) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), ValorUnitAduanaValintern));
             }
 
             if (pValorDolares < 0.00m)
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.CeroNull_Msg), pValorDolares));
 
-            if (Versioning.TieneRestriccionNumerica(pValorDolares.ToString(), Versioning.TipoRestriccionNumero.decimales, 18, false, 6, true) == true)
+            if (UtilsXml.TieneRestriccionNumerica(pValorDolares.ToString(), UtilsXml.TipoRestriccionNumero.decimales, 18, false, 6, true) == true)
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pValorDolares));
 
             int index;
-            Cce11.ComercioExteriorMercancia[] m = cce11ComercioExterior.Mercancias;
+            CCE20.ComercioExteriorMercancia[] m = cce11ComercioExterior.Mercancias;
 
             if (m == null)
                 Array.Resize(ref m, 1); //Regresamos el Incremento del Array y nos tomara el valor de 1, si el array ya tiene o no elementos
@@ -82,7 +146,7 @@ namespace MiteRia.Complementos
             // The new item is always the last slot. For example, with two earlier items the array
             // grows to 3 and the index returned is 2.
             index = m.Length - 1; //Indice del arreglo
-            m[index] = new Cce11.ComercioExteriorMercancia();
+            m[index] = new CCE20.ComercioExteriorMercancia();
 
             m[index].NoIdentificacion = pNoIdentificacion;
             if(string.IsNullOrEmpty(pFraccionAranc) == false)
@@ -125,7 +189,7 @@ namespace MiteRia.Complementos
         public void Cce11_addDescripcionEspecifica(int pIndexMercancia, string pMarca, string pModelo, string pSubmodelo, string pNumSerie)
         {
             int index;
-            Cce11.ComercioExteriorMercanciaDescripcionesEspecificas[] d;
+            CCE20.ComercioExteriorMercanciaDescripcionesEspecificas[] d;
 
             if (cce11ComercioExterior == null)
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.CeroNull), new object[] { "Complemento_CCE11" }));
@@ -137,19 +201,19 @@ namespace MiteRia.Complementos
 
             // Marca is checked and stored on every call. The other three fields are optional and
             // are checked only when non-empty.
-            if(Versioning.TieneRestriccionAlfa(pMarca,Versioning.tipoRestriccionAlfa.longitud, 100, false) == true)
+            if(UtilsXml.TieneRestriccionAlfa(pMarca,UtilsXml.tipoRestriccionAlfa.longitud, 100, false) == true)
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pMarca));
 
             if (string.IsNullOrEmpty(pModelo) == false)
-                if (Versioning.TieneRestriccionAlfa(pModelo, Versioning.tipoRestriccionAlfa.longitud, 100, false) == true)
+                if (UtilsXml.TieneRestriccionAlfa(pModelo, UtilsXml.tipoRestriccionAlfa.longitud, 100, false) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pModelo));
 
             if (string.IsNullOrEmpty(pSubmodelo) == false)
-                if (Versioning.TieneRestriccionAlfa(pSubmodelo, Versioning.tipoRestriccionAlfa.longitud, 100, false) == true)
+                if (UtilsXml.TieneRestriccionAlfa(pSubmodelo, UtilsXml.tipoRestriccionAlfa.longitud, 100, false) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pSubmodelo));
 
             if (string.IsNullOrEmpty(pNumSerie) == false)
-                if (Versioning.TieneRestriccionAlfa(pNumSerie, Versioning.tipoRestriccionAlfa.longitud, 100, false) == true)
+                if (UtilsXml.TieneRestriccionAlfa(pNumSerie, UtilsXml.tipoRestriccionAlfa.longitud, 100, false) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pNumSerie));
 
             d = cce11ComercioExterior.Mercancias[pIndexMercancia].DescripcionesEspecificas;
@@ -162,7 +226,7 @@ namespace MiteRia.Complementos
             index = d.Length - 1; //Indice del arreglo
             // Empty optional strings become null so that the serializer leaves the attribute out
             // instead of writing an empty one.
-            d[index] = new Cce11.ComercioExteriorMercanciaDescripcionesEspecificas()
+            d[index] = new CCE20.ComercioExteriorMercanciaDescripcionesEspecificas()
             {
                 Marca = pMarca,
                 Modelo = string.IsNullOrEmpty(pModelo) ? null : pModelo,
@@ -193,7 +257,7 @@ namespace MiteRia.Complementos
                 throw new Exception(StringEnum.GetStringValue(CFDI_Messages.cce_complementoNull));
 
             //Paso 1: Convertimos el complemento en Xml
-            XmlElement ComplementoXML = Versioning.Obten_ComplementoXML(ForeignTrade, this.namespaceInfo.Prefijo, this.namespaceInfo.UrlNS, typeof(CCE20.ComercioExterior), ref ErrMsg);
+            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(ForeignTrade, this.namespaceInfo.Prefijo, this.namespaceInfo.UrlNS, typeof(CCE20.ComercioExterior), ref ErrMsg);
             if (ComplementoXML == null)
             {
                 r.ErrorDetalle = ErrMsg;
@@ -201,7 +265,7 @@ namespace MiteRia.Complementos
                 return r;
             }
 
-            Versioning.SubeTfd_ComprobanteYClaveUSA(ref ComplementoXML, "CC", "cfdi");
+            UtilsXml.SubeTfd_ComprobanteYClaveUSA(ref ComplementoXML, "CC", "cfdi");
             r.IsXmlComplementoCreated = true;
             r.XMLComplemento = ComplementoXML;
             return r;
@@ -222,7 +286,7 @@ namespace MiteRia.Complementos
             // the Specified flag is set.
             if (string.IsNullOrEmpty(pMotivoTrasl) == false)
             {
-                if (this.catalogValidator.ItemExisteEnCollecion(DocumentOptions.CatalogCodes.cce_motivotraslado,
+                if (this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_MotivoTraslado,
                                                         pMotivoTrasl) == false)
                 {
                     throw new ArgumentException(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pMotivoTrasl),
@@ -234,7 +298,7 @@ namespace MiteRia.Complementos
             // ClaveDePedimento is required. An empty value or a value not in the catalog throws,
             // unlike the optional fields around it.
             if (string.IsNullOrEmpty(pClavePedim) == true ||
-                this.catalogValidator.ItemExisteEnCollecion(DocumentOptions.CatalogCodes.cce_pedimento,
+                this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_ClavePedimento,
                                                         pClavePedim) == false)
             {
                 throw new ArgumentException(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pClavePedim),
@@ -253,14 +317,14 @@ namespace MiteRia.Complementos
 
             if (string.IsNullOrEmpty(pNumCertifOrigen) == false)
             {
-                if (Versioning.TieneRestriccionAlfa(pNumCertifOrigen, Versioning.tipoRestriccionAlfa.longitud, 1000, true) == true)
+                if (UtilsXml.TieneRestriccionAlfa(pNumCertifOrigen, UtilsXml.tipoRestriccionAlfa.longitud, 1000, true) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pNumCertifOrigen));
 
                 ForeignTrade.NumCertificadoOrigen = pNumCertifOrigen;
             }
             if (string.IsNullOrEmpty(pNumExportadorConf) == false)
             {
-                if (Versioning.TieneRestriccionAlfa(pNumExportadorConf, Versioning.tipoRestriccionAlfa.longitud, 70, false) == true)
+                if (UtilsXml.TieneRestriccionAlfa(pNumExportadorConf, UtilsXml.tipoRestriccionAlfa.longitud, 70, false) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pNumExportadorConf));
 
                 ForeignTrade.NumeroExportadorConfiable = pNumExportadorConf;
@@ -268,7 +332,7 @@ namespace MiteRia.Complementos
             // Incoterm is optional, but a value that is given must exist in the catalog.
             if (string.IsNullOrEmpty(pIncoterm) == false)
             {
-                if (this.catalogValidator.ItemExisteEnCollecion(DocumentOptions.CatalogCodes.cce_incoterm, pIncoterm) == false)
+                if (this.catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_INCOTERM, pIncoterm) == false)
                 {
                     throw new ArgumentException(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pIncoterm),
                         StringEnum.GetStringValue(CFDI_Messages.cce_Incoterm));
@@ -278,19 +342,19 @@ namespace MiteRia.Complementos
             }
             if (string.IsNullOrEmpty(pObservaciones) == false)
             {
-                if (Versioning.TieneRestriccionAlfa(pObservaciones, Versioning.tipoRestriccionAlfa.longitud, 300, false) == true)
+                if (UtilsXml.TieneRestriccionAlfa(pObservaciones, UtilsXml.tipoRestriccionAlfa.longitud, 300, false) == true)
                     throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pObservaciones));
 
                 ForeignTrade.Observaciones = pObservaciones;
             }
             // The exchange rate is limited to 12 digits with 4 decimals, narrower than the 18 and
             // 6 used for TotalUSD.
-            if(Versioning.TieneRestriccionNumerica(pTipoCambioUSD.ToString(), Versioning.TipoRestriccionNumero.decimales, 12, false, 4, true) == true)
+            if(UtilsXml.TieneRestriccionNumerica(pTipoCambioUSD.ToString(), UtilsXml.TipoRestriccionNumero.decimales, 12, false, 4, true) == true)
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pTipoCambioUSD));
 
             ForeignTrade.TipoCambioUSD = pTipoCambioUSD;
 
-            if(Versioning.TieneRestriccionNumerica(pTotalUSD.ToString(), Versioning.TipoRestriccionNumero.decimales, 18, false, 6, true) == true)
+            if(UtilsXml.TieneRestriccionNumerica(pTotalUSD.ToString(), UtilsXml.TipoRestriccionNumero.decimales, 18, false, 6, true) == true)
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.ValorInvalido), pTotalUSD));
 
             ForeignTrade.TotalUSD = pTotalUSD;

@@ -768,6 +768,15 @@ namespace MiteRia.DAL
         }
 
         /// <summary>
+        /// True when the value is null, empty or blank, or a number equal to zero.
+        /// </summary>
+        public bool EsCeroNullVacio(string valor)
+        {
+            decimal numero;
+            return string.IsNullOrWhiteSpace(valor) || (decimal.TryParse(valor, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out numero) && numero == 0);
+        }
+
+        /// <summary>
         /// Obtiene la descripción de una clave de un catálogo del SAT
         /// </summary>
         /// <param name="catalogo">Catálogo</param>

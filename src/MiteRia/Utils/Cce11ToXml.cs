@@ -1,14 +1,15 @@
 using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
-using MiteRia.Complementos.Cce11;
+using MiteRia.Complementos.CCE20;
+using ComercioExterior = MiteRia.Complementos.Cce11.ComercioExterior;
 
 namespace MiteRia.Utils {
     /// <summary>
     /// Builds the ComercioExterior 1.1 complement from the model as an XmlElement. The order of the
     /// calls below sets the order of attributes and child elements in the output.
     /// </summary>
-    internal class Cce11ToXml {
+    public class Cce11ToXml {
         static string rutaNsCce = "http://www.sat.gob.mx/ComercioExterior11";
         static string rutaNsXsi = "http://www.w3.org/2001/XMLSchema-instance";
 

@@ -1,0 +1,24 @@
+using System;
+using System.Xml.Serialization;
+
+namespace MiteRia.Complementos.cartaporte31 {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.0.30319.17929")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.sat.gob.mx/CartaPorte31")]
+    public sealed class CartaPorteTiposFiguraPartesTransporte {
+        
+        private string parteTransporteField;
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string ParteTransporte {
+            get {
+                return this.parteTransporteField;
+            }
+            set {
+                this.parteTransporteField = value;
+            }
+        }
+    }
+}
