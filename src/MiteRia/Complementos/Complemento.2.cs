@@ -161,7 +161,7 @@ namespace MiteRia.Complementos
                 throw new Exception(string.Format(StringResources.GetString(40651),""));
             // The length limit applies after trimming, so surrounding spaces do not count toward
             // the 6 to 40 characters.
-            pNumRegIdTrib = pNumRegIdTrib.Trim();
+            pNumRegIdTrib = pNumRegIdTrib?.Trim();
             if (string.IsNullOrEmpty(pNumRegIdTrib) || pNumRegIdTrib.Length < 6 || pNumRegIdTrib.Length > 40)
                 throw new Exception(string.Format(StringResources.GetString(40885),pNumRegIdTrib));
             if (string.IsNullOrEmpty(pResidenciaFiscal))

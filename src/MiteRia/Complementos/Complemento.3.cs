@@ -116,7 +116,7 @@ namespace MiteRia.Complementos
 			MiteRia.Complementos.CCE20.ComercioExteriorDestinatario[] destinatario = ForeignTrade.Destinatario;
 			// The index must fall inside the current recipient array and point to a non-null
 			// entry. Otherwise the method throws with the index in the message.
-			if (destinatario != null && pIndexDestinatario <= ForeignTrade.Destinatario.Length - 1 && ForeignTrade.Destinatario[pIndexDestinatario] != null)
+			if (destinatario != null && pIndexDestinatario >= 0 && pIndexDestinatario <= ForeignTrade.Destinatario.Length - 1 && ForeignTrade.Destinatario[pIndexDestinatario] != null)
 			{
 				if (!string.IsNullOrEmpty(pDomCalle) && !string.IsNullOrEmpty(pDomEstado) && !string.IsNullOrEmpty(pDomPais) && !string.IsNullOrEmpty(pDomCP))
 				{

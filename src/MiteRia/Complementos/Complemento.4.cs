@@ -26,7 +26,7 @@ namespace MiteRia.Complementos
             }
             // The length check comes before the indexing, so an index past the end gets this
             // message instead of an array exception.
-            if (this.ForeignTrade.Mercancias == null || (pIndexMercancia > this.ForeignTrade.Mercancias.Length - 1) || this.ForeignTrade.Mercancias[pIndexMercancia] == null)
+            if (this.ForeignTrade.Mercancias == null || pIndexMercancia < 0 || (pIndexMercancia > this.ForeignTrade.Mercancias.Length - 1) || this.ForeignTrade.Mercancias[pIndexMercancia] == null)
             {
                 throw new Exception(string.Format("No existe la Mercancía con Indice {0}", pIndexMercancia));
             }
@@ -261,7 +261,7 @@ namespace MiteRia.Complementos
             if (!string.IsNullOrEmpty(pAntiguedad))
             {
                 // Antigüedad is accepted if it matches either of the two seniority checks.
-                if (AddressValidation.IsValidSeniority(pAntiguedad) || AddressValidation.IsValidSeniorityDuration(pAntiguedad))
+                if (ValidaRegex.esAntiguedadEnSemanas(pAntiguedad) || ValidaRegex.esAntiguedadEnAñosMesesDias(pAntiguedad))
                 {
                     this.Payroll.Receptor.Antigüedad = pAntiguedad;
                 }

@@ -196,7 +196,7 @@ namespace MiteRia.Complementos
 
             // The index must point to an item already created by Cce11_addMercancia on this
             // complement.
-            if (cce11ComercioExterior.Mercancias == null || pIndexMercancia > cce11ComercioExterior.Mercancias.Length - 1 || cce11ComercioExterior.Mercancias[pIndexMercancia] == null)
+            if (cce11ComercioExterior.Mercancias == null || pIndexMercancia < 0 || pIndexMercancia > cce11ComercioExterior.Mercancias.Length - 1 || cce11ComercioExterior.Mercancias[pIndexMercancia] == null)
                 throw new Exception(string.Format(StringEnum.GetStringValue(CFDI_Messages.IndexMercancia_Invalido), pIndexMercancia));
 
             // Marca is checked and stored on every call. The other three fields are optional and
