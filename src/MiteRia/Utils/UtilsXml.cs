@@ -22,7 +22,7 @@ namespace MiteRia.Utils
     /// original string through a stylesheet, seal invoices and withholding receipts with the
     /// issuer's key, and verify existing seals.
     /// </summary>
-    static class UtilsXml
+    public static class UtilsXml
     {
         #region Complements XML
 
@@ -223,6 +223,59 @@ namespace MiteRia.Utils
 
             return pCadena;
         }
+
+        #region Restricciones de los complementos
+
+        /// <summary>
+        /// Kinds of numeric restriction that TieneRestriccionNumerica checks.
+        /// </summary>
+        public enum TipoRestriccionNumero
+        {
+            decimales
+        }
+
+        /// <summary>
+        /// Kinds of text restriction that TieneRestriccionAlfa checks.
+        /// </summary>
+        public enum tipoRestriccionAlfa
+        {
+            longitud
+        }
+
+        /// <summary>
+        /// True when pValor breaks the restriction: for decimales, it is not an unsigned number with
+        /// up to pEnteros integer digits (exactly pEnteros when pEnterosExactos) and up to
+        /// pDecimales decimals after a dot (the decimals may be left out when pDecimalesOpcionales).
+        /// </summary>
+        public static bool TieneRestriccionNumerica(string pValor, TipoRestriccionNumero pTipo, int pEnteros, bool pEnterosExactos, int pDecimales, bool pDecimalesOpcionales)
+        {
+            string patron = string.Format(@"^[0-9]{{{0}{1}}}(\.[0-9]{{1,{2}}}){3}$", pEnterosExactos ? "" : "1,", pEnteros, pDecimales, pDecimalesOpcionales ? "?" : "");
+            return pValor == null || !Regex.IsMatch(pValor, patron);
+        }
+
+        /// <summary>
+        /// True when pValor breaks the restriction: for longitud, it is longer than pLongitud, or
+        /// null or empty when pPermiteVacio is false.
+        /// </summary>
+        public static bool TieneRestriccionAlfa(string pValor, tipoRestriccionAlfa pTipo, int pLongitud, bool pPermiteVacio)
+        {
+            if (string.IsNullOrEmpty(pValor))
+                return !pPermiteVacio;
+            return pValor.Length > pLongitud;
+        }
+
+        /// <summary>
+        /// Leaves the namespace declarations of the two prefixes to the Comprobante that receives
+        /// the complement: removes xmlns:pPrefijo1 and xmlns:pPrefijo2 from the element, where the
+        /// serializer may have repeated them.
+        /// </summary>
+        public static void SubeTfd_ComprobanteYClaveUSA(ref XmlElement pElemento, string pPrefijo1, string pPrefijo2)
+        {
+            pElemento.RemoveAttribute("xmlns:" + pPrefijo1);
+            pElemento.RemoveAttribute("xmlns:" + pPrefijo2);
+        }
+
+        #endregion
 
         /// <summary>
         /// Adds pathXsdsDir\nameXsd.xsd to the list only if the file exists. A missing file throws
