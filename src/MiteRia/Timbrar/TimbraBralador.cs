@@ -20,7 +20,7 @@ namespace MiteRia.Timbrar
     /// ReturnTimbre results. Each public call builds its own client, and that client is always
     /// closed or aborted in a finally block before the method returns.
     /// </summary>
-    class TimbraBralador
+    public class TimbraBralador
     {
         public TimbraBralador()
         {

@@ -1,6 +1,6 @@
 namespace MiteRia.Utils
 {
-    class Definiciones
+    public class Definiciones
     {
         /// <summary>
         /// The numeric values are fixed and may be stored or compared as integers, so keep them
