@@ -1,4 +1,5 @@
 using App.Documents;
+using MiteRia.Utils;
 using System;
 using System.IO;
 using System.Text;
@@ -42,8 +43,8 @@ namespace MiteRia.Addendas
                 doc.LoadXml(streamReader.ReadToEnd());
                 xt.Close();
                 
-                Versioning.addAttribute(ref doc, "xmlns", "SectorPrimario");
-                Versioning.addAttribute(ref doc, "xmlns", "http://signer.example http://signer.example/entidades.xsd");
+                UtilsXml.addAttribute(ref doc, "xmlns", "SectorPrimario");
+                UtilsXml.addAttribute(ref doc, "xmlns", "http://signer.example http://signer.example/entidades.xsd");
                 return doc.DocumentElement;
             }
             catch (Exception)

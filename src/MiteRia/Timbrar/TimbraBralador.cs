@@ -468,17 +468,14 @@ namespace MiteRia.Timbrar
                 }
 
                 // Code 307 is the only fault code that starts recovery. The original string of the
-                // sent document is rebuilt with the 4.0 stylesheet, and the existing stamp is
+                // sent document is rebuilt with the stylesheet of its version, and the stamp is
                 // requested by its SHA-256 hash through the same client before the finally block
                 // closes it.
                 if (rt.CodigoError == "307")
                 {
                     string strCadenaOriginal;
                     Console.WriteLine(string.Format("{0} - Inicia construir cadena original", DateTime.Now));
-                    // Only the 4.0 stylesheet is used here, even if the document declares another
-                    // version. For a version other than 4.0, the hash may not match anything the
-                    // service holds.
-                    strCadenaOriginal = UtilsXml.CreateOriginalString(ref msg, pCfdi, Path.Combine(UtilsXml.ApplicationPath(), "SAT\\Xslt\\cadenaoriginal_4_0.xslt"));
+                    strCadenaOriginal = UtilsXml.CreateOriginalString(ref msg, pCfdi, Path.Combine(UtilsXml.ApplicationPath(), pCfdi.DocumentElement.GetAttribute("Version") == "3.3" ? "SAT\\Xslt\\cadenaoriginal_3_3.xslt" : "SAT\\Xslt\\cadenaoriginal_4_0.xslt"));
                     Console.WriteLine(string.Format("{0} - termina construir cadena original", DateTime.Now));
 
                     // An empty string and a string of only pipe separators ("|||") both count as a
@@ -1231,9 +1228,8 @@ namespace MiteRia.Timbrar
                     //calcular cadena original
                     string strCadenaOriginal;
                     Console.WriteLine(string.Format("{0} - Inicia construir cadena original", DateTime.Now));
-                    // The recovery hash uses the retenciones20 stylesheet.
-                    // ObtenTimbreRetencionPrevioPorHash uses retenciones.xslt, so the two paths
-                    // can produce different original strings for the same document.
+                    // The recovery hash uses the retenciones20 stylesheet, as
+                    // ObtenTimbreRetencionPrevioPorHash does.
                     strCadenaOriginal = UtilsXml.CreateOriginalString(ref msg, pReten, Path.Combine(UtilsXml.ApplicationPath(), "SAT\\XsltRetenciones\\retenciones20.xslt"));
                     Console.WriteLine(string.Format("{0} - termina construir cadena original", DateTime.Now));
 
@@ -1455,14 +1451,14 @@ namespace MiteRia.Timbrar
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(pReten.NameTable);
                 // Withholding documents use a single fixed namespace, so no version switch is
                 // needed here, unlike integraTimbre.
-                nsmgr.AddNamespace("retenciones", "http://www.sat.gob.mx/esquemas/retencionpago/1");
+                nsmgr.AddNamespace("retenciones", "http://www.sat.gob.mx/esquemas/retencionpago/2");
                 nsmgr.AddNamespace("tfd", "http://www.sat.gob.mx/TimbreFiscalDigital");
 
                 //comprueba si cuenta con nodo complemento en el xml, sino lo crea
                 if (pReten.DocumentElement.SelectSingleNode("retenciones:Complemento", nsmgr) == null)
                 {
                     //añade el nodo complemento
-                    pReten.DocumentElement.AppendChild(pReten.CreateNode(XmlNodeType.Element, "retenciones", "Complemento", "http://www.sat.gob.mx/esquemas/retencionpago/1"));
+                    pReten.DocumentElement.AppendChild(pReten.CreateNode(XmlNodeType.Element, "retenciones", "Complemento", "http://www.sat.gob.mx/esquemas/retencionpago/2"));
                 }
 
 
@@ -1481,10 +1477,9 @@ namespace MiteRia.Timbrar
                 }
 
 
-                // In this check the stamp attribute is read as lower-case "selloCFD", while the
-                // document attribute is "Sello". Both must be present, or the resulting null
-                // reference is reported through the catch below.
-                if (pReten.DocumentElement.Attributes["Sello"].Value != pReten.DocumentElement["retenciones:Complemento"]["tfd:TimbreFiscalDigital"].Attributes["selloCFD"].Value)
+                // The stamp's SelloCFD must equal the document's Sello. Both must be present, or
+                // the resulting null reference is reported through the catch below.
+                if (pReten.DocumentElement.Attributes["Sello"].Value != pReten.DocumentElement["retenciones:Complemento"]["tfd:TimbreFiscalDigital"].Attributes["SelloCFD"].Value)
                 {
                     pReten = null;
                 }
@@ -1500,8 +1495,8 @@ namespace MiteRia.Timbrar
 
 
         /// <summary>
-        /// Recovers the stamp of a sealed withholding document. The seal is checked with SHA-1
-        /// against the retenciones stylesheet string before the hash lookup.
+        /// Recovers the stamp of a sealed withholding 2.0 document. The seal is checked against the
+        /// retenciones20 stylesheet string before the hash lookup.
         /// </summary>
         public ReturnTimbre ObtenTimbreRetencionPrevioPorHash(Definiciones.TipoTimbrado pTipoTimbrado, XmlDocument pReten, string pUsuario, string pPassword, ref string msg)
         {
@@ -1521,18 +1516,16 @@ namespace MiteRia.Timbrar
             string strSello = xeRetenciones.GetAttribute("Sello");
             if (strSello.Length == 0) { msg = "El atributo Sello no puede ser vacio."; return null; }
 
-            if (!xeRetenciones.HasAttribute("Cert")) { msg = "El comprobante no cuenta con el atributo Cert."; return null; }
-            string strCert = xeRetenciones.GetAttribute("Cert");
-            if (strCert.Length == 0) { msg = "El atributo Cert no puede ser vacio."; return null; }
+            if (!xeRetenciones.HasAttribute("Certificado")) { msg = "El comprobante no cuenta con el atributo Certificado."; return null; }
+            string strCert = xeRetenciones.GetAttribute("Certificado");
+            if (strCert.Length == 0) { msg = "El atributo Certificado no puede ser vacio."; return null; }
 
 
             // A failed transform leaves its reason in msg, but msg is overwritten just below.
-            string strCadenaOriginal = UtilsXml.CreateOriginalString(ref msg, pReten, Path.Combine(UtilsXml.ApplicationPath(), "SAT\\XsltRetenciones\\retenciones.xslt"));
+            string strCadenaOriginal = UtilsXml.CreateOriginalString(ref msg, pReten, Path.Combine(UtilsXml.ApplicationPath(), "SAT\\XsltRetenciones\\retenciones20.xslt"));
             if (strCadenaOriginal == "" || strCadenaOriginal == "|||") { msg = "Hubo un error al generar la cadena original para obtener el timbre en base a HASH"; return null; }
 
-            // The seal is verified with SHA-1 here, while the lookup hash sent to the service is
-            // still SHA-256.
-            if (!UtilsXml.verifySignedSha1(strSello, strCadenaOriginal, strCert)) { msg = "El sello no corresponde al comprobante."; return null; }
+            if (!UtilsXml.verifySigned(strSello, strCadenaOriginal, strCert)) { msg = "El sello no corresponde al comprobante."; return null; }
 
 
 
