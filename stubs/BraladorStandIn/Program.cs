@@ -36,16 +36,23 @@ namespace BraladorStandIn
                 Console.Error.WriteLine("uso: BraladorStandIn.exe http://127.0.0.1:<puerto>/ <usuario> <password>");
                 return 2;
             }
-            var binding = new BasicHttpBinding { MaxReceivedMessageSize = 16 << 20 };
-            binding.ReaderQuotas.MaxStringContentLength = 16 << 20;
-            binding.ReaderQuotas.MaxArrayLength = 16 << 20;
             var host = new ServiceHost(new Servicio(args[1], args[2]), new Uri(args[0]));
-            host.AddServiceEndpoint(typeof(Cfdi.BRALADOR), binding, "BRALADOR");
-            host.AddServiceEndpoint(typeof(Ret.BRALADOR), binding, "RETENCIONES");
+            // One binding each: under Mono a binding shared by two endpoints leaves the second one
+            // unanswered.
+            host.AddServiceEndpoint(typeof(Cfdi.BRALADOR), Binding(), "BRALADOR");
+            host.AddServiceEndpoint(typeof(Ret.BRALADOR), Binding(), "RETENCIONES");
             host.Open();
             Console.WriteLine("BraladorStandIn escuchando en " + args[0]);
             Thread.Sleep(Timeout.Infinite);
             return 0;
+        }
+
+        static BasicHttpBinding Binding()
+        {
+            var binding = new BasicHttpBinding { MaxReceivedMessageSize = 16 << 20 };
+            binding.ReaderQuotas.MaxStringContentLength = 16 << 20;
+            binding.ReaderQuotas.MaxArrayLength = 16 << 20;
+            return binding;
         }
     }
 
@@ -341,10 +348,13 @@ namespace BraladorStandIn
             return dir;
         }
 
-        /// <summary>k.pem + c.pem of dir to a PFX, loaded with its private key.</summary>
+        /// <summary>
+        /// k.pem + c.pem of dir to a PFX, loaded with its private key. Mono 6.8 opens only a PFX
+        /// with the older 3DES encryption and SHA-1 MAC, not OpenSSL 3's defaults.
+        /// </summary>
         static X509Certificate2 Pfx(string dir)
         {
-            Openssl("pkcs12 -export -inkey k.pem -in c.pem -passout pass:standin -out s.pfx", dir, null);
+            Openssl("pkcs12 -export -inkey k.pem -in c.pem -passout pass:standin -out s.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", dir, null);
             return new X509Certificate2(Path.Combine(dir, "s.pfx"), "standin", X509KeyStorageFlags.Exportable);
         }
 

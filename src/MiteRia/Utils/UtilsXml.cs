@@ -1073,6 +1073,17 @@ namespace MiteRia.Utils
         }
 
         /// <summary>
+        /// Adds the attribute name="value" to the root element of doc; an attribute of the same
+        /// name already there is replaced.
+        /// </summary>
+        public static void addAttribute(ref XmlDocument doc, string name, string value)
+        {
+            XmlAttribute attr = doc.CreateAttribute(name);
+            attr.Value = value;
+            doc.DocumentElement.Attributes.Append(attr);
+        }
+
+        /// <summary>
         /// Moves the single cfdi:Complemento so that it comes right before the single cfdi:Addenda.
         /// Without an addenda, it becomes the last child of the element that already holds the last
         /// node. It does nothing unless exactly one Complemento exists.

@@ -6,22 +6,28 @@ namespace MiteRia.srvBraladorTimbrador {
     using System;
     
     
-    [System.SerializableAttribute()]
+    // Mono's WCF writes and reads fault details with the DataContractSerializer, so the detail
+    // carries data-contract names as well (codigo, error, message, xml in http://MApeados/).
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://MApeados/")]
+    [System.Runtime.Serialization.DataContractAttribute(Namespace="http://MApeados/")]
     public partial class BraladorException {
         
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=0)]
+        [System.Runtime.Serialization.DataMemberAttribute(Order=0)]
         public string codigo { get; set; }
         
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=1)]
+        [System.Runtime.Serialization.DataMemberAttribute(Order=1)]
         public string error { get; set; }
         
         [System.Xml.Serialization.XmlElementAttribute(Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=2)]
+        [System.Runtime.Serialization.DataMemberAttribute(Order=2)]
         public string message { get; set; }
         
         [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", Form=System.Xml.Schema.XmlSchemaForm.Unqualified, Order=3)]
+        [System.Runtime.Serialization.DataMemberAttribute(Order=3)]
         public byte[] xml { get; set; }
         
     }
