@@ -4,6 +4,8 @@ using MiteRia.DAL;
 using MiteRia.Complementos.CCE20;
 using MiteRia.Complementos.Nomina12;
 using MiteRia.Utils;
+using MiteRia.Returns;
+using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
@@ -83,6 +85,29 @@ namespace MiteRia.Complementos
             {
                 return this.nomina12Namespaces;
             }
+        }
+
+        /// <summary>
+        /// Requires Nomina12_DefineNomina to have run first. A serialization failure comes back in
+        /// ErrorDetalle with IsXmlComplementoCreated set to false.
+        /// </summary>
+        public ReturnXmlComplemento Nomina12_generaComplemento()
+        {
+            string ErrMsg = "";
+            ReturnXmlComplemento r = new ReturnXmlComplemento();
+            if (this.Payroll == null)
+                throw new Exception(string.Format("Falta DefineNomina12"));
+
+            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(this.Payroll, this.nomina12Namespaces.Prefijo, this.nomina12Namespaces.UrlNS, typeof(Nomina), ref ErrMsg);
+            if (ComplementoXML == null)
+            {
+                r.ErrorDetalle = ErrMsg;
+                r.IsXmlComplementoCreated = false;
+                return r;
+            }
+            r.IsXmlComplementoCreated = true;
+            r.XMLComplemento = ComplementoXML;
+            return r;
         }
 
         /// <summary>

@@ -1,10 +1,63 @@
 using System;
+using System.Xml;
 using App.Documents;
+using MiteRia.Returns;
+using MiteRia.Utils;
 
 namespace MiteRia.Complementos
 {
     public sealed partial class Complemento
     {
+        /// <summary>
+        /// Starts a new Carta Porte 3.0 complement, replacing any earlier one. The other CP30_
+        /// methods require this call first.
+        /// </summary>
+        public void CP30_Define_CartaPorte(string IdCCP, string TranspInternac)
+        {
+            CartaPorte = new cartaporte30.CartaPorte();
+            CartaPorte.Version = "3.0";
+            CartaPorte.IdCCP = NullIfEmpty(IdCCP);
+            CartaPorte.TranspInternac = NullIfEmpty(TranspInternac);
+        }
+
+        /// <summary>
+        /// Appends a location and returns its zero-based index, which
+        /// CP30_SET_CartaPorte_Ubicacion_Domicilio takes.
+        /// </summary>
+        public int CP30_ADD_CartaPorte_Ubicacion(cartaporte30.CartaPorteUbicacion ubicacion)
+        {
+            if (CartaPorte == null) { throw new Exception(string.Format("CartaPorte no esta inicializado")); }
+            if (ubicacion == null) { throw new ArgumentNullException("ubicacion", "No puede ser nulo."); }
+            cartaporte30.CartaPorteUbicacion[] temp = CartaPorte.Ubicaciones;
+            int tam = (temp == null) ? 1 : temp.Length + 1;
+            Array.Resize(ref temp, tam);
+            temp[tam - 1] = ubicacion;
+            CartaPorte.Ubicaciones = temp;
+            return tam - 1;
+        }
+
+        /// <summary>
+        /// Requires CP30_Define_CartaPorte to have run first. A serialization failure comes back in
+        /// ErrorDetalle with IsXmlComplementoCreated set to false.
+        /// </summary>
+        public ReturnXmlComplemento CP30_generaComplemento()
+        {
+            string ErrMsg = "";
+            ReturnXmlComplemento r = new ReturnXmlComplemento();
+            if (CartaPorte == null) { throw new Exception(string.Format("CartaPorte no esta inicializado")); }
+
+            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(CartaPorte, "cartaporte30", "http://www.sat.gob.mx/CartaPorte30", typeof(cartaporte30.CartaPorte), ref ErrMsg);
+            if (ComplementoXML == null)
+            {
+                r.ErrorDetalle = ErrMsg;
+                r.IsXmlComplementoCreated = false;
+                return r;
+            }
+            r.IsXmlComplementoCreated = true;
+            r.XMLComplemento = ComplementoXML;
+            return r;
+        }
+
         /// <summary>
         /// Establece los datos del domicilio de una de las ubicaciones
         /// </summary>

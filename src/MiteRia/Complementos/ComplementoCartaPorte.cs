@@ -1,10 +1,73 @@
 using System;
+using System.Xml;
+using MiteRia.Returns;
+using MiteRia.Utils;
 using MiteRia.Complementos.cartaporte31;
 
 namespace MiteRia.Complementos
 {
     public sealed partial class Complemento
     {
+        /// <summary>
+        /// Starts a new Carta Porte 3.1 complement, replacing any earlier one, and returns it, so
+        /// that its own CP31_ADD_ methods can be called too. The other CP31_ methods require this
+        /// call first.
+        /// </summary>
+        public cartaporte31.CartaPorte CP31_Define_CartaPorte(
+            string IdCCP,
+            string TranspInternac,
+            string EntradaSalidaMerc,
+            string PaisOrigenDestino,
+            string ViaEntradaSalida,
+            decimal? TotalDistRec,
+            string RegistroISTMO,
+            string UbicacionPoloOrigen,
+            string UbicacionPoloDestino)
+        {
+            CartaPorteDocument = new cartaporte31.CartaPorte()
+            {
+                IdCCP = NormalizarTexto(IdCCP),
+                TranspInternac = NormalizarTexto(TranspInternac),
+                EntradaSalidaMerc = NormalizarTexto(EntradaSalidaMerc),
+                EntradaSalidaMercSpecified = (!string.IsNullOrEmpty(EntradaSalidaMerc)),
+                PaisOrigenDestino = NormalizarTexto(PaisOrigenDestino),
+                PaisOrigenDestinoSpecified = (!string.IsNullOrEmpty(PaisOrigenDestino)),
+                ViaEntradaSalida = NormalizarTexto(ViaEntradaSalida),
+                ViaEntradaSalidaSpecified = (!string.IsNullOrEmpty(ViaEntradaSalida)),
+                TotalDistRec = (TotalDistRec.HasValue ? TotalDistRec.Value : 0),
+                TotalDistRecSpecified = (TotalDistRec.HasValue),
+                RegistroISTMO = NormalizarTexto(RegistroISTMO),
+                RegistroISTMOSpecified = (!string.IsNullOrEmpty(RegistroISTMO)),
+                UbicacionPoloOrigen = NormalizarTexto(UbicacionPoloOrigen),
+                UbicacionPoloOrigenSpecified = (!string.IsNullOrEmpty(UbicacionPoloOrigen)),
+                UbicacionPoloDestino = NormalizarTexto(UbicacionPoloDestino),
+                UbicacionPoloDestinoSpecified = (!string.IsNullOrEmpty(UbicacionPoloDestino)),
+            };
+            return CartaPorteDocument;
+        }
+
+        /// <summary>
+        /// Requires CP31_Define_CartaPorte to have run first. A serialization failure comes back in
+        /// ErrorDetalle with IsXmlComplementoCreated set to false.
+        /// </summary>
+        public ReturnXmlComplemento CP31_generaComplemento()
+        {
+            string ErrMsg = "";
+            ReturnXmlComplemento r = new ReturnXmlComplemento();
+            if (CartaPorteDocument == null) { throw new Exception(string.Format("CartaPorte no esta inicializado")); }
+
+            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(CartaPorteDocument, "cartaporte31", "http://www.sat.gob.mx/CartaPorte31", typeof(cartaporte31.CartaPorte), ref ErrMsg);
+            if (ComplementoXML == null)
+            {
+                r.ErrorDetalle = ErrMsg;
+                r.IsXmlComplementoCreated = false;
+                return r;
+            }
+            r.IsXmlComplementoCreated = true;
+            r.XMLComplemento = ComplementoXML;
+            return r;
+        }
+
         public int CP31_ADD_CartaPorte_Ubicacion(
             string TipoUbicacion,
             string IDUbicacion,

@@ -18,6 +18,12 @@ namespace MiteRia.Complementos.cartaporte30
 
 		private CartaPorteMercancias mercanciasField;
 
+		private string versionField;
+
+		private string idCCPField;
+
+		private string transpInternacField;
+
 		[XmlArrayItem("Ubicacion", IsNullable = false)]
 		public CartaPorteUbicacion[] Ubicaciones
 		{
@@ -40,6 +46,45 @@ namespace MiteRia.Complementos.cartaporte30
 			set
 			{
 				mercanciasField = value;
+			}
+		}
+
+		[XmlAttribute]
+		public string Version
+		{
+			get
+			{
+				return versionField;
+			}
+			set
+			{
+				versionField = value;
+			}
+		}
+
+		[XmlAttribute]
+		public string IdCCP
+		{
+			get
+			{
+				return idCCPField;
+			}
+			set
+			{
+				idCCPField = value;
+			}
+		}
+
+		[XmlAttribute]
+		public string TranspInternac
+		{
+			get
+			{
+				return transpInternacField;
+			}
+			set
+			{
+				transpInternacField = value;
 			}
 		}
 	}
