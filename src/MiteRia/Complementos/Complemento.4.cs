@@ -93,12 +93,21 @@ namespace MiteRia.Complementos
         /// </summary>
         public ReturnXmlComplemento Nomina12_generaComplemento()
         {
-            string ErrMsg = "";
-            ReturnXmlComplemento r = new ReturnXmlComplemento();
             if (this.Payroll == null)
                 throw new Exception(string.Format("Falta DefineNomina12"));
 
-            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(this.Payroll, this.nomina12Namespaces.Prefijo, this.nomina12Namespaces.UrlNS, typeof(Nomina), ref ErrMsg);
+            return generaComplemento(this.Payroll, this.nomina12Namespaces.Prefijo, this.nomina12Namespaces.UrlNS, typeof(Nomina));
+        }
+
+        /// <summary>
+        /// Serializes a complement as CCE20_generaComplemento does, for the Nómina and Carta Porte
+        /// builders.
+        /// </summary>
+        private static ReturnXmlComplemento generaComplemento(object complemento, string prefijo, string urlNs, Type tipo)
+        {
+            string ErrMsg = "";
+            ReturnXmlComplemento r = new ReturnXmlComplemento();
+            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(complemento, prefijo, urlNs, tipo, ref ErrMsg);
             if (ComplementoXML == null)
             {
                 r.ErrorDetalle = ErrMsg;

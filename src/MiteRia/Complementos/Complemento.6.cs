@@ -1,8 +1,6 @@
 using System;
-using System.Xml;
 using App.Documents;
 using MiteRia.Returns;
-using MiteRia.Utils;
 
 namespace MiteRia.Complementos
 {
@@ -42,20 +40,9 @@ namespace MiteRia.Complementos
         /// </summary>
         public ReturnXmlComplemento CP30_generaComplemento()
         {
-            string ErrMsg = "";
-            ReturnXmlComplemento r = new ReturnXmlComplemento();
             if (CartaPorte == null) { throw new Exception(string.Format("CartaPorte no esta inicializado")); }
 
-            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(CartaPorte, "cartaporte30", "http://www.sat.gob.mx/CartaPorte30", typeof(cartaporte30.CartaPorte), ref ErrMsg);
-            if (ComplementoXML == null)
-            {
-                r.ErrorDetalle = ErrMsg;
-                r.IsXmlComplementoCreated = false;
-                return r;
-            }
-            r.IsXmlComplementoCreated = true;
-            r.XMLComplemento = ComplementoXML;
-            return r;
+            return generaComplemento(CartaPorte, "cartaporte30", "http://www.sat.gob.mx/CartaPorte30", typeof(cartaporte30.CartaPorte));
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
-using System.Xml;
 using MiteRia.Returns;
-using MiteRia.Utils;
 using MiteRia.Complementos.cartaporte31;
 
 namespace MiteRia.Complementos
@@ -52,20 +50,9 @@ namespace MiteRia.Complementos
         /// </summary>
         public ReturnXmlComplemento CP31_generaComplemento()
         {
-            string ErrMsg = "";
-            ReturnXmlComplemento r = new ReturnXmlComplemento();
             if (CartaPorteDocument == null) { throw new Exception(string.Format("CartaPorte no esta inicializado")); }
 
-            XmlElement ComplementoXML = UtilsXml.creaXmlComplemento(CartaPorteDocument, "cartaporte31", "http://www.sat.gob.mx/CartaPorte31", typeof(cartaporte31.CartaPorte), ref ErrMsg);
-            if (ComplementoXML == null)
-            {
-                r.ErrorDetalle = ErrMsg;
-                r.IsXmlComplementoCreated = false;
-                return r;
-            }
-            r.IsXmlComplementoCreated = true;
-            r.XMLComplemento = ComplementoXML;
-            return r;
+            return generaComplemento(CartaPorteDocument, "cartaporte31", "http://www.sat.gob.mx/CartaPorte31", typeof(cartaporte31.CartaPorte));
         }
 
         public int CP31_ADD_CartaPorte_Ubicacion(
