@@ -12,4 +12,5 @@ if ! mysqladmin --protocol=tcp -h 127.0.0.1 -u miteria -pmiteria ping >/dev/null
   for i in $(seq 1 60); do mysqladmin ping >/dev/null 2>&1 && break; sleep 1; done
   mysql -e "CREATE USER IF NOT EXISTS 'miteria'@'127.0.0.1' IDENTIFIED BY 'miteria'; CREATE USER IF NOT EXISTS 'miteria'@'localhost' IDENTIFIED BY 'miteria'; GRANT ALL ON *.* TO 'miteria'@'127.0.0.1'; GRANT ALL ON *.* TO 'miteria'@'localhost'; FLUSH PRIVILEGES;"
 fi
+dotnet build examples/MiteRia.Example
 dotnet test tests/MiteRia.Tests "$@"
