@@ -18,6 +18,8 @@ namespace BraladorStandIn
         public string Timbre;
         /// <summary>The zipped stamped document, as getCFDI answered it.</summary>
         public byte[] Respuesta;
+        /// <summary>Cancelled through cancelaCFDI (changed under a lock on the Almacen).</summary>
+        public bool Cancelado;
     }
 
     /// <summary>

@@ -2,13 +2,15 @@
 // and src/MiteRia/srvBraladorTimbradorRetenciones), which cannot be had. A console program that
 // hosts both contracts with WCF's ServiceHost over plain HTTP, sharing the library's contract and
 // message classes:
-//   <base>BRALADOR     CFDI contract: getCFDI, getCFDISign, getCFDIProcesa, getXMLProceso, getXML
+//   <base>BRALADOR     CFDI contract: getCFDI, getCFDISign, getCFDIProcesa, getXMLProceso, getXML,
+//                      cancelaCFDI
 //   <base>RETENCIONES  withholding contract: getRetencion, getTimbrePorHash
 // (the clients take the base from MITERIA_BRALADOR_URL and add these paths). It stamps for real:
 // unzips the document, checks its seal (getCFDISign: seals it with the certificate and key of its
 // SectorPrimarioBRALADOR addenda), adds a TimbreFiscalDigital 1.1 (new UUID, date, the document's
 // seal, a SelloSAT signed with a stand-in certificate over the stamp's original string), zips the
-// answer and remembers every stamp (Almacen.cs). A document stamped twice gets fault 307. Every
+// answer and remembers every stamp (Almacen.cs). A document stamped twice gets fault 307.
+// cancelaCFDI answers SAT's acknowledgement with a status per UUID from those stamps. Every
 // call checks the user and password it was started with. Other operations answer a fault.
 // Start:  MONO_IOMAP=all mono BraladorStandIn.exe http://127.0.0.1:<port>/ <user> <password>
 using System;
@@ -16,6 +18,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -123,7 +126,10 @@ namespace BraladorStandIn
             return EnCfdi(r.usuario, r.password, () => new Cfdi.getXMLResponse(Almacen.PorHash("CFDI", r.hash)?.Timbre));
         }
 
-        public Cfdi.cancelaCFDIResponse cancelaCFDI(Cfdi.cancelaCFDIRequest r) { return EnCfdi<Cfdi.cancelaCFDIResponse>(r.usuario, r.password, () => throw NoDisponible("cancelaCFDI")); }
+        public Cfdi.cancelaCFDIResponse cancelaCFDI(Cfdi.cancelaCFDIRequest r)
+        {
+            return EnCfdi(r.usuario, r.password, () => new Cfdi.cancelaCFDIResponse(Cancela(r.rfcEmisor, r.pfx, r.passwordPfx, r.uuids)));
+        }
         Cfdi.cancelaCFDISectorPrimarioResponse Cfdi.BRALADOR.cancelaCFDISectorPrimario(Cfdi.cancelaCFDISectorPrimarioRequest r) { throw Falla(NoDisponible("cancelaCFDISectorPrimario")); }
         Cfdi.cancelaCFDISignatureResponse Cfdi.BRALADOR.cancelaCFDISignature(Cfdi.cancelaCFDISignatureRequest r) { throw Falla(NoDisponible("cancelaCFDISignature")); }
         Cfdi.getTimbreCFDIResponse Cfdi.BRALADOR.getTimbreCFDI(Cfdi.getTimbreCFDIRequest r) { throw Falla(NoDisponible("getTimbreCFDI")); }
@@ -285,6 +291,52 @@ namespace BraladorStandIn
             string cadena = UtilsXml.CreateOriginalString(ref msg, doc, xslt);
             if (cadena == "") throw new Rechazo("301", "XML mal formado: " + msg);
             raiz.SetAttribute("Sello", Firma(csd, cadena));
+        }
+
+        // ---- cancelling ----
+
+        /// <summary>
+        /// Opens the issuer's PFX with its password, gives each UUID SAT's cancellation status from
+        /// the stamps made here (201 cancelled now, 202 cancelled before, 203 stamped for another
+        /// issuer, 205 unknown) and answers SAT's acknowledgement, signed with the PFX's key.
+        /// </summary>
+        string Cancela(string rfcEmisor, byte[] pfx, string passwordPfx, string[] uuids)
+        {
+            X509Certificate2 csd;
+            try
+            {
+                string dir = Directorio();
+                File.WriteAllBytes(Path.Combine(dir, "e.pfx"), pfx ?? new byte[0]);
+                Openssl("pkcs12 -in e.pfx -passin env:CLAVE_KEY -nocerts -nodes -out k.pem", dir, passwordPfx ?? "");
+                Openssl("pkcs12 -in e.pfx -passin env:CLAVE_KEY -clcerts -nokeys -out c.pem", dir, passwordPfx ?? "");
+                csd = Pfx(dir);
+            }
+            catch (Exception e) { throw new Rechazo("305", "Certificado inválido: " + e.Message); }
+
+            const string NsAcuse = "http://cancelacfd.sat.gob.mx";
+            var doc = new XmlDocument();
+            XmlElement acuse = doc.CreateElement("Acuse", NsAcuse);
+            doc.AppendChild(acuse);
+            acuse.SetAttribute("Fecha", DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss.fff"));
+            acuse.SetAttribute("RfcEmisor", rfcEmisor);
+            lock (Almacen)
+                foreach (string uuid in uuids ?? new string[0])
+                {
+                    Timbrado t = Almacen.PorUuid(uuid);
+                    string estatus = t == null || t.Contrato != "CFDI" ? "205" : t.RfcEmisor != rfcEmisor ? "203" : t.Cancelado ? "202" : "201";
+                    if (estatus == "201") t.Cancelado = true;
+                    XmlElement folios = (XmlElement)acuse.AppendChild(doc.CreateElement("Folios", NsAcuse));
+                    folios.AppendChild(doc.CreateElement("UUID", NsAcuse)).InnerText = uuid;
+                    folios.AppendChild(doc.CreateElement("EstatusUUID", NsAcuse)).InnerText = estatus;
+                }
+
+            var firma = new SignedXml(doc) { SigningKey = csd.PrivateKey };
+            var referencia = new Reference("");
+            referencia.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+            firma.AddReference(referencia);
+            firma.ComputeSignature();
+            acuse.AppendChild(doc.ImportNode(firma.GetXml(), true));
+            return doc.OuterXml;
         }
 
         // ---- helpers ----

@@ -53,7 +53,7 @@ namespace MiteRia.Cancelacion
                 // Every Status assignment replaces Mensaje, so a custom Mensaje must be set after
                 // Status or it is lost.
                 cStatus = value;
-                cMensaje = CodeLookup.MapPrimaryCode(cStatus);
+                cMensaje = DescripcionesEstatus.getCancelacionDescripcionEstatus(cStatus);
             }
         }
 
@@ -97,7 +97,7 @@ namespace MiteRia.Cancelacion
             set { 
                 // Same rule as Acuse.Status: assigning Status overwrites Mensaje.
                 cStatus = value;
-                cMensaje = CodeLookup.MapPrimaryCode(cStatus);
+                cMensaje = DescripcionesEstatus.getCancelacionDescripcionEstatus(cStatus);
             }
         }
 

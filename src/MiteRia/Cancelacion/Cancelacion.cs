@@ -9,15 +9,15 @@ using MiteRia.srvBraladorTimbrador;
 using System.ServiceModel;
 using MiteRia.Returns;
 using MiteRia.Utils;
-using MiteRia.Utils.Definiciones;
+using static MiteRia.Utils.Definiciones;
 
 namespace MiteRia.Cancelacion
 {
     ///<summary>
-    ///Clase que sólo se usa internamente para cancelar
+    ///Clase que cancela CFDIs
     ///</summary>
-    /// Class that is used interally to cancel
-    internal class Cancelacion
+    /// Class that cancels CFDIs
+    public class Cancelacion
     {
         /// <summary>
         /// Production endpoint. The scheme prefix decides below whether the client is given a
