@@ -29,7 +29,7 @@ namespace MiteRia.Example
             var cfdi = new Comprobante
             {
                 schemaLocation = "http://www.sat.gob.mx/cfd/4 http://www.sat.gob.mx/sitio_internet/cfd/4/cfdv40.xsd",
-                Serie = "A", Folio = DateTime.Now.ToString("yyyyMMddHHmmss"), Fecha = DateTime.Now,
+                Serie = "A", Folio = DateTime.Now.ToString("yyyyMMddHHmmss"), Fecha = DateTime.Now, Sello = "", NoCertificado = "", Certificado = "",
                 FormaPago = "01", FormaPagoSpecified = true, MetodoPago = "PUE", MetodoPagoSpecified = true,
                 SubTotal = 100.00m, Moneda = "MXN", Total = 116.00m, TipoDeComprobante = "I", LugarExpedicion = "64000",
                 Emisor = new ComprobanteEmisor { Rfc = rfc, Nombre = "EMPRESA DEMO", RegimenFiscal = "601" },
