@@ -5,7 +5,9 @@ set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 export MITERIA_TEST_DB="${MITERIA_TEST_DB:-Server=127.0.0.1;Port=3306;Uid=miteria;Pwd=miteria;SslMode=None;AllowPublicKeyRetrieval=true}"
-if ! mysqladmin --protocol=tcp -h 127.0.0.1 -u miteria -pmiteria ping >/dev/null 2>&1; then
+if ! mysql --protocol=tcp -h 127.0.0.1 -u miteria -pmiteria -N -e "SELECT @@lower_case_table_names" 2>/dev/null | grep -qx 1; then
+  # A server started without these settings (by the package, say) is stopped first.
+  mysqladmin shutdown >/dev/null 2>&1 || true
   mkdir -p /run/mysqld && chown mysql:mysql /run/mysqld 2>/dev/null || true
   if [ ! -d /var/lib/mysql/mysql ]; then mariadb-install-db --user=mysql >/dev/null; fi
   (mariadbd --user=mysql --bind-address=127.0.0.1 --port=3306 --lower-case-table-names=1 >/tmp/miteria-mariadb.log 2>&1 &)
