@@ -93,8 +93,8 @@ namespace MiteRia.Tests
             Complemento c = DefinedNomina();
             switch (which)
             {
-                case "curp": Assert.Throws<Exception>(() => SetReceptor(c, "PEGJ800101XDFRRN09", null)); break;
-                case "nss": Assert.Throws<Exception>(() => SetReceptor(c, Curp, "12-345")); break;
+                case "curp": Assert.Equal("Curp: PEGJ800101XDFRRN09 no es válido", Assert.Throws<Exception>(() => SetReceptor(c, "PEGJ800101XDFRRN09", null)).Message); break;
+                case "nss": Assert.Equal("Num Seg Social: 12-345 no es válido ", Assert.Throws<Exception>(() => SetReceptor(c, Curp, "12-345")).Message); break;
                 default:
                     c.Nomina12_setEmisor(null, null, null);
                     Assert.Throws<ArgumentException>(() => c.Nomina12_setEntidadSNCF("XX", 0m, false));
@@ -228,7 +228,7 @@ namespace MiteRia.Tests
             {
                 c.CP31_Define_CartaPorte("CCC1", "No", null, null, null, null, null, null, null);
                 c.CP31_ADD_CartaPorte_Ubicacion("Origen", null, "ABC010101AB1", null, null, null, null, null, null, DateTime.Today, null, null);
-                Assert.Throws<Exception>(() => c.CP31_SET_CartaPorte_Ubicacion_Domicilio(1, Domicilio("Calle", "44100")));
+                Assert.Equal("Ubicación de índice 1 no inicializada", Assert.Throws<Exception>(() => c.CP31_SET_CartaPorte_Ubicacion_Domicilio(1, Domicilio("Calle", "44100"))).Message);
             }
         }
     }

@@ -131,18 +131,19 @@ namespace MiteRia.Tests
         }
 
         [Theory]
-        [InlineData("0", null, null, 1)]               // identification zero
-        [InlineData("SKU-1", "99999999", null, 1)]     // tariff fraction not in the catalogue
-        [InlineData("SKU-1", null, 0.0000001, 1)]      // customs quantity below 0.001
-        [InlineData("SKU-1", null, null, 1.1234567)]   // more than 6 decimals
-        [InlineData("SKU-1", null, null, -1)]          // negative dollar value
-        public void Cce11_MercanciaBreakingARuleIsRejected(string id, string fraccion, double? cantidad, double dolares)
+        [InlineData("0", null, null, 1, "El valor 0 no puede ser cero")]                      // identification zero
+        [InlineData("SKU-1", "99999999", null, 1, "99999999 no es un Valor Válido.")]          // tariff fraction not in the catalogue
+        [InlineData("SKU-1", null, 0.0000001, 1, "El valor 0.0000001 no puede ser cero")]      // customs quantity below 0.001
+        [InlineData("SKU-1", null, null, 1.1234567, "1.1234567 no es un Valor Válido.")]       // more than 6 decimals
+        [InlineData("SKU-1", null, null, -1, "El valor -1 no puede ser cero")]                 // negative dollar value
+        public void Cce11_MercanciaBreakingARuleIsRejected(string id, string fraccion, double? cantidad, double dolares, string mensaje)
         {
             Complemento c = NewComplemento();
             var cce = c.Cce11_Define_ComercioExterior(null, "2", null, null, null, null, null, null, null, null, null);
 
             var ex = Assert.ThrowsAny<Exception>(() => c.Cce11_addMercancia(id, fraccion, (decimal?)cantidad, null, null, (decimal)dolares));
             Assert.True(ex.GetType() == typeof(Exception) || ex.GetType() == typeof(ArgumentException), ex.ToString());
+            Assert.StartsWith(mensaje, ex.Message);
             Assert.Null(cce.Mercancias);
         }
 
@@ -155,7 +156,8 @@ namespace MiteRia.Tests
             c.Cce11_Define_ComercioExterior(null, "2", null, null, null, null, null, null, null, null, null);
             int i = c.Cce11_addMercancia("SKU-1", null, null, null, null, 1m);
 
-            Assert.Throws<Exception>(() => c.Cce11_addDescripcionEspecifica(i, new string('M', length), null, null, null));
+            var ex = Assert.Throws<Exception>(() => c.Cce11_addDescripcionEspecifica(i, new string('M', length), null, null, null));
+            Assert.Equal(new string('M', length) + " no es un Valor Válido.", ex.Message);
         }
     }
 }

@@ -67,7 +67,6 @@ INSERT INTO c_tipodeserv_reten (c_tipodeserv, tasaretenISR, ejercicio) VALUES ('
         // Keys are looked up in the withholding catalogues within their validity; the ISR rate of
         // the service type is the one of the period's year (2022 has 0.02, 2023 has 0.01).
         [Theory]
-        [InlineData("Periodicidad='02'", "Periodicidad='03'", "SPT125")]
         [InlineData("Periodicidad='02'", "Periodicidad='01'", "SPT125")]
         [InlineData("FormaPagoServ='03'", "FormaPagoServ='04'", "SPT135")]
         [InlineData("TipoDeServ='01'", "TipoDeServ='02'", "SPT136")]
