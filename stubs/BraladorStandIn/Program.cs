@@ -402,12 +402,17 @@ namespace BraladorStandIn
 
         /// <summary>
         /// k.pem + c.pem of dir to a PFX, loaded with its private key. Mono 6.8 opens only a PFX
-        /// with the older 3DES encryption and SHA-1 MAC, not OpenSSL 3's defaults.
+        /// with the older 3DES encryption and SHA-1 MAC, not OpenSSL 3's defaults. The folder, with
+        /// its key files, is deleted afterwards.
         /// </summary>
         static X509Certificate2 Pfx(string dir)
         {
-            Openssl("pkcs12 -export -inkey k.pem -in c.pem -passout pass:standin -out s.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", dir, null);
-            return new X509Certificate2(Path.Combine(dir, "s.pfx"), "standin", X509KeyStorageFlags.Exportable);
+            try
+            {
+                Openssl("pkcs12 -export -inkey k.pem -in c.pem -passout pass:standin -out s.pfx -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1", dir, null);
+                return new X509Certificate2(Path.Combine(dir, "s.pfx"), "standin", X509KeyStorageFlags.Exportable);
+            }
+            finally { Directory.Delete(dir, true); }
         }
 
         static void Openssl(string args, string dir, string claveKey)
