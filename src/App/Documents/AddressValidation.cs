@@ -18,6 +18,12 @@ namespace App.Documents
             return Cumple(valor, "[^|]{1," + maximo + "}");
         }
 
+        /// <summary>Up to enteros integer digits and up to six decimals.</summary>
+        private static bool Decimal(string valor, int enteros)
+        {
+            return !MiteRia.Utils.UtilsXml.TieneRestriccionNumerica(valor, MiteRia.Utils.UtilsXml.TipoRestriccionNumero.decimales, enteros, false, 6, true);
+        }
+
         public static bool IsValidStreet(string v) { return Texto(v, 100); }
         public static bool IsValidNumber(string v) { return Texto(v, 55); }
         public static bool IsValidReference(string v) { return Texto(v, 250); }
@@ -27,9 +33,9 @@ namespace App.Documents
         public static bool IsValidName(string v) { return Texto(v, 300); }
 
         public static bool IsValidIdentification(string v) { return Texto(v, 100); }
-        public static bool IsValidQuantity(string v) { return Cumple(v, @"[0-9]{1,22}(\.[0-9]{1,6})?"); }
-        public static bool IsValidUnitValue(string v) { return Cumple(v, @"[0-9]{1,18}(\.[0-9]{1,6})?"); }
-        public static bool IsValidDollarValue(string v) { return Cumple(v, @"[0-9]{1,18}(\.[0-9]{1,6})?"); }
+        public static bool IsValidQuantity(string v) { return Decimal(v, 22); }
+        public static bool IsValidUnitValue(string v) { return Decimal(v, 18); }
+        public static bool IsValidDollarValue(string v) { return Decimal(v, 18); }
         public static bool IsValidBrand(string v) { return Texto(v, 35); }
         public static bool IsValidModel(string v) { return Texto(v, 80); }
         public static bool IsValidSubmodel(string v) { return Texto(v, 50); }
