@@ -36,12 +36,12 @@ namespace MiteRia.Tests
 
         // An export invoice (CFDI 3.3 or 4.0) of ten pieces at 200 MXN, 100 USD at 20 MXN/USD,
         // with the Comercio Exterior 1.1 or 2.0 complement: issuer in Jalisco, receptor abroad.
-        private static XmlDocument ComExt(string cfdi, string cce, string incoterm = "FOB", string emisorCp = "44100", string pais = "USA", string estado = "TX", string cp = "78701")
+        private static XmlDocument ComExt(string cfdi, string cce, string incoterm = "FOB", string emisorCp = "44100", string pais = "USA", string estado = "TX", string cp = "78701", string tipoCambio = " TipoCambio=\"1\"")
         {
             string ns = cce == "1.1" ? "ComercioExterior11" : "ComercioExterior20";
             string p = cce == "1.1" ? "cce11" : "cce20";
             string root = cfdi == "4.0"
-                ? "xmlns:cfdi=\"http://www.sat.gob.mx/cfd/4\" Version=\"4.0\" Exportacion=\"02\" TipoCambio=\"1\""
+                ? "xmlns:cfdi=\"http://www.sat.gob.mx/cfd/4\" Version=\"4.0\" Exportacion=\"02\"" + tipoCambio
                 : "xmlns:cfdi=\"http://www.sat.gob.mx/cfd/3\" Version=\"3.3\"";
             string receptor = cfdi == "4.0"
                 ? "DomicilioFiscalReceptor=\"44100\" RegimenFiscalReceptor=\"616\" UsoCFDI=\"S01\" ResidenciaFiscal=\"USA\" NumRegIdTrib=\"123456789\""
@@ -84,6 +84,16 @@ namespace MiteRia.Tests
             Assert.True(ok);
             Assert.StartsWith(code + " - ", Valida(cfdi, cce, ComExt(cfdi, cce, incoterm, emisorCp), out ok));
             Assert.False(ok);
+        }
+
+        // CFDI 4.0 may leave TipoCambio out for MXN: it counts as 1 in the USD range checks.
+        [Theory]
+        [InlineData("1.1")]
+        [InlineData("2.0")]
+        public void Mxn_without_TipoCambio(string cce)
+        {
+            Assert.Equal("", Valida("4.0", cce, ComExt("4.0", cce, tipoCambio: ""), out bool ok));
+            Assert.True(ok);
         }
 
         // The receptor's foreign address: the state must belong to the country unless the country

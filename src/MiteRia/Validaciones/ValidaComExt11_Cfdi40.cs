@@ -891,7 +891,7 @@ namespace MiteRia.Validaciones
             // The currency's decimals limit the ValorUnitario precision checked for CCE160. A
             // negative result skips that limit.
             short tmnDecimales = consultaCat40Sat.getDecimalesPorMoneda(xmlCfdi.DocumentElement.Attributes["Moneda"].Value);
-            string tcFact = xmlCfdi.DocumentElement.Attributes["TipoCambio"] != null ? xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value : null;
+            string tcFact = xmlCfdi.DocumentElement.Attributes["TipoCambio"] != null ? xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value : (xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "MXN" || xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "XXX" ? "1" : null);
             string tcCce = null;
 
             XmlNode cctTadNode = xmlCfdi.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cce11:ComercioExterior/@TipoCambioUSD", nms);
@@ -1059,7 +1059,7 @@ namespace MiteRia.Validaciones
             int CantidadAduanaContador = 0;
             int mercanciaContador = 0;
 
-            string tipoCambioFac = xmlCfdi.DocumentElement.Attributes["TipoCambio"] != null ? xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value : null;
+            string tipoCambioFac = xmlCfdi.DocumentElement.Attributes["TipoCambio"] != null ? xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value : (xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "MXN" || xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "XXX" ? "1" : null);
             string tipoCambioCce = null;
 
             // Counts only Mercancia elements that carry all three of UnidadAduana,

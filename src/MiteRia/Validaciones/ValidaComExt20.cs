@@ -1218,7 +1218,7 @@ namespace MiteRia.Validaciones
                     {
                         if (!this.consultaCatSat.esUnidadAduanaCorrectaParaFraccionArancelaria(ndMercancia.Attributes["UnidadAduana"].Value, ndMercancia.Attributes["FraccionArancelaria"].Value))
                         {
-                            this.msgError += formaMsgError("CCE167", String.Format("El valor registrado en el atributo cce20:ComercioExterior:Mercancias:Mercancia:UnidadAduana <{0}> no se encuentra en el catálogo de fracciones arancelarias catComExt:c_FraccionArancelaria columna UMT, o el valor de la columna c_FraccionArancelaria es distinta a la clave registrada en el atributo cce20:ComercioExterior:Mercancias:Mercancia:FraccionArancelaria <{0}>", ndMercancia.Attributes["UnidadAduana"].Value, ndMercancia.Attributes["FraccionArancelaria"].Value));
+                            this.msgError += formaMsgError("CCE167", String.Format("El valor registrado en el atributo cce20:ComercioExterior:Mercancias:Mercancia:UnidadAduana <{0}> no se encuentra en el catálogo de fracciones arancelarias catComExt:c_FraccionArancelaria columna UMT, o el valor de la columna c_FraccionArancelaria es distinta a la clave registrada en el atributo cce20:ComercioExterior:Mercancias:Mercancia:FraccionArancelaria <{1}>", ndMercancia.Attributes["UnidadAduana"].Value, ndMercancia.Attributes["FraccionArancelaria"].Value));
                         }
                     }
                     else
