@@ -7,7 +7,7 @@ namespace MiteRia.Tests
 {
     public class CartaPorteValidationTests
     {
-        const string Rows = @"
+        internal const string Rows = @"
 INSERT INTO c_pais (Pais, Descripcion) VALUES ('MEX', 'México');
 INSERT INTO c_estado (Estado, Pais, Descripcion) VALUES ('CMX', 'MEX', 'Ciudad de México');
 INSERT INTO c_municipio (Municipio, Estado, Descripcion) VALUES ('015', 'CMX', 'Cuauhtémoc');

@@ -13,6 +13,14 @@ namespace MiteRia.Complementos.cartaporte31 {
         
         private CartaPorteMercanciasTransporteFerroviarioCarro[] carroField;
         
+        private string tipoDeServicioField;
+        
+        private string tipoDeTraficoField;
+        
+        private string nombreAsegField;
+        
+        private string numPolizaSeguroField;
+        
         [System.Xml.Serialization.XmlElementAttribute("DerechosDePaso")]
         public CartaPorteMercanciasTransporteFerroviarioDerechosDePaso[] DerechosDePaso {
             get {
@@ -30,6 +38,46 @@ namespace MiteRia.Complementos.cartaporte31 {
             }
             set {
                 this.carroField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string TipoDeServicio {
+            get {
+                return this.tipoDeServicioField;
+            }
+            set {
+                this.tipoDeServicioField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string TipoDeTrafico {
+            get {
+                return this.tipoDeTraficoField;
+            }
+            set {
+                this.tipoDeTraficoField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string NombreAseg {
+            get {
+                return this.nombreAsegField;
+            }
+            set {
+                this.nombreAsegField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string NumPolizaSeguro {
+            get {
+                return this.numPolizaSeguroField;
+            }
+            set {
+                this.numPolizaSeguroField = value;
             }
         }
     }

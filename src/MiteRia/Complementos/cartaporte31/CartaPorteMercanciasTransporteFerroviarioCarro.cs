@@ -11,6 +11,14 @@ namespace MiteRia.Complementos.cartaporte31 {
         
         private CartaPorteMercanciasTransporteFerroviarioCarroContenedor[] contenedorField;
         
+        private string tipoCarroField;
+        
+        private string matriculaCarroField;
+        
+        private string guiaCarroField;
+        
+        private decimal toneladasNetasCarroField;
+        
         [System.Xml.Serialization.XmlElementAttribute("Contenedor")]
         public CartaPorteMercanciasTransporteFerroviarioCarroContenedor[] Contenedor {
             get {
@@ -18,6 +26,46 @@ namespace MiteRia.Complementos.cartaporte31 {
             }
             set {
                 this.contenedorField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string TipoCarro {
+            get {
+                return this.tipoCarroField;
+            }
+            set {
+                this.tipoCarroField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string MatriculaCarro {
+            get {
+                return this.matriculaCarroField;
+            }
+            set {
+                this.matriculaCarroField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public string GuiaCarro {
+            get {
+                return this.guiaCarroField;
+            }
+            set {
+                this.guiaCarroField = value;
+            }
+        }
+        
+        [System.Xml.Serialization.XmlAttributeAttribute()]
+        public decimal ToneladasNetasCarro {
+            get {
+                return this.toneladasNetasCarroField;
+            }
+            set {
+                this.toneladasNetasCarroField = value;
             }
         }
     }
