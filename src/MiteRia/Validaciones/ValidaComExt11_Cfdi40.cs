@@ -891,7 +891,7 @@ namespace MiteRia.Validaciones
             // The currency's decimals limit the ValorUnitario precision checked for CCE160. A
             // negative result skips that limit.
             short tmnDecimales = consultaCat40Sat.getDecimalesPorMoneda(xmlCfdi.DocumentElement.Attributes["Moneda"].Value);
-            string tcFact = xmlCfdi.DocumentElement.Attributes["TipoCambio"] != null ? xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value : (xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "MXN" || xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "XXX" ? "1" : null);
+            string tcFact = tipoCambioComprobante();
             string tcCce = null;
 
             XmlNode cctTadNode = xmlCfdi.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cce11:ComercioExterior/@TipoCambioUSD", nms);
@@ -1052,6 +1052,17 @@ namespace MiteRia.Validaciones
             }
         }
 
+        /// <summary>
+        /// The document's TipoCambio. For MXN or XXX a missing one counts as 1, as in
+        /// ValidaComExt11, so the USD range checks can still run; for other currencies it is null.
+        /// </summary>
+        private string tipoCambioComprobante()
+        {
+            XmlAttribute tipoCambio = xmlCfdi.DocumentElement.Attributes["TipoCambio"];
+            string moneda = xmlCfdi.DocumentElement.Attributes["Moneda"].Value;
+            return tipoCambio != null ? tipoCambio.Value : (moneda == "MXN" || moneda == "XXX" ? "1" : null);
+        }
+
         private void validaNodoComercioExteriorMercanciasAtributos()
         {
             object resc1;
@@ -1059,7 +1070,7 @@ namespace MiteRia.Validaciones
             int CantidadAduanaContador = 0;
             int mercanciaContador = 0;
 
-            string tipoCambioFac = xmlCfdi.DocumentElement.Attributes["TipoCambio"] != null ? xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value : (xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "MXN" || xmlCfdi.DocumentElement.Attributes["Moneda"].Value == "XXX" ? "1" : null);
+            string tipoCambioFac = tipoCambioComprobante();
             string tipoCambioCce = null;
 
             // Counts only Mercancia elements that carry all three of UnidadAduana,
