@@ -694,11 +694,7 @@ namespace App.Documents
                 // the reported state, so the two lists never share a folio.
                 if (resResult.Estado.Equals("Vigente", StringComparison.InvariantCultureIgnoreCase) && !resResult.EstatusCancelacion.Equals(StringResources.Get(4206), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    uuidsEnvios.Add(
-                        string.Format("Folio UUID: {0}, MotivoCancelación: {1}, FolioSustitución: {2}",
-                        folio.uuid,
-                        folio.motivoCancelacion,
-                        folio.uuidSustituye));
+                    uuidsEnvios.Add(folio.uuid);
                     continue;
                 }
 
@@ -734,9 +730,8 @@ namespace App.Documents
 
             try
             {
-                // The provider receives formatted description strings such as "Folio UUID: X,
-                // MotivoCancelación: 02, FolioSustitución: Y", not bare UUIDs. Changing that
-                // format changes what is sent.
+                // The provider receives the bare UUIDs of the folios that qualified, as in
+                // CancelCfdiByUuids.
                 resultString = oServicio.cancelaCFDI(usuario, pass, rfcEmisor, FileHelpers.ReadFileBytes(fileToSend), passwordCertificado,
                    uuidsEnvios.ToArray());
 
