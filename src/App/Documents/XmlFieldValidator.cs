@@ -94,8 +94,19 @@ namespace App.Documents
 
             // The range check runs only when the line's tax is not the expected type and both base
             // and divisor attributes exist. This keeps the division away from a missing divisor,
-            // but a divisor of zero still throws.
+            // and a divisor of zero is logged instead of divided by.
             if (!xmlNodo.Attributes["impuesto"].Value.Equals(tipoImpuesto) &&
+                xmlNodo.Attributes["base"] != null &&
+                xmlNodo.Attributes[StringResources.Get(636275)] != null &&
+                Convert.ToDecimal(xmlNodo.Attributes[StringResources.Get(636275)].Value) == 0m)
+            {
+                errorLog += FormatError(
+                    StringResources.Get(639117),
+                    string.Format(
+                        StringResources.Get(639134),
+                        xmlNodo.Attributes[StringResources.Get(636275)].Value));
+            }
+            else if (!xmlNodo.Attributes["impuesto"].Value.Equals(tipoImpuesto) &&
                 xmlNodo.Attributes["base"] != null &&
                 xmlNodo.Attributes[StringResources.Get(636275)] != null)
             {
