@@ -761,12 +761,15 @@ namespace MiteRia.DAL
                         break;
                 }
 
-                // For IEPS only OPCIONAL and NO are accepted. An IEPS value of "SÍ" makes the
-                // whole lookup fail.
+                // For IEPS OPCIONAL, SÍ/SI and NO are accepted.
                 switch (iepsTrasl)
                 {
                     case "OPCIONAL":
                         pAparicionIepsTrasl = tipoAparicionImpuesto.Opcional;
+                        break;
+                    case "SÍ":
+                    case "SI":
+                        pAparicionIepsTrasl = tipoAparicionImpuesto.Si;
                         break;
                     case "NO":
                         pAparicionIepsTrasl = tipoAparicionImpuesto.No;

@@ -344,7 +344,7 @@ namespace MiteRia.DAL
                         break;
                 }
 
-                // Only OPCIONAL and NO are accepted here, and NO sets the output to Si. Anything
+                // Only OPCIONAL, SÍ/SI and NO are accepted here. Anything
                 // else makes the result false. The IVA output may already have been set even when
                 // this switch turns the result false.
                 switch (IepsTrasladado)
@@ -352,8 +352,12 @@ namespace MiteRia.DAL
                     case "OPCIONAL":
                         pAparicionIepsTrasl = tipoAparicionImpuesto.Opcional;
                         break;
-                    case "NO":
+                    case "SÍ":
+                    case "SI":
                         pAparicionIepsTrasl = tipoAparicionImpuesto.Si;
+                        break;
+                    case "NO":
+                        pAparicionIepsTrasl = tipoAparicionImpuesto.No;
                         break;
                     default:
                         retorno = false;
@@ -364,7 +368,7 @@ namespace MiteRia.DAL
         }
 
         /// <summary>
-        /// No is never set by getImpuestosPorClaveProdServ.
+        /// No is set by getImpuestosPorClaveProdServ only for the IEPS output.
         /// </summary>
         public enum tipoAparicionImpuesto
         {
