@@ -52,7 +52,7 @@ namespace MiteRia.Utils
             {
                 // This borrows the previous month's length. From 15 Jan 2024 to 10 Mar 2024,
                 // toDate is 11 Mar, m = 29, so day = 11 + 29 - 15 = 25.
-                this.day = (this.toDate.Day + m) - this.fromDate.Day;
+                this.day = Math.Max(0, (this.toDate.Day + m) - this.fromDate.Day);
                 m = 1;  //when day difference is negative, we take away 1 from month difference
             }
             else
