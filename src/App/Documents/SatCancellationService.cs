@@ -38,10 +38,10 @@ namespace App.Documents
             Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US", false);
 
             Console.WriteLine("SecurityProtocol Previo: " + ServicePointManager.SecurityProtocol);
-            // TLS 1.0 and 1.2 are added with |=, so protocols enabled elsewhere in the process are
+            // TLS 1.2 is added with |=, so protocols enabled elsewhere in the process are
             // kept. The setting is process-wide and must be in place before the first connection
             // is opened.
-            ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls | Tls12;
+            ServicePointManager.SecurityProtocol |= Tls12;
             Console.WriteLine("SecurityProtocol Previo: " + ServicePointManager.SecurityProtocol);
         }
 

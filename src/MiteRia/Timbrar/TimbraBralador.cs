@@ -25,11 +25,11 @@ namespace MiteRia.Timbrar
         public TimbraBralador()
         {
             Console.WriteLine("Enabled protocols:   " + System.Net.ServicePointManager.SecurityProtocol);
-            // The OR keeps whatever protocols the process already allowed and adds Tls and Tls12,
+            // The OR keeps whatever protocols the process already allowed and adds Tls12,
             // so HTTPS calls made later in this process can negotiate TLS 1.2. Because this
             // setting is process-wide, the first instance created changes it for every other
             // caller too.
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.ServicePointManager.SecurityProtocol | SecurityProtocolType.Tls | SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.SecurityProtocol = System.Net.ServicePointManager.SecurityProtocol | SecurityProtocolType.Tls12;
             Console.WriteLine("Enabled protocols:   " + System.Net.ServicePointManager.SecurityProtocol);
         }
 

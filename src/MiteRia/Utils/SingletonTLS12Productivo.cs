@@ -23,7 +23,7 @@ namespace MiteRia.Utils
                 // The existing protocols are OR-ed in so other enabled protocols stay on. Any
                 // exception here is ignored, so a runtime without TLS 1.2 keeps its previous
                 // settings.
-                System.Net.ServicePointManager.SecurityProtocol = System.Net.ServicePointManager.SecurityProtocol | System.Net.SecurityProtocolType.Tls | System.Net.SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.SecurityProtocol = System.Net.ServicePointManager.SecurityProtocol | System.Net.SecurityProtocolType.Tls12;
             }
             catch (Exception)
             {
