@@ -1488,16 +1488,18 @@ namespace MiteRia.Utils
 
                 #endregion
 
-                // An existing pfx is reused here and not rebuilt, so it must already open with the
-                // current password.
-                if (!File.Exists(rutaCert.Substring(0, rutaCert.Length - 3) + "pfx"))
+                // Any old pfx is removed so a fresh one is built from the current certificate,
+                // key and password.
+                if (File.Exists(rutaCert.Substring(0, rutaCert.Length - 3) + "pfx"))
                 {
-                    if(!UtilsCerts.convierteCertificadoAPFX(rutaCert, rutaKey, ref pwdCert, rutaCert.Substring(0, rutaCert.Length - 3) + "pfx", ref msg, rutaOpenSSL))
-                    {
-                        res.errorSellado("104", msg);
+                    File.Delete(rutaCert.Substring(0, rutaCert.Length - 3) + "pfx");
+                }
 
-                        return res;
-                    }
+                if(!UtilsCerts.convierteCertificadoAPFX(rutaCert, rutaKey, ref pwdCert, rutaCert.Substring(0, rutaCert.Length - 3) + "pfx", ref msg, rutaOpenSSL))
+                {
+                    res.errorSellado("104", msg);
+
+                    return res;
                 }
 
                 sello = GetSignature256_net(cadenaOriginal, rutaCert.Substring(0, rutaCert.Length - 3) + "pfx", pwdCert);
