@@ -370,8 +370,8 @@ namespace MiteRia.Validaciones {
             cantDistancia += Convert.ToDecimal( xDocCfdi.XPathEvaluate("sum(/cfdi:Comprobante/cfdi:Complemento/cartaporte:CartaPorte/cartaporte:Ubicaciones/cartaporte:Ubicacion[not(cartaporte:Origen) and cartaporte:Destino]/@DistanciaRecorrida)", nms) ?? 0);
 
             // TranspInternac must be exactly "Sí", with the accent, or "No". Any other value adds
-            // a generic error here, but validaNodoMercanciasMercancia later throws
-            // NotSupportedException for the same value.
+            // a generic error here, and validaNodoMercanciasMercancia skips its own check for the
+            // same value.
             switch (ndCP.Attributes["TranspInternac"].Value) {
                 case "Sí":
                     if (!EntradaSalidaMercSeEntregoValor || !ViaEntradaSalidaSeEntregoValor) {
@@ -1237,8 +1237,8 @@ namespace MiteRia.Validaciones {
                 msgError += formaMsgError("CP184", String.Format("El atributo Mercancia:Moneda debe contener un valor siempre que se registre el nodo Mercancias:TransporteAereo.", ""));
             }
 
-            // TranspInternac must be "Sí" or "No". Any other value throws NotSupportedException
-            // here for each Mercancia, even though validaNodoCartaPorte only reported it.
+            // TranspInternac must be "Sí" or "No". Any other value skips this check, because
+            // validaNodoCartaPorte already reported it.
             switch (TranspInternacCP) {
                 case "Sí":
                     if (ndMercancia.Attributes["FraccionArancelaria"] == null || !consultaCatSat.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_FraccionArancelaria, ndMercancia.Attributes["FraccionArancelaria"].Value)) {
@@ -1254,7 +1254,7 @@ namespace MiteRia.Validaciones {
                     }
                     break;
                 default:
-                    throw new NotSupportedException();
+                    break;
             }
 
             // UUIDComercioExt is allowed only when the transport is international with
