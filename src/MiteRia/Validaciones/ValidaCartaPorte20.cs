@@ -173,12 +173,16 @@ namespace MiteRia.Validaciones
         /// <summary>
         /// Node order follows the complement structure. validaNodoCartaPorte returning early on
         /// CP112 does not stop the later nodes, which look up CartaPorte by its absolute path
-        /// again.
+        /// again and run only when it is found there.
         /// </summary>
         private void validaComplementoCartaPorte20()
         {
             //Se implementaran por nodo
             validaNodoCartaPorte();
+            if (xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cartaporte20:CartaPorte", nms) == null)
+            {
+                return;
+            }
             validaNodoUbicaciones();
             validaNodoMercancias();
             validaNodoFiguraTransporte();
@@ -1297,9 +1301,8 @@ namespace MiteRia.Validaciones
 
 
 
-            // Any TranspInternac value other than "Sí" or "No" throws here, although
-            // validaNodoCartaPorte only reported it as CP999. Validation of such a document stops
-            // with an exception.
+            // Any TranspInternac value other than "Sí" or "No" is skipped here.
+            // validaNodoCartaPorte reports that case as CP999.
             switch (transpInternac)
             {
                 case "Sí":
@@ -1327,7 +1330,7 @@ namespace MiteRia.Validaciones
                     }
                     break;
                 default:
-                    throw new NotImplementedException();
+                    break;
             }
 
 
