@@ -140,6 +140,10 @@ namespace MiteRia.Validaciones
         private void validaComplementoCartaPorte30()
         {
             validaNodoCartaPorte();
+            if (xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cartaporte30:CartaPorte", nms) == null)
+            {
+                return;
+            }
             validaNodoUbicaciones();
             validaNodoMercancias();
             validaNodoFiguraTransporte();
@@ -1062,8 +1066,8 @@ namespace MiteRia.Validaciones
                 }
             }
 
-            // Any TranspInternac value other than "Sí" or "No" throws NotImplementedException
-            // here. validaNodoCartaPorte only reports that case as CP999.
+            // Any TranspInternac value other than "Sí" or "No" is skipped here.
+            // validaNodoCartaPorte reports that case as CP999.
             switch (tranInternac)
             {
                 case "Sí":
@@ -1079,7 +1083,7 @@ namespace MiteRia.Validaciones
                     }
                     break;
                 default:
-                    throw new NotImplementedException();
+                    break;
             }
 
             if (ndCartaPorte.Attributes["TranspInternac"].Value ==  "Sí")
