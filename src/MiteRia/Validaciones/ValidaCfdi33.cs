@@ -690,7 +690,7 @@ namespace MiteRia.Validaciones
                 int numRecords = 0;
 
                 //se busca que el concepto se relacione (si existe) solo con un complemento de comercio exterior
-                if (complementoComExterior && infoAduanera["NumeroPedimento"] != null)
+                if (complementoComExterior && infoAduanera.Attributes["NumeroPedimento"] != null)
                 {
                     msgError += formaMsgError(vieneDeConcepto ? "CFDI33171" : "CFDI33178", String.Format("El {0}NumeroPedimento <{1}> no debe existir si se incluye el complemento de comercio exterior", vieneDeConcepto ? "" : "campo Parte.InformacioAduanera.", numPedimento));
                 }
