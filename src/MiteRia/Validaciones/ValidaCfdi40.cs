@@ -31,6 +31,11 @@ namespace MiteRia.Validaciones
             nms.AddNamespace("cce11", "http://www.sat.gob.mx/ComercioExterior11");
             nms.AddNamespace("cce20", "http://www.sat.gob.mx/ComercioExterior20");
             nms.AddNamespace("pago20", "http://www.sat.gob.mx/Pagos20");
+            nms.AddNamespace("iedu", "http://www.sat.gob.mx/iedu");
+            nms.AddNamespace("aerolineas", "http://www.sat.gob.mx/aerolineas");
+            nms.AddNamespace("donat", "http://www.sat.gob.mx/donat");
+            nms.AddNamespace("divisas", "http://www.sat.gob.mx/divisas");
+            nms.AddNamespace("obrasarte", "http://www.sat.gob.mx/arteantiguedades");
         }
 
         enum ComprobanteType
@@ -1637,7 +1642,7 @@ namespace MiteRia.Validaciones
 
                 int pedimentoMaxCantidadMovimientos = 0;
 
-                if (existeComplComExt && infoAduanera["NumeroPedimento"] != null)
+                if (existeComplComExt && infoAduanera.Attributes["NumeroPedimento"] != null)
                 {
                     msgError += formaMsgError(vieneDeConcepto ? "CFDI40195" : "CFDI40200", string.Format("El {0}NumeroPedimento <{1}> no debe existir si se incluye el complemento de comercio exterior", vieneDeConcepto ? "" : "campo Parte.InformacioAduanera.", pedimento));
                 }
