@@ -841,11 +841,12 @@ namespace MiteRia.Validaciones
         private void validaNodoComercioExteriorReceptor()
         {
             XmlNode nodoReceptor = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cce11:ComercioExterior/cce11:Receptor", nms);
-            // These XPaths use the 3.2 lowercase pais and the 3.3 capitalised Rfc. When an
-            // attribute is absent, the node is null and is handled as such below.
+            // These XPaths use the 3.2 lowercase pais, and the Rfc in either the 3.2 lowercase or
+            // the 3.3 capitalised form. When an attribute is absent, the node is null and is
+            // handled as such below.
             XmlNode paisReceptor = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Receptor/cfdi:Domicilio/@pais", nms);
-            XmlNode rfcEmisor = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Emisor/@Rfc", nms);
-            XmlNode rfcReceptor = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Receptor/@Rfc", nms);
+            XmlNode rfcEmisor = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Emisor/@Rfc | /cfdi:Comprobante/cfdi:Emisor/@rfc", nms);
+            XmlNode rfcReceptor = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Receptor/@Rfc | /cfdi:Comprobante/cfdi:Receptor/@rfc", nms);
 
             string pais = null;
             string patron = "";
@@ -1159,7 +1160,7 @@ namespace MiteRia.Validaciones
                     }
                     break;
             }
-            XmlNode nodoDomicilioDestinatario = ndNodoCE.SelectSingleNode("./cce11:Receptor/cce11:Domicilio/@Pais", nms);
+            XmlNode nodoDomicilioDestinatario = ndNodoCE.SelectSingleNode("./cce11:Destinatario/cce11:Domicilio/@Pais", nms);
             if (nodoDomicilioDestinatario != null)
             {
                 cveDestinPaisIntFinal = nodoDomicilioDestinatario.Value;
