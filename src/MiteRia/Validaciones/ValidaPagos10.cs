@@ -184,7 +184,7 @@ namespace MiteRia.Validaciones
             else
             {
                 // Builds the total paid, expressed in MonedaP, across all related documents. A
-                // document without ImpPagado counts the whole Monto.
+                // document without ImpPagado counts the whole Monto, already in MonedaP.
                 foreach (XmlNode drs in lstDoctoRels)
                 {
                     string MonedaDR = drs.Attributes["MonedaDR"].Value;
@@ -210,7 +210,7 @@ namespace MiteRia.Validaciones
                         Pagado = Convert.ToDecimal(pago.Attributes["Monto"].Value);
                     }
 
-                    if (MonedaDR_TipoCambioDRelac == null) { sumImpPagado += ImporteRecibido; }
+                    if (MonedaDR_TipoCambioDRelac == null || drs.Attributes["ImpPagado"] == null) { sumImpPagado += ImporteRecibido; }
                     else
                     {
                         // Converts ImpPagado into MonedaP and rounds to MonedaP's decimals with
@@ -460,16 +460,16 @@ namespace MiteRia.Validaciones
             }
             else
             {
-                // When ImpPagado is absent, the amount comes from the payment's MXN amount,
-                // divided by TipoCambioDR when that attribute exists.
+                // When ImpPagado is absent, the amount comes from the payment's Monto,
+                // multiplied by TipoCambioDR when that attribute exists.
                 decimal ImporteRecibido = 0;
                 if (doctoRel.Attributes["TipoCambioDR"] != null)
                 {
-                    ImporteRecibido = MontoEnMXN / Convert.ToDecimal(doctoRel.Attributes["TipoCambioDR"].Value);
+                    ImporteRecibido = Monto * Convert.ToDecimal(doctoRel.Attributes["TipoCambioDR"].Value);
                 }
                 else
                 {
-                    ImporteRecibido = MontoEnMXN;
+                    ImporteRecibido = Monto;
                 }
                 ImpPasadoMasSaldoInsoluto -= ImporteRecibido;
             }
