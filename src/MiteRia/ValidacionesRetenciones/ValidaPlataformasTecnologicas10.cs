@@ -555,7 +555,8 @@ namespace MiteRia.ValidacionesRetenciones
             string MontoTotExent = ndTotales.Attributes["MontoTotExent"].Value;
             decimal MontoTotRet = Convert.ToDecimal(ndTotales.Attributes["MontoTotRet"].Value);
             //Obtenemos las atributos MonTotServSIVA de el complemento de servicios de plataformas tecnologicas
-            decimal MonTotServSIVA = Convert.ToDecimal(xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Complemento/plataformasTecnologicas:ServiciosPlataformasTecnologicas", nms).Attributes["MonTotServSIVA"].Value);
+            XmlNode ndServPlatTec = xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Complemento/plataformasTecnologicas:ServiciosPlataformasTecnologicas", nms);
+            decimal MonTotServSIVA = ndServPlatTec != null ? Convert.ToDecimal(ndServPlatTec.Attributes["MonTotServSIVA"].Value) : 0;
 
             //Obtenemos la suma de los atributos MontoRet de los nodos ImpRetenidos
             decimal MontoTotRetSumados = xDocReten.Element(retenciones + "Retenciones").Element(retenciones + "Totales").
@@ -598,7 +599,7 @@ namespace MiteRia.ValidacionesRetenciones
                 esExtrajero = xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Receptor/retenciones:Extranjero", nms).Attributes["NumRegIdTribR"] == null ? false : true;
             }
 
-            if (MontoTotOperacion != MonTotServSIVA)
+            if (ndServPlatTec != null && MontoTotOperacion != MonTotServSIVA)
             {
                 msgError += formaMsgError("SPT107", string.Format("El valor del atributo MontoTotOperacion <{0}> es diferente al valor registrado en el atributo MonTotServSIVA <{1}>.", MontoTotOperacion, MonTotServSIVA));
             }
@@ -658,8 +659,9 @@ namespace MiteRia.ValidacionesRetenciones
                 msgError += formaMsgError("SPT114", string.Format("No existe un nodo ImpRetenidos, para el atributo ImpuestoRet con el valor <002> (IVA).", NumeroDeImpuestosRetenidos02));
             }
 
-            // Every child of Totales is checked as a retention, and MontoTotOperacion is passed on
-            // as the ISR base.
+            // When the complement exists, every child of Totales is checked as a retention, and
+            // MontoTotOperacion is passed on as the ISR base.
+            if (ndServPlatTec != null)
             foreach (XmlNode ndImpRet in ndTotales.ChildNodes)
             {
                 validaNodoImpRetenido(ndImpRet, MontoTotOperacion);
@@ -714,9 +716,9 @@ namespace MiteRia.ValidacionesRetenciones
 
             if (xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Receptor/retenciones:Extranjero", nms) != null)
             {
-                // NumRegIdTribR is read with .Value. If an Extranjero node has no such attribute,
-                // this throws.
-                numeroIDFiscalExt = xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Receptor/retenciones:Extranjero", nms).Attributes["NumRegIdTribR"].Value;
+                // If an Extranjero node has no NumRegIdTribR, numeroIDFiscalExt stays empty.
+                XmlAttribute attNumRegIdTribR = xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Receptor/retenciones:Extranjero", nms).Attributes["NumRegIdTribR"];
+                numeroIDFiscalExt = attNumRegIdTribR != null ? attNumRegIdTribR.Value : "";
             }
             //Validamos el atributo BaseRet segun el tipo de impuesto:
             //ISR (001): MontoTotOperacion menos la suma de los atributos PrecioServSinIVA con FormaPagoServ = '01'
@@ -842,9 +844,8 @@ namespace MiteRia.ValidacionesRetenciones
             {
                 if (TipoDeServicioLetras == "07" || TipoDeServicioLetras == "08" || TipoDeServicioLetras == "09")
                 {
-                    // Unlike the 002 rule above, this does not check that BaseRet is present.
-                    // Convert.ToDecimal on a missing attribute throws.
-                    if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["ImpuestoRet"].Value == "001")
+                    // Like the 002 rule above, this only runs when BaseRet is present.
+                    if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["ImpuestoRet"].Value == "001" && ndImpRet.Attributes["BaseRet"] != null)
                     {
                         tasa = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
 
