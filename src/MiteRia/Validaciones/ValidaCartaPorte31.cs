@@ -158,12 +158,15 @@ namespace MiteRia.Validaciones
 
         /// <summary>
         /// The order matters only for the messages. Ubicaciones, Mercancias and FiguraTransporte
-        /// each look the CartaPorte node up again, so they throw a NullReferenceException if it is
-        /// absent, even when validaNodoCartaPorte returned early.
+        /// each look the CartaPorte node up again, and run only when it is found under Complemento.
         /// </summary>
         private void validaComplementoCartaPorte31()
         {
             validaNodoCartaPorte();
+            if (xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cartaporte31:CartaPorte", nms) == null)
+            {
+                return;
+            }
 
             validaNodoUbicaciones();
 
