@@ -170,5 +170,19 @@ INSERT INTO cp_c_configautotransporte (clavenomenclatura, remolque, descripcion)
         {
             AssertBroken(variant, find, replace, codes);
         }
+
+        // A TranspInternac outside "Sí"/"No", or a CartaPorte outside Complemento, is reported and
+        // the remaining checks do not throw.
+        [Theory]
+        [InlineData("1.0", "TranspInternac='No'", "TranspInternac='Si'", "ERR_NO_IDENT")]
+        [InlineData("2.0/4.0", "TranspInternac='No'", "TranspInternac='Si'", "CP999")]
+        [InlineData("3.0", "TranspInternac='No'", "TranspInternac='Si'", "CP999")]
+        [InlineData("2.0/4.0", "cfdi:Complemento>", "cfdi:Addenda>", "CP112")]
+        [InlineData("3.0", "cfdi:Complemento>", "cfdi:Addenda>", "CP112")]
+        [InlineData("3.1", "cfdi:Complemento>", "cfdi:Addenda>", "CP112")]
+        public void MisplacedOrUnknownValuesAreReported(string variant, string find, string replace, string codes)
+        {
+            AssertBroken(variant, find, replace, codes);
+        }
     }
 }

@@ -86,5 +86,15 @@ INSERT INTO c_tipodeserv_reten (c_tipodeserv, tasaretenISR, ejercicio) VALUES ('
         {
             AssertBroken(find, replace, codes);
         }
+
+        // A document without the complement, or with a foreign receptor lacking NumRegIdTribR, is
+        // reported and the remaining checks do not throw.
+        [Theory]
+        [InlineData("plataformasTecnologicas:ServiciosPlataformasTecnologicas", "plataformasTecnologicas:Otro", "SPT102 SPT999")]
+        [InlineData("NacionalidadR='Nacional'><retenciones:Nacional RfcR='URE180429TM6' NomDenRazSocR='UNIVERSIDAD ROBOTICA ESPAÑOLA' DomicilioFiscalR='65000'/>", "NacionalidadR='Extranjero'><retenciones:Extranjero NomDenRazSocR='UNIVERSIDAD'/>", "SPT104 SPT132")]
+        public void MissingNodesAreReported(string find, string replace, string codes)
+        {
+            AssertBroken(find, replace, codes);
+        }
     }
 }

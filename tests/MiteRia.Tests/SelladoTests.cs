@@ -192,6 +192,10 @@ namespace MiteRia.Tests
                 + "<retenciones:Totales MontoTotOperacion=\"1000.00\" MontoTotGrav=\"1000.00\" MontoTotExent=\"0.00\" MontoTotRet=\"100.00\">"
                 + "<retenciones:ImpRetenidos BaseRet=\"1000.00\" ImpuestoRet=\"001\" MontoRet=\"100.00\" TipoPagoRet=\"01\"/></retenciones:Totales></retenciones:Retenciones>");
             var ret = new ClasesRetenciones.Ver20.Retenciones { Emisor = new ClasesRetenciones.Ver20.RetencionesEmisor { RfcE = Certs.Rfc }, FechaExp = DateTime.Parse(Fecha) };
+            // A pfx left beside the certificate from an earlier key is rebuilt, not reused.
+            var old = TestCerts.Create();
+            TestCerts.Run("pkcs12 -export -inkey \"" + System.IO.Path.Combine(old.Dir, "k.pem") + "\" -in \"" + System.IO.Path.Combine(old.Dir, "c.pem") + "\" -out \""
+                + Certs.Cer.Substring(0, Certs.Cer.Length - 3) + "pfx\" -passout pass:" + Certs.Password + " -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
             ReturnXML r = UtilsXml.sellaRetencion20(xml, Certs.Cer, Certs.Key, Certs.Password, false, true, ref ret);
 
             AssertSealed(r, "NoCertificado", "Certificado", "SHA256");

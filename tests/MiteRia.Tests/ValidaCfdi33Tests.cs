@@ -18,6 +18,7 @@ namespace MiteRia.Tests
             .Exec("INSERT INTO c_regimenfiscal2017 (Regimen, Fisica, Moral) VALUES ('601', 'No', 'Si')")
             .Exec("INSERT INTO c_usocfdi (c_UsoCFDI, Persona) VALUES ('G03', 'FM'), ('D01', 'F')")
             .Exec("INSERT INTO c_claveprodserv (c_ClaveProdServ, IvaTrasladado, IepsTrasladado) VALUES ('01010101', 'Opcional', 'Opcional')")
+            .Exec("INSERT INTO c_claveprodserv (c_ClaveProdServ, IvaTrasladado, IepsTrasladado) VALUES ('50211503', 'Sí', 'Sí')")
             .Exec("INSERT INTO c_claveunidad (c_ClaveUnidad) VALUES ('H87')")
             .Exec("INSERT INTO c_impuesto (c_Impuesto, Traslado, Retencion) VALUES ('001', 'N', 'Y'), ('002', 'Y', 'Y')")
             .Exec("INSERT INTO c_tipofactor (c_TipoFactor) VALUES ('Tasa'), ('Cuota')")
@@ -53,6 +54,15 @@ namespace MiteRia.Tests
         public void ValidDocumentPasses()
         {
             string msg = Valida(Doc.Value, out bool ok);
+            Assert.Equal("", msg);
+            Assert.True(ok);
+        }
+
+        // The key's catalogue row asks for IVA and IEPS ("Sí"); the IVA transfer is there.
+        [Fact]
+        public void KeyWhoseTaxesAreRequiredPasses()
+        {
+            string msg = Valida(Doc.Value.Replace("ClaveProdServ='01010101'", "ClaveProdServ='50211503'"), out bool ok);
             Assert.Equal("", msg);
             Assert.True(ok);
         }

@@ -18,6 +18,8 @@ namespace MiteRia.Tests
             .Exec("INSERT INTO 40_c_regimenfiscal (c_regimenfiscal, fisica, moral) VALUES ('601', 'No', 'Sí')")
             .Exec("INSERT INTO 40_c_usocfdi (c_usocfdi, fisica, moral, regimenreceptor) VALUES ('G03', 'Sí', 'Sí', '601, 612')")
             .Exec("INSERT INTO c_claveprodserv (c_ClaveProdServ, IvaTrasladado, IepsTrasladado) VALUES ('01010101', 'Opcional', 'Opcional')")
+            .Exec("INSERT INTO c_claveprodserv (c_ClaveProdServ, IvaTrasladado, IepsTrasladado) VALUES ('50211503', 'Sí', 'Sí')")
+            .Exec("INSERT INTO c_claveprodserv (c_ClaveProdServ, IvaTrasladado, IepsTrasladado, complemento) VALUES ('84101600', 'Opcional', 'Opcional', 'donat')")
             .Exec("INSERT INTO c_claveunidad (c_ClaveUnidad) VALUES ('H87')")
             .Exec("INSERT INTO 40_c_objetoimp (c_objetoimp) VALUES ('01'), ('02')")
             .Exec("INSERT INTO c_impuesto (c_Impuesto, Traslado, Retencion) VALUES ('001', 'N', 'Y'), ('002', 'Y', 'Y')")
@@ -54,6 +56,15 @@ namespace MiteRia.Tests
             Assert.True(ok);
         }
 
+        // The key's catalogue row asks for IVA and IEPS ("Sí"); the IVA transfer is there.
+        [Fact]
+        public void KeyWhoseTaxesAreRequiredPasses()
+        {
+            string msg = Valida(Doc.Replace("ClaveProdServ='01010101'", "ClaveProdServ='50211503'"), out bool ok);
+            Assert.Equal("", msg);
+            Assert.True(ok);
+        }
+
         [Fact]
         public void TotalThatDoesNotAddUpFails()
         {
@@ -69,6 +80,7 @@ namespace MiteRia.Tests
         [InlineData("Importe='16.00'/></cfdi:Traslados></cfdi:Impuestos>", "Importe='17.00'/></cfdi:Traslados></cfdi:Impuestos>", "CFDI40180")] // concept tax outside Base x rate
         [InlineData("FormaPago='01'", "FormaPago='02'", "CFDI40104")]                                               // catalogue key no longer in force on the document date
         [InlineData("Moneda='MXN'", "Moneda='USD' TipoCambio='24.00'", "CFDI40118")]                               // exchange rate outside Banxico's rate +/- the variation
+        [InlineData("ClaveProdServ='01010101'", "ClaveProdServ='84101600'", "CFDI40163")]                          // key that requires the donat complement, which is missing
         public void BrokenRuleIsReported(string from, string to, string code)
         {
             Assert.Contains(from, Doc);

@@ -78,5 +78,17 @@ namespace MiteRia.Tests
             Assert.Equal(code == "", ok);
             if (code == "") Assert.Equal("", msg); else Assert.Contains(code, msg);
         }
+
+        // A document with TipoCambioDR needs ImpPagado (CRP235). Without it the document is paid
+        // Monto x TipoCambioDR, 116.00 x 0.05 = 5.80 USD, so neither the balance nor the sum fails.
+        [Fact]
+        public void MissingImpPagadoIsTheMontoInTheDocumentCurrency()
+        {
+            string msg = Valida(Doc.Replace("MonedaDR='MXN'", "MonedaDR='USD' TipoCambioDR='0.05'")
+                .Replace("ImpSaldoAnt='116.00' ImpPagado='116.00'", "ImpSaldoAnt='5.80'"), out bool ok);
+            Assert.False(ok);
+            Assert.StartsWith("CRP235 - ", msg);
+            Assert.Single(msg.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+        }
     }
 }
