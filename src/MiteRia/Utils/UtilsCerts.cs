@@ -661,11 +661,8 @@ string rutaOpenssl, string rutaDepositarPfx)
         string pDepositaPFXen, ref string pResMsg, string rutaOpenssl)
         {
             string rutaPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            // The names are swapped: certPem holds the key PEM and keyPem holds the certificate
-            // PEM. The generaPfx call below passes them in the matching order, so change both
-            // together.
-            string certPem = Path.Combine(rutaPath, Path.GetFileNameWithoutExtension(pRutaKey) + "_key.pem");
-            string keyPem = Path.Combine(rutaPath, Path.GetFileNameWithoutExtension(pRutaKey) + "_cer.pem");
+            string keyPem = Path.Combine(rutaPath, Path.GetFileNameWithoutExtension(pRutaKey) + "_key.pem");
+            string certPem = Path.Combine(rutaPath, Path.GetFileNameWithoutExtension(pRutaKey) + "_cer.pem");
             string pathFolderPfx = null;
             try
             {
@@ -679,18 +676,7 @@ string rutaOpenssl, string rutaDepositarPfx)
 
 
                 Console.WriteLine(string.Format("{0} - ", DateTime.Now) + "generapemdekey");
-                if (!generaPemDeKey(pRutaKey, pPwd, rutaOpenssl, certPem))
-                    return false;
-
-                if (!File.Exists(certPem))
-                    return false;
-
-                if (string.IsNullOrEmpty(Archivos.leeArchivo(certPem, ref pResMsg).Trim()))
-                    return false;
-
-
-                Console.WriteLine(string.Format("{0} - ", DateTime.Now) + "generapemdecert");
-                if (!generaPemDeCert(pRutaCer, rutaOpenssl, keyPem))
+                if (!generaPemDeKey(pRutaKey, pPwd, rutaOpenssl, keyPem))
                     return false;
 
                 if (!File.Exists(keyPem))
@@ -699,10 +685,21 @@ string rutaOpenssl, string rutaDepositarPfx)
                 if (string.IsNullOrEmpty(Archivos.leeArchivo(keyPem, ref pResMsg).Trim()))
                     return false;
 
+
+                Console.WriteLine(string.Format("{0} - ", DateTime.Now) + "generapemdecert");
+                if (!generaPemDeCert(pRutaCer, rutaOpenssl, certPem))
+                    return false;
+
+                if (!File.Exists(certPem))
+                    return false;
+
+                if (string.IsNullOrEmpty(Archivos.leeArchivo(certPem, ref pResMsg).Trim()))
+                    return false;
+
                 Console.WriteLine(string.Format("{0} - ", DateTime.Now) + "generapfx");
                 // The first argument is the certificate PEM and the second is the key PEM,
                 // matching generaPfx's parameter order.
-                if (!generaPfx(keyPem, certPem, ref pPwd, rutaOpenssl, pDepositaPFXen))
+                if (!generaPfx(certPem, keyPem, ref pPwd, rutaOpenssl, pDepositaPFXen))
                     return false;
 
                 if (!File.Exists(pDepositaPFXen))
@@ -724,14 +721,14 @@ string rutaOpenssl, string rutaDepositarPfx)
             {
                 // Both intermediate PEMs, one holding the decrypted key, are removed on every
                 // exit, including exceptions. The temp folder itself stays.
-                if (File.Exists(certPem))
-                {
-                    File.Delete(certPem);
-                }
-
                 if (File.Exists(keyPem))
                 {
                     File.Delete(keyPem);
+                }
+
+                if (File.Exists(certPem))
+                {
+                    File.Delete(certPem);
                 }
             }
         }
