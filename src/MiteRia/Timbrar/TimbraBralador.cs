@@ -1317,20 +1317,20 @@ namespace MiteRia.Timbrar
 
 
             string strRfcE = UtilsXml.GetAttribute(xmlDoc, "Emisor", "RfcE", "retenciones");
-            string strRfcR;
-            string strRfcAux = "";
+            string strPrefijoReceptor;
+            string strIdReceptor = "";
 
             // Domestic receivers are tagged "rr" and use RfcR. Every other value of NacionalidadR,
             // including a missing one, is tagged "nr" and uses NumRegIdTribR.
             if (UtilsXml.GetAttribute(xmlDoc, "Receptor", "NacionalidadR", "retenciones") == ("Nacional"))
             {
-                strRfcR = "rr";
-                strRfcAux = UtilsXml.GetAttribute(xmlDoc, "Nacional", "RfcR", "retenciones");
+                strPrefijoReceptor = "rr";
+                strIdReceptor = UtilsXml.GetAttribute(xmlDoc, "Nacional", "RfcR", "retenciones");
             }
             else
             {
-                strRfcR = "nr";
-                strRfcAux = UtilsXml.GetAttribute(xmlDoc, "Extranjero", "NumRegIdTribR", "retenciones");
+                strPrefijoReceptor = "nr";
+                strIdReceptor = UtilsXml.GetAttribute(xmlDoc, "Extranjero", "NumRegIdTribR", "retenciones");
             }
 
             // MontoTotOperacion goes through Convert.ToDecimal with the current culture, the same
@@ -1342,7 +1342,7 @@ namespace MiteRia.Timbrar
 
             // The receiver tag and id go first, ahead of the total, UUID and seal used to build
             // the QR content.
-            rtCliente.Cbb = Cbb.formaCBBParaRetenciones10(strRfcE, strRfcR, strRfcAux, Convert.ToDecimal(strTotal), strUuid, strSello);
+            rtCliente.Cbb = Cbb.formaCBBParaRetenciones10(strRfcE, strPrefijoReceptor, strIdReceptor, Convert.ToDecimal(strTotal), strUuid, strSello);
             rtCliente.Timbre = new Timbre11.TimbreBE(UtilsXml.GetAttribute(xmlDoc, "TimbreFiscalDigital", "Version", "tfd"),
                 UtilsXml.GetAttribute(xmlDoc, "TimbreFiscalDigital", "UUID", "tfd"),
                 UtilsXml.GetAttribute(xmlDoc, "TimbreFiscalDigital", "FechaTimbrado", "tfd"),
