@@ -737,20 +737,18 @@ namespace MiteRia.DAL
         /// <returns></returns>
         public bool existeClaveEnCatalogo(catalogo catSat, string valor)
         {
-            bool valorEncontrado = false;
+            bool requiereValidarVigencia = false;
 
             string nombreCampoClave = "";
-            // valorEncontrado holds the "needs validity check" flag returned by the map, not a
-            // lookup result.
-            string tableName = getTableNameByCatalogoEnum(catSat, out nombreCampoClave, out valorEncontrado);
+            string tableName = getTableNameByCatalogoEnum(catSat, out nombreCampoClave, out requiereValidarVigencia);
             string instruccionSql = string.Format(@"SELECT COUNT(*) 
 														FROM {0} 
 														WHERE {1} = ?{2};", tableName, nombreCampoClave,
-                valorEncontrado ? " AND (? BETWEEN InicioVig AND FinVig)" : "");
+                requiereValidarVigencia ? " AND (? BETWEEN InicioVig AND FinVig)" : "");
             MySqlParameter[] arrParams;
             // The parameter list must match the '?' count of the text built above: two with the
             // date filter, one without.
-            if (valorEncontrado)
+            if (requiereValidarVigencia)
             {
                 arrParams = new MySqlParameter[]{   new MySqlParameter("", valor),
                                                 new MySqlParameter("", fechaComprobante.Date)};
