@@ -298,11 +298,11 @@ namespace MiteRia.Utils {
             if (propietario == null) {
                 return null;
             }
-            XElement xeReceptor = new XElement(nsCce + "Propietario");
-            ProcesaAtributoParaNodo(ref xeReceptor, "NumRegIdTrib", propietario.NumRegIdTrib);
-            ProcesaAtributoParaNodo(ref xeReceptor, "ResidenciaFiscal", propietario.ResidenciaFiscal);
+            XElement xePropietario = new XElement(nsCce + "Propietario");
+            ProcesaAtributoParaNodo(ref xePropietario, "NumRegIdTrib", propietario.NumRegIdTrib);
+            ProcesaAtributoParaNodo(ref xePropietario, "ResidenciaFiscal", propietario.ResidenciaFiscal);
 
-            return xeReceptor;
+            return xePropietario;
         }
 
         static XElement EscribeNodo_Emisor(ComercioExteriorEmisor cceEmisor) {

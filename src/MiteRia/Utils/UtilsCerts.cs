@@ -195,10 +195,10 @@ string rutaOpenssl, string rutaDepositarPfx)
 
             try
             {
-                string dato = "";
+                string resMsg = "";
                 // An empty PEM means openssl could not decrypt the key, usually because of a wrong
                 // password.
-                if (string.IsNullOrEmpty(Archivos.leeArchivo(rutaKeyPem, ref dato).Trim()))
+                if (string.IsNullOrEmpty(Archivos.leeArchivo(rutaKeyPem, ref resMsg).Trim()))
                 {
                     return false;
                 }

@@ -932,13 +932,13 @@ namespace MiteRia.Utils
                 // through the certificate's own key object.
                 rsa.ImportParameters(Key.ExportParameters(true));
 
-                byte[] DataToSign = rsa.SignData(Encoding.UTF8.GetBytes(OriginString), "SHA256");
+                byte[] signatureBytes = rsa.SignData(Encoding.UTF8.GetBytes(OriginString), "SHA256");
 
-                string signature = System.Convert.ToBase64String(DataToSign);
+                string signature = System.Convert.ToBase64String(signatureBytes);
 
                 // The signature is checked immediately, so a bad key yields null and not a seal
                 // that would fail later.
-                if (rsa.VerifyData(Encoding.UTF8.GetBytes(OriginString), "SHA256", DataToSign))
+                if (rsa.VerifyData(Encoding.UTF8.GetBytes(OriginString), "SHA256", signatureBytes))
                 {
                     return signature;
                 }
@@ -1144,19 +1144,19 @@ namespace MiteRia.Utils
         public static void CorrigePosicionNodoComplemento(ref XmlDocument pCfdi)
         {
             System.Xml.XmlNodeList nCompls = null;
-            System.Xml.XmlNodeList nAdddd = null;
+            System.Xml.XmlNodeList nAddendas = null;
 
             nCompls = pCfdi.GetElementsByTagName("cfdi:Complemento");
-            nAdddd = pCfdi.GetElementsByTagName("cfdi:Addenda");
+            nAddendas = pCfdi.GetElementsByTagName("cfdi:Addenda");
 
             if (nCompls.Count == 1)
             {
 
-                if (nAdddd.Count == 1)
+                if (nAddendas.Count == 1)
                 {
                     // Inserting a node that is already in the tree moves it, so the node is not
                     // duplicated.
-                    nCompls[0].ParentNode.InsertBefore(nCompls[0], nAdddd[0]);
+                    nCompls[0].ParentNode.InsertBefore(nCompls[0], nAddendas[0]);
                 }
                 else
                 {
@@ -1383,11 +1383,11 @@ namespace MiteRia.Utils
 
                 rsa.ImportParameters(Key.ExportParameters(true));
 
-                byte[] DataToSign = rsa.SignData(Encoding.UTF8.GetBytes(OriginString), "SHA1");
+                byte[] signatureBytes = rsa.SignData(Encoding.UTF8.GetBytes(OriginString), "SHA1");
 
-                string signature = System.Convert.ToBase64String(DataToSign);
+                string signature = System.Convert.ToBase64String(signatureBytes);
 
-                if (rsa.VerifyData(Encoding.UTF8.GetBytes(OriginString), "SHA1", DataToSign))
+                if (rsa.VerifyData(Encoding.UTF8.GetBytes(OriginString), "SHA1", signatureBytes))
                 {
                     return signature;
                 }
