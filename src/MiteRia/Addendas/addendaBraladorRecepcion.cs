@@ -19,7 +19,7 @@ namespace MiteRia.Addendas
         public addendaBraladorRecepcion()
         {
             obj = new braladorRecepcion();
-            obj.version = (decimal)1.0M;
+            obj.version = 1.0M;
             obj.owner = "";
             obj.emailTo = "";
             obj.incluirPdf = "";

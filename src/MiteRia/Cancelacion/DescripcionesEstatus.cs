@@ -10,8 +10,7 @@ namespace MiteRia.Cancelacion
         public static string getCancelacionDescripcionEstatus(string estatus)
         {
             string result;
-            string text = estatus;
-            	switch (text)
+            	switch (estatus)
             	{
             		// Matching is exact and case-sensitive on the string, so a code with padding
             		// or leading zeros falls through to the empty result.
@@ -79,8 +78,7 @@ namespace MiteRia.Cancelacion
                 return "";
             }
             string result;
-            string text = estatus;
-            	switch (text)
+            	switch (estatus)
             	{
             		// Several codes (301, 302, 304, 305, 310) also appear in the cancellation
             		// table but some carry different texts here, so each code must be looked up in

@@ -685,7 +685,7 @@ namespace MiteRia.Utils
 
                 // The addenda is removed only from a copy used for schema validation. The sealed
                 // document returned to the caller keeps it.
-                xmlCfdSinAddenda.LoadXml(xml.OuterXml.ToString());
+                xmlCfdSinAddenda.LoadXml(xml.OuterXml);
 
                 if (xmlCfdSinAddenda.GetElementsByTagName("cfdi:Addenda").Count == 1)
                 {
@@ -836,7 +836,7 @@ namespace MiteRia.Utils
 
                 res.CadenaOriginal = cadenaOriginal;
                 Console.WriteLine($"{DateTime.Now} - " + "quita la addenda");
-                xmlCfdSinAddenda.LoadXml(xml.OuterXml.ToString());
+                xmlCfdSinAddenda.LoadXml(xml.OuterXml);
 
                 if (xmlCfdSinAddenda.GetElementsByTagName("cfdi:Addenda").Count == 1)
                 {
@@ -1185,9 +1185,7 @@ namespace MiteRia.Utils
                 // the signature padding.
                 byte[] data = sha.ComputeHash(new UTF8Encoding().GetBytes(cadena));
 
-                bool fSuccess = Key.VerifyHash(data, System.Security.Cryptography.CryptoConfig.MapNameToOID("SHA256"), signatureFromOpenssl);
-
-                return fSuccess;
+                return Key.VerifyHash(data, System.Security.Cryptography.CryptoConfig.MapNameToOID("SHA256"), signatureFromOpenssl);
             }
             catch (System.Exception ex)
             {
@@ -1212,9 +1210,7 @@ namespace MiteRia.Utils
 
                 byte[] data = sha.ComputeHash(new UTF8Encoding().GetBytes(cadena));
 
-                bool fSuccess = Key.VerifyHash(data, System.Security.Cryptography.CryptoConfig.MapNameToOID("SHA1"), signatureFromOpenssl);
-
-                return fSuccess;
+                return Key.VerifyHash(data, System.Security.Cryptography.CryptoConfig.MapNameToOID("SHA1"), signatureFromOpenssl);
             }
             catch (System.Exception ex)
             {
