@@ -57,7 +57,7 @@ namespace MiteRia.ValidacionesRetenciones
         {
             // This runs while manejoDecimales still holds its initial Completo, so
             // strManejoDecimales is always "Completo" here.
-            strManejoDecimales = (manejoDecimales == tipoManejoDecimales.Completo ? "Completo" : (int)manejoDecimales == 0 ? "Truncado" : "Redondeado");
+            strManejoDecimales = (manejoDecimales == tipoManejoDecimales.Completo ? "Completo" : manejoDecimales == tipoManejoDecimales.Truncar ? "Truncado" : "Redondeado");
             this.tipoRedondeo = pTipoRedondeo;
             //Establecemos la cultura en es-MX
             Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("es-MX", false);
@@ -674,7 +674,7 @@ namespace MiteRia.ValidacionesRetenciones
         /// </summary>
         private void validaNodoImpRetenido(XmlNode ndImpRet, decimal MontoTotOperacion)
         {
-            decimal? tasa;
+            decimal? baseRet;
             decimal MontoRet = Convert.ToDecimal(ndImpRet.Attributes["MontoRet"].Value);
             String PeriodicidadRet = xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Complemento/plataformasTecnologicas:ServiciosPlataformasTecnologicas", nms).Attributes["Periodicidad"].Value;
 
@@ -684,7 +684,7 @@ namespace MiteRia.ValidacionesRetenciones
 
             // The ISR base is MontoTotOperacion minus the services paid in cash. Example: 1000.00
             // - 300.00 = 700.00.
-            BaseRet01_SUMAS = (decimal)retps.Descendants(servPlatTec + "Servicios")
+            BaseRet01_SUMAS = retps.Descendants(servPlatTec + "Servicios")
                 .Elements(servPlatTec + "DetallesDelServicio")
                 .Where(ds => (string)ds.Attribute("FormaPagoServ") == "01")
                 .Select(ds => (decimal)ds.Attribute("PrecioServSinIVA"))
@@ -695,7 +695,7 @@ namespace MiteRia.ValidacionesRetenciones
 
             // The IVA base sums transferred tax only from services not paid with "01", the reverse
             // filter of the one above.
-            TotalIVATrasladado = (decimal)retps.Descendants(servPlatTec + "Servicios")
+            TotalIVATrasladado = retps.Descendants(servPlatTec + "Servicios")
                 .Elements(servPlatTec + "DetallesDelServicio")
                 .Where(ds => (string)ds.Attribute("FormaPagoServ") != "01")
                 .Elements(servPlatTec + "ImpuestosTrasladadosdelServicio")
@@ -725,22 +725,21 @@ namespace MiteRia.ValidacionesRetenciones
             //IVA (002): suma de los atributos Importe de los nodos ImpuestosTrasladadosdelServicio con FormaPagoServ diferente de '01'
             if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["BaseRet"] != null)
             {
-                // The variable tasa holds BaseRet here, not a rate.
-                tasa = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
+                baseRet = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
                 switch (ndImpRet.Attributes["ImpuestoRet"].Value)
                 {
                     case "001":
                         // The expected base is cut to 2 places, never rounded. For example 700.009
                         // becomes 700.00.
-                        if (tasa != TruncateDecimalPlaces(MontoTotOperacion - BaseRet01_SUMAS,2))
+                        if (baseRet != TruncateDecimalPlaces(MontoTotOperacion - BaseRet01_SUMAS,2))
                         {
-                            msgError += formaMsgError("SPT115", string.Format("El atributo BaseRet <{0}> del tipo de impuesto con valor <001> (ISR), es diferente al MontoTotOperacion, o es diferente al valor del MontoTotOperacion menos la suma de los atributos PrecioServSinIVA, cuando el atributo FormaPagoServ contiene el valor <01> (Efectivo), truncado a 2 decimales <{1}>.", tasa, TruncateDecimalPlaces(MontoTotOperacion - BaseRet01_SUMAS,2)));
+                            msgError += formaMsgError("SPT115", string.Format("El atributo BaseRet <{0}> del tipo de impuesto con valor <001> (ISR), es diferente al MontoTotOperacion, o es diferente al valor del MontoTotOperacion menos la suma de los atributos PrecioServSinIVA, cuando el atributo FormaPagoServ contiene el valor <01> (Efectivo), truncado a 2 decimales <{1}>.", baseRet, TruncateDecimalPlaces(MontoTotOperacion - BaseRet01_SUMAS,2)));
                         }
                         break;
                     case "002":
-                        if (tasa != TruncateDecimalPlaces(TotalIVATrasladado, 2))
+                        if (baseRet != TruncateDecimalPlaces(TotalIVATrasladado, 2))
                         {
-                            msgError += formaMsgError("SPT116", string.Format("El atributo BaseRet del tipo de impuesto con valor <002> (IVA) <{0}>, es diferente a la suma de los valores del atributo ImpuestoRet del nodo ImpuestosTrasladadosdelServicio, o es diferente a la suma de los atributos Importe, cuando el atributo FormaPagoServ contiene el valor <01> (Efectivo) <{1}>.", tasa, TruncateDecimalPlaces(TotalIVATrasladado, 2)));
+                            msgError += formaMsgError("SPT116", string.Format("El atributo BaseRet del tipo de impuesto con valor <002> (IVA) <{0}>, es diferente a la suma de los valores del atributo ImpuestoRet del nodo ImpuestosTrasladadosdelServicio, o es diferente a la suma de los atributos Importe, cuando el atributo FormaPagoServ contiene el valor <01> (Efectivo) <{1}>.", baseRet, TruncateDecimalPlaces(TotalIVATrasladado, 2)));
                         }
                         break;
                     default:
@@ -753,35 +752,35 @@ namespace MiteRia.ValidacionesRetenciones
             if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["BaseRet"] != null && ndImpRet.Attributes["ImpuestoRet"].Value == "002" &&
                 !string.IsNullOrEmpty(RfcReceptorNacional) && RfcReceptorNacional != "XAXX010101000")
             {
-                tasa = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
+                baseRet = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
 
                 // Both options are truncated to 2 places. For example BaseRet 160.05 allows 80.02
                 // or 160.05.
-                if (MontoRet != TruncateDecimalPlaces(tasa.Value * (decimal).50, 2) && MontoRet != TruncateDecimalPlaces(tasa.Value * (decimal)1.00, 2))
+                if (MontoRet != TruncateDecimalPlaces(baseRet.Value * (decimal).50, 2) && MontoRet != TruncateDecimalPlaces(baseRet.Value * (decimal)1.00, 2))
                 {
                     msgError += formaMsgError("SPT117", string.Format("El atributo MontoRet <{0}> es diferente al 50% <{1}> o 100% <{2}> del valor registrado en BaseRet, cuando el atributo ImpuestoRet del nodo ImpRetenidos tiene el valor <002> (IVA) y el RFC <{3}> es distinto de XAXX010101000.", MontoRet,
-                        TruncateDecimalPlaces(tasa.Value * (decimal).50, 2), TruncateDecimalPlaces(tasa.Value * (decimal)1.00, 2), RfcReceptorNacional));
+                        TruncateDecimalPlaces(baseRet.Value * (decimal).50, 2), TruncateDecimalPlaces(baseRet.Value * (decimal)1.00, 2), RfcReceptorNacional));
                 }
             }
 
-            //Validamos que el MontoRet del ISR sea igual a la BaseRet por la tasa de retención para ISR del catálogo c_TipoDeServ
+            //Validamos que el MontoRet del ISR sea igual a la BaseRet por la baseRet de retención para ISR del catálogo c_TipoDeServ
             if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["ImpuestoRet"].Value == "001" && !string.IsNullOrEmpty(TipoDeServicioLetras))
             {
                 if (ndImpRet.Attributes["BaseRet"] == null)
                 {
-                    msgError += formaMsgError("SPT118", string.Format("El atributo MontoRet <{0}> es diferente del producto obtenido de multiplicar el valor registrado en BaseRet <NULO> por el valor de la tasa de retención de acuerdo al valor de la columna 'Tasa de retención para ISR' del catálogo c_TipoDeServ aplicado al tipo de servicio registrado en el atributo TipoDeServ <{1}>, considerando el valor registrado en el atributo Ejercicio <{2}>", MontoRet, TipoDeServicioLetras, ejerc));
+                    msgError += formaMsgError("SPT118", string.Format("El atributo MontoRet <{0}> es diferente del producto obtenido de multiplicar el valor registrado en BaseRet <NULO> por el valor de la baseRet de retención de acuerdo al valor de la columna 'Tasa de retención para ISR' del catálogo c_TipoDeServ aplicado al tipo de servicio registrado en el atributo TipoDeServ <{1}>, considerando el valor registrado en el atributo Ejercicio <{2}>", MontoRet, TipoDeServicioLetras, ejerc));
                 }
                 else
                 {
-                    tasa = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
+                    baseRet = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
 
                     // The ISR rate comes from the catalog by service type and year. When the
                     // catalog has no rate, the comparison is skipped without an error.
                     decimal? tasaRetencion = conssultaCatSat40.getTasaRetenISR(TipoDeServicioLetras, ejerc.ToString());
 
-                    if (tasaRetencion.HasValue && MontoRet != TruncateDecimalPlaces(tasa.Value * tasaRetencion.Value, 2))
+                    if (tasaRetencion.HasValue && MontoRet != TruncateDecimalPlaces(baseRet.Value * tasaRetencion.Value, 2))
                     {
-                        msgError += formaMsgError("SPT118", string.Format("El atributo MontoRet <{0}> es diferente del producto obtenido de multiplicar el valor registrado en BaseRet <{1}> por el valor de la tasa de retención <{2}> de acuerdo al valor de la columna 'Tasa de retención para ISR' del catálogo c_TipoDeServ aplicado al tipo de servicio registrado en el atributo TipoDeServ <{3}>, considerando el valor registrado en el atributo Ejercicio <{4}>", MontoRet, tasa.Value, tasaRetencion, TipoDeServicioLetras, ejerc));
+                        msgError += formaMsgError("SPT118", string.Format("El atributo MontoRet <{0}> es diferente del producto obtenido de multiplicar el valor registrado en BaseRet <{1}> por el valor de la baseRet de retención <{2}> de acuerdo al valor de la columna 'Tasa de retención para ISR' del catálogo c_TipoDeServ aplicado al tipo de servicio registrado en el atributo TipoDeServ <{3}>, considerando el valor registrado en el atributo Ejercicio <{4}>", MontoRet, baseRet.Value, tasaRetencion, TipoDeServicioLetras, ejerc));
                     }
                 }
             }
@@ -789,25 +788,25 @@ namespace MiteRia.ValidacionesRetenciones
             //Si el RFC del receptor es XAXX010101000 validamos el MontoRet contra la BaseRet del nodo ImpRetenidos
             if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["BaseRet"] != null)
             {
-                tasa = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
+                baseRet = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
                 switch (ndImpRet.Attributes["ImpuestoRet"].Value)
                 {
                     case "002":
                         // For the generic RFC, the whole IVA base must be retained.
                         if (RfcReceptorNacional == "XAXX010101000")
                         {
-                            if (MontoRet != TruncateDecimalPlaces(tasa.Value, 2))
+                            if (MontoRet != TruncateDecimalPlaces(baseRet.Value, 2))
                             {
-                                msgError += formaMsgError("SPT119", string.Format("El valor del atributo MontoRet <{0}> es diferente al valor registrado en BaseRet <{1}> para el impuesto con valor <002> del nodo ImpRetenidos y el RFC receptor registrado es <XAXX010101000>", MontoRet, TruncateDecimalPlaces(tasa.Value, 2)));
+                                msgError += formaMsgError("SPT119", string.Format("El valor del atributo MontoRet <{0}> es diferente al valor registrado en BaseRet <{1}> para el impuesto con valor <002> del nodo ImpRetenidos y el RFC receptor registrado es <XAXX010101000>", MontoRet, TruncateDecimalPlaces(baseRet.Value, 2)));
                             }
                         }
                         break;
                     case "001": // #MontoRet = 20% BaseRet
                         // For the generic RFC, ISR must be 20% of the base, truncated. For example
                         // 700.05 × 0.20 = 140.01.
-                        if ((RfcReceptorNacional == "XAXX010101000" && MontoRet != TruncateDecimalPlaces(tasa.Value * (decimal).20, 2)))         
+                        if ((RfcReceptorNacional == "XAXX010101000" && MontoRet != TruncateDecimalPlaces(baseRet.Value * (decimal).20, 2)))         
                         {
-                            msgError += formaMsgError("SPT120", string.Format("El valor del atributo MontoRet <{0}> es diferente del 20% del valor registrado en BaseRet <{1}> para el impuesto con valor <001> del nodo ImpRetenidos y el RFC del receptor registrado es <XAXX010101000>", MontoRet, TruncateDecimalPlaces(tasa.Value * (decimal).20, 2)));
+                            msgError += formaMsgError("SPT120", string.Format("El valor del atributo MontoRet <{0}> es diferente del 20% del valor registrado en BaseRet <{1}> para el impuesto con valor <001> del nodo ImpRetenidos y el RFC del receptor registrado es <XAXX010101000>", MontoRet, TruncateDecimalPlaces(baseRet.Value * (decimal).20, 2)));
                         }
                         break;
                     default:
@@ -826,11 +825,11 @@ namespace MiteRia.ValidacionesRetenciones
                 {
                     if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["ImpuestoRet"].Value == "002" && ndImpRet.Attributes["BaseRet"] != null)
                     {
-                        tasa = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
+                        baseRet = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
 
-                        if (MontoRet != TruncateDecimalPlaces(tasa.Value, 2))
+                        if (MontoRet != TruncateDecimalPlaces(baseRet.Value, 2))
                         {
-                            msgError += formaMsgError("SPT121", string.Format("El valor del atributo MontoRet <{0}> es diferente al valor registrado en BaseRet <{1}> para el impuesto con valor <002> del nodo ImpRetenidos", MontoRet, TruncateDecimalPlaces(tasa.Value, 2)));
+                            msgError += formaMsgError("SPT121", string.Format("El valor del atributo MontoRet <{0}> es diferente al valor registrado en BaseRet <{1}> para el impuesto con valor <002> del nodo ImpRetenidos", MontoRet, TruncateDecimalPlaces(baseRet.Value, 2)));
                         }
                     }
                 }
@@ -847,9 +846,9 @@ namespace MiteRia.ValidacionesRetenciones
                     // Like the 002 rule above, this only runs when BaseRet is present.
                     if (ndImpRet.Attributes["ImpuestoRet"] != null && ndImpRet.Attributes["ImpuestoRet"].Value == "001" && ndImpRet.Attributes["BaseRet"] != null)
                     {
-                        tasa = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
+                        baseRet = Convert.ToDecimal(ndImpRet.Attributes["BaseRet"].Value);
 
-                        if (MontoRet != TruncateDecimalPlaces(tasa.Value, 2))
+                        if (MontoRet != TruncateDecimalPlaces(baseRet.Value, 2))
                         {
                             msgError += formaMsgError("SPT122", "El atributo ImpuestoRet del nodo ImpRetenidos tiene el valor <001> (ISR)");
                         }
@@ -994,7 +993,7 @@ namespace MiteRia.ValidacionesRetenciones
             // not used further.
             if (NumeroDeServiciosPlataformasTecno == 1)
             {
-               String Periodicidad = xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Complemento/plataformasTecnologicas:ServiciosPlataformasTecnologicas", nms).Attributes["Periodicidad"].Value.ToString();
+               String Periodicidad = xmlReten.DocumentElement.SelectSingleNode("/retenciones:Retenciones/retenciones:Complemento/plataformasTecnologicas:ServiciosPlataformasTecnologicas", nms).Attributes["Periodicidad"].Value;
             }
 
             //Validamos que el atributo CveRetenc tenga valor 26
