@@ -11,9 +11,9 @@ namespace MiteRia.Complementos
 			// creating it.
 			if (ForeignTrade == null)
 			{
-				throw new System.Exception(string.Format(StringResources.GetString(40651), (object)""));
+				throw new System.Exception(string.Format(StringResources.GetString(40651), ""));
 			}
-			int num = -1;
+			int indiceDestinatario = -1;
 			// The tax registration number is optional. When it is given, its length must be 6 to
 			// 40 characters, so 5 is rejected and 40 is accepted.
 			if (string.IsNullOrEmpty(pNumRegIdTrib) || (pNumRegIdTrib.Length >= 6 && pNumRegIdTrib.Length <= 40))
@@ -26,45 +26,45 @@ namespace MiteRia.Complementos
 					{
 						if (!AddressValidation.IsValidStreet(pDomCalle))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(44057), (object)pDomCalle));
+							throw new System.Exception(string.Format(StringResources.GetString(44057), pDomCalle));
 						}
 						if (!string.IsNullOrEmpty(pDomNumExt) && !AddressValidation.IsValidNumber(pDomNumExt))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(44259), (object)pDomNumExt));
+							throw new System.Exception(string.Format(StringResources.GetString(44259), pDomNumExt));
 						}
 						if (!string.IsNullOrEmpty(pDomNumInt) && !AddressValidation.IsValidNumber(pDomNumInt))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(44479), (object)pDomNumInt));
+							throw new System.Exception(string.Format(StringResources.GetString(44479), pDomNumInt));
 						}
 						if (!string.IsNullOrEmpty(pDomColonia) && !AddressValidation.IsValidText(pDomColonia))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(44699), (object)pDomColonia));
+							throw new System.Exception(string.Format(StringResources.GetString(44699), pDomColonia));
 						}
 						if (!string.IsNullOrEmpty(pDomLocalidad) && !AddressValidation.IsValidText(pDomLocalidad))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(44905), (object)pDomLocalidad));
+							throw new System.Exception(string.Format(StringResources.GetString(44905), pDomLocalidad));
 						}
 						if (!string.IsNullOrEmpty(pDomReferencia) && !AddressValidation.IsValidReference(pDomReferencia))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(45115), (object)pDomReferencia));
+							throw new System.Exception(string.Format(StringResources.GetString(45115), pDomReferencia));
 						}
 						if (!string.IsNullOrEmpty(pDomMunicipio) && !AddressValidation.IsValidText(pDomMunicipio))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(45327), (object)pDomMunicipio));
+							throw new System.Exception(string.Format(StringResources.GetString(45327), pDomMunicipio));
 						}
 						if (!AddressValidation.IsValidState(pDomEstado))
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(45537), (object)pDomEstado));
+							throw new System.Exception(string.Format(StringResources.GetString(45537), pDomEstado));
 						}
 						if (!catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Pais, pDomPais))
 						{
-							throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pDomPais), StringResources.GetString(30636));
+							throw new System.ArgumentException(string.Format(StringResources.GetString(10875), pDomPais), StringResources.GetString(30636));
 						}
 						// Empty postal codes were already rejected above, so only lengths over 12
 						// can fail here.
 						if (pDomCP.Length < 1 || pDomCP.Length > 12)
 						{
-							throw new System.Exception(string.Format(StringResources.GetString(45741), (object)pDomCP));
+							throw new System.Exception(string.Format(StringResources.GetString(45741), pDomCP));
 						}
 						// Array.Resize allocates a new array and copies into it, so the result
 						// must be written back to ForeignTrade. A null array becomes a one-element
@@ -78,10 +78,10 @@ namespace MiteRia.Complementos
 						{
 							System.Array.Resize(ref destinatario, destinatario.Length + 1);
 						}
-						num = destinatario.Length - 1;
+						indiceDestinatario = destinatario.Length - 1;
 						// Empty name or registration number is stored as null rather than as an
 						// empty string.
-						destinatario[num] = new MiteRia.Complementos.CCE20.ComercioExteriorDestinatario
+						destinatario[indiceDestinatario] = new MiteRia.Complementos.CCE20.ComercioExteriorDestinatario
 						{
 							Nombre = (string.IsNullOrEmpty(pNombre) ? null : pNombre),
 							NumRegIdTrib = (string.IsNullOrEmpty(pNumRegIdTrib) ? null : pNumRegIdTrib)
@@ -91,16 +91,16 @@ namespace MiteRia.Complementos
 						ForeignTrade.Destinatario = destinatario;
 						// This repeats the same address checks, which already passed above. The
 						// recipient stays added if this call throws.
-						CCE20_addDestinatarioDomicilio(num, pDomCalle, pDomNumExt, pDomNumInt, pDomColonia, pDomLocalidad, pDomReferencia, pDomMunicipio, pDomEstado, pDomPais, pDomCP);
+						CCE20_addDestinatarioDomicilio(indiceDestinatario, pDomCalle, pDomNumExt, pDomNumInt, pDomColonia, pDomLocalidad, pDomReferencia, pDomMunicipio, pDomEstado, pDomPais, pDomCP);
 						// This returns the zero-based position of the new recipient, which callers
 						// pass back to add further addresses.
-						return num;
+						return indiceDestinatario;
 					}
 					throw new System.Exception(StringResources.GetString(43859));
 				}
-				throw new System.Exception(string.Format(StringResources.GetString(43675), (object)pNombre));
+				throw new System.Exception(string.Format(StringResources.GetString(43675), pNombre));
 			}
-			throw new System.Exception(string.Format(StringResources.GetString(43479), (object)pNumRegIdTrib));
+			throw new System.Exception(string.Format(StringResources.GetString(43479), pNumRegIdTrib));
 		}
 
 		/// <summary>
@@ -111,7 +111,7 @@ namespace MiteRia.Complementos
 		{
 			if (ForeignTrade == null)
 			{
-				throw new System.Exception(string.Format(StringResources.GetString(40651), (object)""));
+				throw new System.Exception(string.Format(StringResources.GetString(40651), ""));
 			}
 			MiteRia.Complementos.CCE20.ComercioExteriorDestinatario[] destinatario = ForeignTrade.Destinatario;
 			// The index must fall inside the current recipient array and point to a non-null
@@ -122,39 +122,39 @@ namespace MiteRia.Complementos
 				{
 					if (!AddressValidation.IsValidStreet(pDomCalle))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(44057), (object)pDomCalle));
+						throw new System.Exception(string.Format(StringResources.GetString(44057), pDomCalle));
 					}
 					if (!string.IsNullOrEmpty(pDomNumExt) && !AddressValidation.IsValidNumber(pDomNumExt))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(44259), (object)pDomNumExt));
+						throw new System.Exception(string.Format(StringResources.GetString(44259), pDomNumExt));
 					}
 					if (!string.IsNullOrEmpty(pDomNumInt) && !AddressValidation.IsValidNumber(pDomNumInt))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(44479), (object)pDomNumInt));
+						throw new System.Exception(string.Format(StringResources.GetString(44479), pDomNumInt));
 					}
 					if (!string.IsNullOrEmpty(pDomColonia) && !AddressValidation.IsValidText(pDomColonia))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(44699), (object)pDomColonia));
+						throw new System.Exception(string.Format(StringResources.GetString(44699), pDomColonia));
 					}
 					if (!string.IsNullOrEmpty(pDomLocalidad) && !AddressValidation.IsValidText(pDomLocalidad))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(44905), (object)pDomLocalidad));
+						throw new System.Exception(string.Format(StringResources.GetString(44905), pDomLocalidad));
 					}
 					if (!string.IsNullOrEmpty(pDomReferencia) && !AddressValidation.IsValidReference(pDomReferencia))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(45115), (object)pDomReferencia));
+						throw new System.Exception(string.Format(StringResources.GetString(45115), pDomReferencia));
 					}
 					if (!string.IsNullOrEmpty(pDomMunicipio) && !AddressValidation.IsValidText(pDomMunicipio))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(45327), (object)pDomMunicipio));
+						throw new System.Exception(string.Format(StringResources.GetString(45327), pDomMunicipio));
 					}
 					if (!AddressValidation.IsValidState(pDomEstado))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(45537), (object)pDomEstado));
+						throw new System.Exception(string.Format(StringResources.GetString(45537), pDomEstado));
 					}
 					if (!catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_Pais, pDomPais))
 					{
-						throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pDomPais), StringResources.GetString(30636));
+						throw new System.ArgumentException(string.Format(StringResources.GetString(10875), pDomPais), StringResources.GetString(30636));
 					}
 					if (pDomCP.Length >= 1 && pDomCP.Length <= 12)
 					{
@@ -169,7 +169,7 @@ namespace MiteRia.Complementos
 						{
 							System.Array.Resize(ref domicilio, domicilio.Length + 1);
 						}
-						int num = domicilio.Length - 1;
+						int indiceDomicilio = domicilio.Length - 1;
 						MiteRia.Complementos.CCE20.ComercioExteriorDestinatarioDomicilio address = new MiteRia.Complementos.CCE20.ComercioExteriorDestinatarioDomicilio();
 						address.Calle = pDomCalle;
 						address.NumeroExterior = (string.IsNullOrEmpty(pDomNumExt) ? null : pDomNumExt);
@@ -181,15 +181,15 @@ namespace MiteRia.Complementos
 						address.Estado = pDomEstado;
 						address.Pais = pDomPais;
 						address.CodigoPostal = pDomCP;
-						domicilio[num] = address;
+						domicilio[indiceDomicilio] = address;
 						ForeignTrade.Destinatario[pIndexDestinatario].Domicilio = domicilio;
 						return;
 					}
-					throw new System.Exception(string.Format(StringResources.GetString(45741), (object)pDomCP));
+					throw new System.Exception(string.Format(StringResources.GetString(45741), pDomCP));
 				}
 				throw new System.Exception(StringResources.GetString(43859));
 			}
-			throw new System.Exception(string.Format(StringResources.GetString(36118), (object)pIndexDestinatario));
+			throw new System.Exception(string.Format(StringResources.GetString(36118), pIndexDestinatario));
 		}
 
 		/// <summary>
@@ -200,7 +200,7 @@ namespace MiteRia.Complementos
 		{
 			if (ForeignTrade == null)
 			{
-				throw new System.Exception(string.Format(StringResources.GetString(40651), (object)""));
+				throw new System.Exception(string.Format(StringResources.GetString(40651), ""));
 			}
 			// The identification format is checked first, and a failure is reported by the throw
 			// at the end of the method.
@@ -208,49 +208,49 @@ namespace MiteRia.Complementos
 			{
 				if (!string.IsNullOrEmpty(pFraccionAranc) && !catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_FraccionArancelaria, pFraccionAranc))
 				{
-					throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pFraccionAranc), StringResources.GetString(36330));
+					throw new System.ArgumentException(string.Format(StringResources.GetString(10875), pFraccionAranc), StringResources.GetString(36330));
 				}
 				if (pCantidadAduana.HasValue)
 				{
-					decimal num = pCantidadAduana.Value;
+					decimal cantidadAduana = pCantidadAduana.Value;
 					// The minimum customs quantity is 0.001, so 0.0005 or zero is rejected.
-					if (num < new decimal(1, 0, 0, false, 3))
+					if (cantidadAduana < new decimal(1, 0, 0, false, 3))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(36359), (object)num));
+						throw new System.Exception(string.Format(StringResources.GetString(36359), cantidadAduana));
 					}
-					// The format check runs on num.ToString(), which formats with the current
+					// The format check runs on cantidadAduana.ToString(), which formats with the current
 					// culture.
-					if (!AddressValidation.IsValidQuantity(num.ToString()))
+					if (!AddressValidation.IsValidQuantity(cantidadAduana.ToString()))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(36484), (object)num));
+						throw new System.Exception(string.Format(StringResources.GetString(36484), cantidadAduana));
 					}
 				}
 				if (!string.IsNullOrEmpty(pUnidadAduana) && !catalogValidator.existeClaveEnCatalogo(CatalogosBdSat_DAL.catalogo.c_UnidadAduana, pUnidadAduana))
 				{
-					throw new System.ArgumentException(string.Format(StringResources.GetString(10875), (object)pUnidadAduana), StringResources.GetString(36593));
+					throw new System.ArgumentException(string.Format(StringResources.GetString(10875), pUnidadAduana), StringResources.GetString(36593));
 				}
 				if (pValorUnitAduana.HasValue)
 				{
-					decimal num = pValorUnitAduana.Value;
+					decimal valorUnitarioAduana = pValorUnitAduana.Value;
 					// This compares against zero at scale 6, so only negative unit values fail and
 					// 0 is accepted.
-					if (num < new decimal(0, 0, 0, false, 6))
+					if (valorUnitarioAduana < new decimal(0, 0, 0, false, 6))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(36620), (object)num));
+						throw new System.Exception(string.Format(StringResources.GetString(36620), valorUnitarioAduana));
 					}
-					if (!AddressValidation.IsValidUnitValue(num.ToString()))
+					if (!AddressValidation.IsValidUnitValue(valorUnitarioAduana.ToString()))
 					{
-						throw new System.Exception(string.Format(StringResources.GetString(36756), (object)num));
+						throw new System.Exception(string.Format(StringResources.GetString(36756), valorUnitarioAduana));
 					}
 				}
 				// Zero is allowed here, and only a negative dollar value is rejected.
 				if (pValorDolares < new decimal(0, 0, 0, false, 4))
 				{
-					throw new System.Exception(string.Format(StringResources.GetString(36875), (object)pValorDolares));
+					throw new System.Exception(string.Format(StringResources.GetString(36875), pValorDolares));
 				}
 				if (!AddressValidation.IsValidDollarValue(pValorDolares.ToString()))
 				{
-					throw new System.Exception(string.Format(StringResources.GetString(36996), (object)pValorDolares));
+					throw new System.Exception(string.Format(StringResources.GetString(36996), pValorDolares));
 				}
 				MiteRia.Complementos.CCE20.ComercioExteriorMercancia[] mercancias = ForeignTrade.Mercancias;
 				if (mercancias == null)
@@ -261,37 +261,37 @@ namespace MiteRia.Complementos
 				{
 					System.Array.Resize(ref mercancias, mercancias.Length + 1);
 				}
-				int num2 = mercancias.Length - 1;
-				mercancias[num2] = new MiteRia.Complementos.CCE20.ComercioExteriorMercancia();
-				mercancias[num2].NoIdentificacion = pNoIdentificacion;
+				int indiceMercancia = mercancias.Length - 1;
+				mercancias[indiceMercancia] = new MiteRia.Complementos.CCE20.ComercioExteriorMercancia();
+				mercancias[indiceMercancia].NoIdentificacion = pNoIdentificacion;
 				// Each Specified flag is set together with its value, so an optional field is
 				// marked present only when the caller supplied it.
 				if (!string.IsNullOrEmpty(pFraccionAranc))
 				{
-					mercancias[num2].FraccionArancelariaSpecified = true;
-					mercancias[num2].FraccionArancelaria = pFraccionAranc;
+					mercancias[indiceMercancia].FraccionArancelariaSpecified = true;
+					mercancias[indiceMercancia].FraccionArancelaria = pFraccionAranc;
 				}
 				if (pCantidadAduana.HasValue)
 				{
-					mercancias[num2].CantidadAduanaSpecified = true;
-					mercancias[num2].CantidadAduana = pCantidadAduana.Value;
+					mercancias[indiceMercancia].CantidadAduanaSpecified = true;
+					mercancias[indiceMercancia].CantidadAduana = pCantidadAduana.Value;
 				}
 				if (!string.IsNullOrEmpty(pUnidadAduana))
 				{
-					mercancias[num2].UnidadAduanaSpecified = true;
-					mercancias[num2].UnidadAduana = pUnidadAduana;
+					mercancias[indiceMercancia].UnidadAduanaSpecified = true;
+					mercancias[indiceMercancia].UnidadAduana = pUnidadAduana;
 				}
 				if (pValorUnitAduana.HasValue)
 				{
-					mercancias[num2].ValorUnitarioAduanaSpecified = true;
-					mercancias[num2].ValorUnitarioAduana = pValorUnitAduana.Value;
+					mercancias[indiceMercancia].ValorUnitarioAduanaSpecified = true;
+					mercancias[indiceMercancia].ValorUnitarioAduana = pValorUnitAduana.Value;
 				}
-				mercancias[num2].ValorDolares = pValorDolares;
+				mercancias[indiceMercancia].ValorDolares = pValorDolares;
 				// Mercancias must be written back because Array.Resize created a new array.
 				ForeignTrade.Mercancias = mercancias;
-				return num2;
+				return indiceMercancia;
 			}
-			throw new System.Exception(string.Format(StringResources.GetString(36217), (object)pNoIdentificacion));
+			throw new System.Exception(string.Format(StringResources.GetString(36217), pNoIdentificacion));
 		}
 	}
 }

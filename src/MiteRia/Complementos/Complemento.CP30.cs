@@ -55,14 +55,14 @@ namespace MiteRia.Complementos
             // Checked first, so a missing complement is reported before the stop index is
             // examined.
             if (CartaPorte == null)
-                throw new Exception(string.Format(StringResources.GetString(60511), (object)""));
+                throw new Exception(string.Format(StringResources.GetString(60511), ""));
 
             cartaporte30.CartaPorteUbicacion[] ubicaciones = CartaPorte.Ubicaciones;
             // Valid indexes run from 0 to Length - 1. A missing array, an out-of-range index and
             // an empty slot all raise the same message, which carries the index that was asked
             // for.
             if (ubicaciones == null || indexUbicacion < 0 || indexUbicacion > ubicaciones.Length - 1 || ubicaciones[indexUbicacion] == null)
-                throw new Exception(string.Format(StringResources.GetString(59469), (object)indexUbicacion));
+                throw new Exception(string.Format(StringResources.GetString(59469), indexUbicacion));
 
             cartaporte30.CartaPorteUbicacion ubicacion = CartaPorte.Ubicaciones[indexUbicacion];
             cartaporte30.CartaPorteUbicacionDomicilio domicilio = new cartaporte30.CartaPorteUbicacionDomicilio();
@@ -98,7 +98,7 @@ namespace MiteRia.Complementos
             // The complement must already exist, because this method only fills its Mercancias
             // node.
             if (CartaPorte == null)
-                throw new Exception(string.Format(StringResources.GetString(60511), (object)""));
+                throw new Exception(string.Format(StringResources.GetString(60511), ""));
 
             // The local alias refers to the same object, so the assignment at the end updates the
             // complement itself.
@@ -247,7 +247,7 @@ namespace MiteRia.Complementos
         public int CP30_ADD_CartaPorte_Mercancias_Mercancia(cartaporte30.CartaPorteMercanciasMercancia mercancia)
         {
             if (CartaPorte == null)
-                throw new Exception(string.Format(StringResources.GetString(60511), (object)""));
+                throw new Exception(string.Format(StringResources.GetString(60511), ""));
             // Goods can only be added after CP30_SET_CartaPorte_Mercancias has created the node.
             if (CartaPorte.Mercancias == null)
                 throw new Exception(StringResources.GetString(9036));
@@ -398,9 +398,9 @@ namespace MiteRia.Complementos
         public void CP30_SET_CartaPorte_Mercancias_Mercancia_DetalleMercancia_UltimaMercancia(string pUnidadPesoMerc, decimal pPesoBruto, decimal pPesoNeto, decimal pPesoTara, int? pNumPiezas)
         {
             if (CartaPorte == null)
-                throw new Exception(string.Format(StringResources.GetString(60511), (object)""));
+                throw new Exception(string.Format(StringResources.GetString(60511), ""));
             if (CartaPorte.Mercancias == null)
-                throw new Exception(string.Format(StringResources.GetString(60725), (object)""));
+                throw new Exception(string.Format(StringResources.GetString(60725), ""));
 
             cartaporte30.CartaPorteMercanciasMercancia[] lista = CartaPorte.Mercancias.Mercancia;
             // This applies the same last-item rule as GetUltimaMercancia, checked inline here with
@@ -432,7 +432,7 @@ namespace MiteRia.Complementos
             // mensajeSinMercancia only changes the message for the missing-item case. The
             // complement and Mercancias checks keep fixed messages.
             if (CartaPorte == null)
-                throw new Exception(string.Format(StringResources.GetString(60511), (object)""));
+                throw new Exception(string.Format(StringResources.GetString(60511), ""));
             if (CartaPorte.Mercancias == null)
                 throw new Exception(StringResources.GetString(9036));
 
