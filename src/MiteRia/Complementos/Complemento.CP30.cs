@@ -100,9 +100,6 @@ namespace MiteRia.Complementos
             if (CartaPorte == null)
                 throw new Exception(string.Format(StringResources.GetString(60511), ""));
 
-            // The local alias refers to the same object, so the assignment at the end updates the
-            // complement itself.
-            cartaporte30.CartaPorte cartaPorte = CartaPorte;
             cartaporte30.CartaPorteMercancias mercancias = new cartaporte30.CartaPorteMercancias();
             mercancias.PesoBrutoTotal = PesoBrutoTotal;
             mercancias.UnidadPeso = NullIfEmpty(UnidadPeso);
@@ -123,7 +120,7 @@ namespace MiteRia.Complementos
             // This replaces the whole Mercancias node, so goods added under an earlier node are no
             // longer reachable from CartaPorte. Call this before adding goods, because the add
             // methods throw while Mercancias is null.
-            cartaPorte.Mercancias = mercancias;
+            CartaPorte.Mercancias = mercancias;
         }
 
         /// <summary>
