@@ -31,7 +31,7 @@ namespace App.Documents
 
             // The PFX path is the certificate path with its last three characters cut off and the
             // resource suffix added. For example, "C:\c\cert.cer" becomes "C:\c\cert." plus the
-            // suffix. Line 34 rebuilds the same path, so both expressions must stay identical.
+            // suffix. The pfxPath assignment below rebuilds the same path, so both must stay identical.
             if (!CancellationBridge.CreatePfx(certificatePath, keyPath, ref keyPassword, certificatePath.Substring(0, certificatePath.Length - 3) + StringResources.GetString(358), ref response, workDirectory))
             {
                 throw new System.Exception(StringResources.GetString(365) + response);
@@ -224,7 +224,7 @@ namespace App.Documents
                 }
 
                 // A missing date or RFC attribute makes GetNamedItem return null, and reading
-                // Value then throws. Line 233 rethrows with only the message, so the stack trace
+                // Value then throws. The catch below rethrows with only the message, so the stack trace
                 // is lost.
                 date = System.DateTime.Parse(folios[0].Attributes.GetNamedItem(StringResources.GetString(1696)).Value);
                 issuerRfc = folios[0].Attributes.GetNamedItem(StringResources.GetString(1707)).Value;

@@ -440,9 +440,7 @@ namespace App.Documents
                 // responses fail with a parser message.
                 xmlDoc.LoadXml(resultado);
 
-                var oSolicita = this.DeserializaObjetoXml<MiteRia.Cancelacion.Clases.ProcesarRespuestaResponse>(resultado);
-
-                nreturn.Result = oSolicita.ProcesarRespuestaResult;
+                nreturn.Result = this.DeserializaObjetoXml<MiteRia.Cancelacion.Clases.ProcesarRespuestaResponse>(resultado).ProcesarRespuestaResult;
                 // The unwrapped response is kept as the acuse, not the wrapped text that was
                 // parsed.
                 nreturn.AcuseXml = original;
@@ -905,12 +903,12 @@ namespace App.Documents
             }
         }
 
-        private void ProcesarRespuestaPeticionesPendientes(string solicita, ref ReturnPeticionesPendientes nreturn)
+        private void ProcesarRespuestaPeticionesPendientes(string respuesta, ref ReturnPeticionesPendientes nreturn)
         {
             // The configured replacement is applied to the response before parsing so that it
             // matches the shape AcusePeticionesPendientes expects. The untouched response is kept
             // as AcuseXml.
-            string solicitaCleaned = solicita.Replace(StringResources.Get(4634), StringResources.Get(4701));
+            string respuestaCleaned = respuesta.Replace(StringResources.Get(4634), StringResources.Get(4701));
 
             XmlDocument xmlDoc = new XmlDocument();
 
@@ -918,17 +916,17 @@ namespace App.Documents
 
             try
             {
-                xmlDoc.LoadXml(solicitaCleaned);
+                xmlDoc.LoadXml(respuestaCleaned);
 
                 //Generar el XML a deserializar de la consulta Peticiones Pendientes
-                acuse = DeserializaObjetoXml<MiteRia.Cancelacion.Clases.AcusePeticionesPendientes>(solicitaCleaned);
+                acuse = DeserializaObjetoXml<MiteRia.Cancelacion.Clases.AcusePeticionesPendientes>(respuestaCleaned);
 
                 nreturn.CodEstatus = acuse.CodEstatus;
                 // Maps the tax authority's PC01–PC04 codes to readable text. Any other code gets
                 // the configured default message.
                 nreturn.CodEstatusDescripcion = AyudaPeticionCancelacionPendientes(nreturn.CodEstatus);
                 nreturn.UUID = acuse.UUID;
-                nreturn.AcuseXml = solicita;
+                nreturn.AcuseXml = respuesta;
             }
             catch (Exception)
             {
@@ -1101,23 +1099,23 @@ namespace App.Documents
         /// <summary>
         /// Procesa la estructura del acuse de respuesta a la aceptación / rechazo de cancelación.
         /// </summary>
-        /// <param name="solicita">Cadena serializada del acuse que llega del SAT.</param>
+        /// <param name="respuesta">Cadena serializada del acuse que llega del SAT.</param>
         /// <param name="nreturn">Referencia de retorno con los atributos necesarios para ser entregado al cliente.</param>
-        private void ProcesarRespuestaAceptacionRechazo(string solicita, ref ReturnAceptacionRechazoResult nreturn)
+        private void ProcesarRespuestaAceptacionRechazo(string respuesta, ref ReturnAceptacionRechazoResult nreturn)
         {
             // The configured replacement makes the acuse match the AcuseAceptacionRechazo type
             // before parsing. The original text is what gets stored.
-            string solicitaCleaned = solicita.Replace(StringResources.Get(5256), StringResources.Get(5303));
+            string respuestaCleaned = respuesta.Replace(StringResources.Get(5256), StringResources.Get(5303));
 
             XmlDocument xmlDoc = new XmlDocument();
             MiteRia.Cancelacion.Clases.AcuseAceptacionRechazo acuse = null;
 
             try
             {
-                xmlDoc.LoadXml(solicitaCleaned);
-                acuse = DeserializaObjetoXml<MiteRia.Cancelacion.Clases.AcuseAceptacionRechazo>(solicitaCleaned);
+                xmlDoc.LoadXml(respuestaCleaned);
+                acuse = DeserializaObjetoXml<MiteRia.Cancelacion.Clases.AcuseAceptacionRechazo>(respuestaCleaned);
 
-                nreturn.AcuseXML = solicita;
+                nreturn.AcuseXML = respuesta;
                 nreturn.RfcReceptor = acuse.RfcReceptor;
                 nreturn.RfcPac = acuse.RfcPac;
                 nreturn.CodEstatus = acuse.CodEstatus;
