@@ -556,19 +556,19 @@ namespace MiteRia.Validaciones
             if (TipoComprobante == ComprobanteType.Ingreso || TipoComprobante == ComprobanteType.Egreso || TipoComprobante == ComprobanteType.Nomina)
             {   //validamos total vs monto máximo para el tipo de comprobante
                 //(total)
-                decimal Total_UsdMaximoEnTipoCamb;
+                decimal Total_MaximoEnMXN;
                 // The cap depends on the comprobante type and, for nómina, on which Percepciones
                 // totals are present.
-                Total_UsdMaximoEnTipoCamb = getMaximoParaTotalPorTipoComprobante(existe_NominaTotalSueldos, existe_NominaTotalSeparacionIndemnizacion, existe_NominaTotalJubilacionPensionRetiro);
+                Total_MaximoEnMXN = getMaximoParaTotalPorTipoComprobante(existe_NominaTotalSueldos, existe_NominaTotalSeparacionIndemnizacion, existe_NominaTotalJubilacionPensionRetiro);
 
                 // Exceeding the cap is only an error when Confirmacion is absent; totalEsValido2
                 // also records it for the Confirmacion check at the end of this method.
-                if (Total_enMXN > Total_UsdMaximoEnTipoCamb)
+                if (Total_enMXN > Total_MaximoEnMXN)
                 {
                     totalEsValido2 = false;
                     if (!existeAtributo(xmlCfdi.DocumentElement, "Confirmacion"))
                     {
-                        msgError += formaMsgError("CFDI40120", string.Format("Cuando el valor del campo {0} (en MXN) <{1}> se encuentre fuera de los límites establecidos <{2}>, debe existir el campo {3}", "Total", Total_enMXN, Total_UsdMaximoEnTipoCamb, "Confirmacion"));
+                        msgError += formaMsgError("CFDI40120", string.Format("Cuando el valor del campo {0} (en MXN) <{1}> se encuentre fuera de los límites establecidos <{2}>, debe existir el campo {3}", "Total", Total_enMXN, Total_MaximoEnMXN, "Confirmacion"));
                     }
                 }
                 else
@@ -741,16 +741,16 @@ namespace MiteRia.Validaciones
                 }
                 if (Periodicidad != "05")
                 {
-                    List<string> catMesesQueSlnAplicaCuandoExportEs04 = new List<string> { "01", "02", "03", "04", "05", "06", "07", "08", "09", "10", "11", "12" };
-                    if (!catMesesQueSlnAplicaCuandoExportEs04.Contains(Meses))
+                    List<string> mesesPermitidos = new List<string> { "01", "02", "03", "04", "05", "06", "07", "08", "09", "10", "11", "12" };
+                    if (!mesesPermitidos.Contains(Meses))
                     {
                         msgError += formaMsgError("CFDI40134", string.Format("El campo {0} <{1}>, no contiene alguno de los valores <01>, <02>, <03>, <04>, <05>, <06>, <07>, <08>, <09>, <10>, <11> o <12>.", "Meses", Meses));
                     }
                 }
                 else
                 {
-                    List<string> catMesesQueSlnAplicaCuandoExportEs04 = new List<string> { "13", "14", "15", "16", "17", "18" };
-                    if (!catMesesQueSlnAplicaCuandoExportEs04.Contains(Meses))
+                    List<string> mesesPermitidos = new List<string> { "13", "14", "15", "16", "17", "18" };
+                    if (!mesesPermitidos.Contains(Meses))
                     {
                         msgError += formaMsgError("CFDI40135", string.Format("El campo {0} <{1}>, no contiene alguno de los valores <13>, <14>, <15>, <16>, <17> o <18>.", "Meses", Meses));
                     }
@@ -1835,7 +1835,7 @@ namespace MiteRia.Validaciones
             XmlNodeList impuesto_retenciones = xmlCfdi.DocumentElement.SelectNodes(@"/cfdi:Comprobante/cfdi:Impuestos/cfdi:Retenciones/cfdi:Retencion", nms);
             string impRetIndexImp = "";
             decimal impRetIndexImporte = Convert.ToDecimal(0);
-            string impRetIndexTipoFactor = "";
+            string impRetIndexImporteStr = "";
 
             if (impuesto_retenciones.Count > 0)
             {   //si existe elemento hijo...retenciones (al menos un hijo de tipo retencion.)
@@ -1846,31 +1846,31 @@ namespace MiteRia.Validaciones
                 }
                 // Each Impuesto code may appear at most once among the summary retentions.
                 resulOperXpath = xDocCfdi.XPathEvaluate("count(/cfdi:Comprobante/cfdi:Impuestos/cfdi:Retenciones/cfdi:Retencion[@Impuesto = '001'])", nms);
-                ivaRetenidos_resultNum = resulOperXpath == null ? 0 : Convert.ToInt16(resulOperXpath);
-                resulOperXpath = xDocCfdi.XPathEvaluate("count(/cfdi:Comprobante/cfdi:Impuestos/cfdi:Retenciones/cfdi:Retencion[@Impuesto = '002'])", nms);
                 isrRetenidos_resultNum = resulOperXpath == null ? 0 : Convert.ToInt16(resulOperXpath);
+                resulOperXpath = xDocCfdi.XPathEvaluate("count(/cfdi:Comprobante/cfdi:Impuestos/cfdi:Retenciones/cfdi:Retencion[@Impuesto = '002'])", nms);
+                ivaRetenidos_resultNum = resulOperXpath == null ? 0 : Convert.ToInt16(resulOperXpath);
                 resulOperXpath = xDocCfdi.XPathEvaluate("count(/cfdi:Comprobante/cfdi:Impuestos/cfdi:Retenciones/cfdi:Retencion[@Impuesto = '003'])", nms);
                 iepsRetenidos_resultNum = resulOperXpath == null ? 0 : Convert.ToInt16(resulOperXpath);
                 if (ivaRetenidos_resultNum > 1 || isrRetenidos_resultNum > 1 || iepsRetenidos_resultNum > 1)
                 {
-                    msgError += formaMsgError("CFDI40208", String.Format("Debe haber sólo un registro por cada tipo de impuesto retenido <IVA-{0}, IEPS-{1}, ISR-{2}>", isrRetenidos_resultNum, iepsRetenidos_resultNum, ivaRetenidos_resultNum));
+                    msgError += formaMsgError("CFDI40208", String.Format("Debe haber sólo un registro por cada tipo de impuesto retenido <IVA-{0}, IEPS-{1}, ISR-{2}>", ivaRetenidos_resultNum, iepsRetenidos_resultNum, isrRetenidos_resultNum));
                 }
 
                 foreach (XmlNode impuesto_retencion in impuesto_retenciones)
                 {
                     int existeConceptoImpuestos = 0;
                     impRetIndexImp = impuesto_retencion.Attributes["Impuesto"].Value;
-                    impRetIndexTipoFactor = impuesto_retencion.Attributes["Importe"].Value;
+                    impRetIndexImporteStr = impuesto_retencion.Attributes["Importe"].Value;
                     impRetIndexImporte = Convert.ToDecimal(impuesto_retencion.Attributes["Importe"].Value);
-                    int impRetIndexImporteDecimales = getLongitudDecimales(impRetIndexTipoFactor);
+                    int impRetIndexImporteDecimales = getLongitudDecimales(impRetIndexImporteStr);
                     if (!consultaCatSat40.esImpuestoDeTipoCorrecto(impRetIndexImp, Catalogos40BdSAT_DAL.tipoImpuesto.Retencion))
                     {
                         msgError += formaMsgError("CFDI40207", String.Format("El campo {1}.{2} <{0}> no contiene un valor del catálogo c_Impuesto", impRetIndexImp, "Retencion", "Impuesto"));
                     }
 
-                    if (!esNumDecimalesCorrectoPorMoneda(impRetIndexTipoFactor))
+                    if (!esNumDecimalesCorrectoPorMoneda(impRetIndexImporteStr))
                     {
-                        msgError += formaMsgError("CFDI40210", String.Format("El valor del campo {3} <{0}> correspondiente a {4} <{5}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impRetIndexTipoFactor, Moneda, cantDecimMoneda, "Importe", "Retención", impRetIndexImp));
+                        msgError += formaMsgError("CFDI40210", String.Format("El valor del campo {3} <{0}> correspondiente a {4} <{5}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impRetIndexImporteStr, Moneda, cantDecimMoneda, "Importe", "Retención", impRetIndexImp));
                     }
 
                     //para la validacion... se considera solo COMPROBANTE.CONCEPTOS.CONCEPTO.IMPUESTOS.RETENCIONES
@@ -1904,7 +1904,7 @@ namespace MiteRia.Validaciones
             int trasladosGravados = Convert.ToInt32(xDocCfdi.XPathEvaluate(@"count(/cfdi:Comprobante/cfdi:Impuestos/cfdi:Traslados/cfdi:Traslado[@TipoFactor != 'Exento'])", nms));
             string impTraImpuestoIndex;
             string impTraTipoFactorImpIndex;
-            string impTraTasaIndex;
+            string impTraBaseIndex;
 
             decimal limInfTras = 0;
             decimal limSupTras = 0;
@@ -1933,7 +1933,7 @@ namespace MiteRia.Validaciones
                     //obtenemos el impusto, base y factor
                     impTraImpuestoIndex = traslado.Attributes["Impuesto"].Value;
                     impTraTipoFactorImpIndex = getValorAtributo(traslado, "TipoFactor");
-                    impTraTasaIndex = getValorAtributo(traslado, "Base");
+                    impTraBaseIndex = getValorAtributo(traslado, "Base");
 
                     if (impTraTipoFactorImpIndex == "Exento")
                     {
@@ -1950,9 +1950,9 @@ namespace MiteRia.Validaciones
                         }
                     }
 
-                    if (!esNumDecimalesCorrectoPorMoneda(impTraTasaIndex))
+                    if (!esNumDecimalesCorrectoPorMoneda(impTraBaseIndex))
                     {
-                        msgError += formaMsgError("CFDI40214", string.Format("El valor del campo {3} <{0}> correspondiente a {4} <{5}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impTraTasaIndex, Moneda, cantDecimMoneda, "Base", "Traslado", impTraImpuestoIndex));
+                        msgError += formaMsgError("CFDI40214", string.Format("El valor del campo {3} <{0}> correspondiente a {4} <{5}> debe tener hasta la cantidad de decimales que soporte la moneda <{1}>: <{2}>", impTraBaseIndex, Moneda, cantDecimMoneda, "Base", "Traslado", impTraImpuestoIndex));
                     }
 
                     //para la validacion... se considera solo COMPROBANTE.CONCEPTOS.CONCEPTO.IMPUESTOS.TRASLADOS.TRASLADO.BASE
@@ -1980,9 +1980,9 @@ namespace MiteRia.Validaciones
                     // decimals require 66.67.
                     decimal sumAndRoundedSubstraitBasesImpTrasladadosXConcepto = RedondeaADecimalesMonedaCfdi(sumSubstraitBasesImpTrasladadosXConcepto);
 
-                    if (Convert.ToDecimal(impTraTasaIndex) != sumAndRoundedSubstraitBasesImpTrasladadosXConcepto)
+                    if (Convert.ToDecimal(impTraBaseIndex) != sumAndRoundedSubstraitBasesImpTrasladadosXConcepto)
                     {
-                        msgError += formaMsgError("CFDI40215", string.Format("El campo {3} <{0}> correspondiente a {4} no es igual al redondeo de la suma de los importes de las bases trasladados <{1}> registrados en los conceptos donde el impuesto del concepto sea igual al campo {5} <{2}> de este elemento y la {6} del concepto sea igual al campo {7} <{8}> de este elemento", impTraTasaIndex, sumAndRoundedSubstraitBasesImpTrasladadosXConcepto, impTraImpuestoIndex, "Base", "Traslado", "impuesto", "TasaOCuota", "TasaOCuota", traslado.Attributes["TasaOCuota"] != null ? traslado.Attributes["TasaOCuota"].Value : "NULO"));
+                        msgError += formaMsgError("CFDI40215", string.Format("El campo {3} <{0}> correspondiente a {4} no es igual al redondeo de la suma de los importes de las bases trasladados <{1}> registrados en los conceptos donde el impuesto del concepto sea igual al campo {5} <{2}> de este elemento y la {6} del concepto sea igual al campo {7} <{8}> de este elemento", impTraBaseIndex, sumAndRoundedSubstraitBasesImpTrasladadosXConcepto, impTraImpuestoIndex, "Base", "Traslado", "impuesto", "TasaOCuota", "TasaOCuota", traslado.Attributes["TasaOCuota"] != null ? traslado.Attributes["TasaOCuota"].Value : "NULO"));
                     }
 
                     if (!consultaCatSat40.esImpuestoDeTipoCorrecto(impTraImpuestoIndex, Catalogos40BdSAT_DAL.tipoImpuesto.Trasladado))
