@@ -556,16 +556,16 @@ namespace MiteRia.Validaciones
                 decimal valorpUni_TipoCambioDR = Convert.ToDecimal(Math.Pow(10, this.getLongitudDecimales(doctoRel.Attributes["TipoCambioDR"].Value) * -1));
                 // Both bounds widen the two inputs by half a unit of their last written decimal
                 // place, and 1e-10 is taken off to keep each edge exclusive. For ImpPagado
-                // "100.00" and TipoCambioDR "20.5" the units are 0.01 and 0.1. LimSup is 99.995 /
-                // 20.55 ≈ 4.8659 and LimInf is 100.005 / 20.45 ≈ 4.8902, so valora = 100 / 20.5 ≈
-                // 4.8780 passes. LimSup holds the smaller bound.
-                decimal MontoEnImpPagado_LimSup = (val_ImpPagado - (valorpUni_ImpPagado / 2)) / (val_MonedaDR_TipoCambioDR + (valorpUni_TipoCambioDR / 2) - (Convert.ToDecimal(0.0000000001)));
-                decimal MontoEnImpPagado_LimInf = (val_ImpPagado + (valorpUni_ImpPagado / 2) - (Convert.ToDecimal(0.0000000001))) / (val_MonedaDR_TipoCambioDR - (valorpUni_TipoCambioDR / 2));
+                // "100.00" and TipoCambioDR "20.5" the units are 0.01 and 0.1. LimInf is 99.995 /
+                // 20.55 ≈ 4.8659 and LimSup is 100.005 / 20.45 ≈ 4.8902, so valora = 100 / 20.5 ≈
+                // 4.8780 passes.
+                decimal MontoEnImpPagado_LimInf = (val_ImpPagado - (valorpUni_ImpPagado / 2)) / (val_MonedaDR_TipoCambioDR + (valorpUni_TipoCambioDR / 2) - (Convert.ToDecimal(0.0000000001)));
+                decimal MontoEnImpPagado_LimSup = (val_ImpPagado + (valorpUni_ImpPagado / 2) - (Convert.ToDecimal(0.0000000001))) / (val_MonedaDR_TipoCambioDR - (valorpUni_TipoCambioDR / 2));
                 // Passes only when the plain quotient lies between the two rounding-tolerance
-                // bounds, in the order LimSup <= valora <= LimInf.
-                if (!(MontoEnImpPagado_LimSup <= valora && valora <= MontoEnImpPagado_LimInf))
+                // bounds, in the order LimInf <= valora <= LimSup.
+                if (!(MontoEnImpPagado_LimInf <= valora && valora <= MontoEnImpPagado_LimSup))
                 {
-                    this.msgError += this.formaMsgError("CRP206", String.Format("La suma de los valores registrados en el campo ImpPagado de los apartados DoctoRelacionado no es menor o igual que el valor del campo Monto. ImpPagado <{0}> en MonedaP <{1}> no está en los limites permitidos <{2}> - <{3}>", doctoRel.Attributes["ImpPagado"].Value, valora, MontoEnImpPagado_LimSup, MontoEnImpPagado_LimInf));
+                    this.msgError += this.formaMsgError("CRP206", String.Format("La suma de los valores registrados en el campo ImpPagado de los apartados DoctoRelacionado no es menor o igual que el valor del campo Monto. ImpPagado <{0}> en MonedaP <{1}> no está en los limites permitidos <{2}> - <{3}>", doctoRel.Attributes["ImpPagado"].Value, valora, MontoEnImpPagado_LimInf, MontoEnImpPagado_LimSup));
                 }
             }
             if (doctoRel.Attributes["MetodoDePagoDR"].Value.Equals("PPD") && doctoRel.Attributes["ImpSaldoInsoluto"] == null)
