@@ -1085,7 +1085,7 @@ namespace MiteRia.Validaciones
             int cCuantos = 0;
             int cTodos = 0;
 
-            string atrTotalUSD;
+            string atrTipoCambioUSD;
             string atrTipoCambio = xmlCfdi.DocumentElement.Attributes["TipoCambio"] != null ? xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value : null;
             string atrMoneda = xmlCfdi.DocumentElement.Attributes["Moneda"].Value;
 
@@ -1101,10 +1101,9 @@ namespace MiteRia.Validaciones
 
             cTodos = xmlCfdi.SelectNodes("/cfdi:Comprobante/cfdi:Complemento/cce20:ComercioExterior/cce20:Mercancias/cce20:Mercancia", nms).Count;
 
-            // The variable is named atrTotalUSD, but it reads the TipoCambioUSD attribute. It
-            // serves as the divisor in the minimum and maximum bounds.
-            XmlNode ndAtrTotalUSD = xmlCfdi.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cce20:ComercioExterior/@TipoCambioUSD", nms);
-            atrTotalUSD = ndAtrTotalUSD == null ? null : ndAtrTotalUSD.Value;
+            // TipoCambioUSD serves as the divisor in the minimum and maximum bounds.
+            XmlNode ndTipoCambioUSD = xmlCfdi.SelectSingleNode("/cfdi:Comprobante/cfdi:Complemento/cce20:ComercioExterior/@TipoCambioUSD", nms);
+            atrTipoCambioUSD = ndTipoCambioUSD == null ? null : ndTipoCambioUSD.Value;
 
             foreach (XmlNode ndMercancia in xmlCfdi.DocumentElement.SelectNodes("/cfdi:Comprobante/cfdi:Complemento/cce20:ComercioExterior/cce20:Mercancias/cce20:Mercancia", nms))
             {
@@ -1158,10 +1157,10 @@ namespace MiteRia.Validaciones
                 baseSup_Sma_11 = 0;
                 baseInf_Sma_22 = 0;
                 if (atrTipoCambio != null && Convert.ToDecimal(atrTipoCambio) > 0 &&
-                atrTotalUSD != null && Convert.ToDecimal(atrTotalUSD) > 0)
+                atrTipoCambioUSD != null && Convert.ToDecimal(atrTipoCambioUSD) > 0)
                 {
-                    baseInf_Sma_22 = calculaValorMinimo(suImporProd_08, atrTipoCambio, atrTotalUSD);
-                    baseSup_Sma_11 = calculaValorMaximo(suImporProd_08, atrTipoCambio, atrTotalUSD);
+                    baseInf_Sma_22 = calculaValorMinimo(suImporProd_08, atrTipoCambio, atrTipoCambioUSD);
+                    baseSup_Sma_11 = calculaValorMaximo(suImporProd_08, atrTipoCambio, atrTipoCambioUSD);
                 }
 
                 // ValorDolares 0 and 1 are exempt from the range checks. CCE157 and CCE158 test
@@ -1271,7 +1270,7 @@ namespace MiteRia.Validaciones
                 //CCEXT20 172: Si el atributo CantidadAduana es nulo, y los demás atributos CantidadAduana, UnidadAduana, ValorUnitarioAduana, Cantidad, UnidadMedida, ValorUnitario existen, 
                 // y las condiciones se cumplen se valida la equivalencia de moneda lojal a USD
                 if (!atrCantAdu && atrTipoCambio != null && Convert.ToDecimal(atrTipoCambio) > 0 &&
-                    atrTotalUSD != null && Convert.ToDecimal(atrTotalUSD) > 0 &&
+                    atrTipoCambioUSD != null && Convert.ToDecimal(atrTipoCambioUSD) > 0 &&
                     cCon_03a == 1 && cMerc_02 == 1
                    )
                 {
