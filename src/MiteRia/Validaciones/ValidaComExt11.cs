@@ -257,9 +257,9 @@ namespace MiteRia.Validaciones
                 decimal valorDolarSumaFraccion9801000100TCComp = 0;
                   
 
-                bool mercanciaAduanaDetalleValido = false;
-                bool mercanciaAduanaUnidadValido = false;
-                bool mercanciaAduanaPrecioValido = false;
+                bool mercanciaTieneValorUnitarioAduana = false;
+                bool mercanciaTieneUnidadAduana = false;
+                bool mercanciaTieneCantidadAduana = false;
                 int valorNoIdentifConceptos = 0;
                 int valorNoIdentifMercancia = 0;
                 int mercanciaAduanaConDetalles = 0;
@@ -314,9 +314,9 @@ namespace MiteRia.Validaciones
                 cantidadTotal = xDocCfdi.XPathEvaluate($"sum(/cfdi:Comprobante/cfdi:Complemento/cce11:ComercioExterior/cce11:Mercancias/cce11:Mercancia[@NoIdentificacion = {literalXPath(valorNoIdentificacion)} and @FraccionArancelaria = '9801000100']/@ValorDolares)", nms);
                 valorDolarFraccion9801000100 = cantidadTotal != null ? Convert.ToDecimal(cantidadTotal) : 0;
 
-                mercanciaAduanaPrecioValido = nodoMercancia.Attributes["CantidadAduana"] != null;
-                mercanciaAduanaUnidadValido = nodoMercancia.Attributes["UnidadAduana"] != null;
-                mercanciaAduanaDetalleValido = nodoMercancia.Attributes["ValorUnitarioAduana"] != null;
+                mercanciaTieneCantidadAduana = nodoMercancia.Attributes["CantidadAduana"] != null;
+                mercanciaTieneUnidadAduana = nodoMercancia.Attributes["UnidadAduana"] != null;
+                mercanciaTieneValorUnitarioAduana = nodoMercancia.Attributes["ValorUnitarioAduana"] != null;
 
                 cantidadTotal = xDocCfdi.XPathEvaluate($"count(/cfdi:Comprobante/cfdi:Conceptos/cfdi:Concepto[@{noIdentifAttr} = {literalXPath(valorNoIdentificacion)}])", nms);
                 valorNoIdentifConceptos = cantidadTotal == null ? 0 : Convert.ToInt16(cantidadTotal);
@@ -330,11 +330,11 @@ namespace MiteRia.Validaciones
                 cantidadTotal = xDocCfdi.XPathEvaluate($"count(/cfdi:Comprobante/cfdi:Complemento/cce11:ComercioExterior/cce11:Mercancias/cce11:Mercancia[@NoIdentificacion = {literalXPath(valorNoIdentificacion)} and (not(@CantidadAduana) or not(@UnidadAduana) or not(@ValorUnitarioAduana))])", nms);
                 mercanciaAduanaConDetalles = cantidadTotal == null ? 0 : Convert.ToInt16(cantidadTotal);
 
-                cantidadAduana = mercanciaAduanaPrecioValido ? nodoMercancia.Attributes["CantidadAduana"].Value : null;
-                valorUnitarioAduana = mercanciaAduanaDetalleValido ? nodoMercancia.Attributes["ValorUnitarioAduana"].Value : null;
+                cantidadAduana = mercanciaTieneCantidadAduana ? nodoMercancia.Attributes["CantidadAduana"].Value : null;
+                valorUnitarioAduana = mercanciaTieneValorUnitarioAduana ? nodoMercancia.Attributes["ValorUnitarioAduana"].Value : null;
                 // The quantity-times-price range is built only when both CantidadAduana and
                 // ValorUnitarioAduana exist, and it is always at 2 decimals.
-                if (mercanciaAduanaPrecioValido && mercanciaAduanaDetalleValido)
+                if (mercanciaTieneCantidadAduana && mercanciaTieneValorUnitarioAduana)
                 {
                     limiteInferiorCantidad = calculaLimiteInferior(cantidadAduana, valorUnitarioAduana, 2);
                     limiteSuperiorCantidad = calculaLimiteSuperior(cantidadAduana, valorUnitarioAduana, 2);
@@ -350,7 +350,7 @@ namespace MiteRia.Validaciones
                 }
 
                 // REGLA 2.7.4.1.7
-                if ((mercanciaAduanaUnidadValido && nodoMercancia.Attributes["UnidadAduana"].Value != "99") || conceptosConUnidadNO99 > 0)
+                if ((mercanciaTieneUnidadAduana && nodoMercancia.Attributes["UnidadAduana"].Value != "99") || conceptosConUnidadNO99 > 0)
                 {
                     if (nodoMercancia.Attributes["FraccionArancelaria"] == null)
                     {
@@ -358,7 +358,7 @@ namespace MiteRia.Validaciones
                     }
                 }
                 // REGLA 2.7.4.1.7.1
-                if ((mercanciaAduanaUnidadValido && nodoMercancia.Attributes["UnidadAduana"].Value == "99") || conceptosConUnidadSi99 > 0)
+                if ((mercanciaTieneUnidadAduana && nodoMercancia.Attributes["UnidadAduana"].Value == "99") || conceptosConUnidadSi99 > 0)
                 {
                     if (nodoMercancia.Attributes["FraccionArancelaria"] != null)
                     {
@@ -374,7 +374,7 @@ namespace MiteRia.Validaciones
                     }
 
                     // REGLA 2.7.4.1.10
-                    if (mercanciaAduanaUnidadValido)
+                    if (mercanciaTieneUnidadAduana)
                     {
                         if (!consultaCatSat.esUnidadAduanaCorrectaParaFraccionArancelaria(nodoMercancia.Attributes["UnidadAduana"].Value, nodoMercancia.Attributes["FraccionArancelaria"].Value))
                         {
@@ -398,7 +398,7 @@ namespace MiteRia.Validaciones
                         // Converts the USD total to pesos with TipoCambioUSD, then to the invoice
                         // currency by dividing by TipoCambio. For example 50 USD at 20 with
                         // TipoCambio 1 needs a discount of at least 1000.
-                        valorDolarSumaFraccion9801000100MonedaMercancia = valorDolarMercanciaFraccion9801000100 * Convert.ToDecimal(Convert.ToDecimal(tipoCambioUSD));
+                        valorDolarSumaFraccion9801000100MonedaMercancia = valorDolarMercanciaFraccion9801000100 * Convert.ToDecimal(tipoCambioUSD);
                         valorDolarSumaFraccion9801000100TCComp = valorDolarSumaFraccion9801000100MonedaMercancia / Convert.ToDecimal(tipoCambioComp);
 
                         if (descuentoComp < valorDolarSumaFraccion9801000100TCComp)
@@ -409,7 +409,7 @@ namespace MiteRia.Validaciones
                     // REGLA 2.7.4.1.11
                     if (nodoMercancia.Attributes["FraccionArancelaria"].Value == "9801000100" && version == versionCFDI.CFDI3_3 && valorDolarFraccion9801000100 > 0 && tipoCambioComp != null && Convert.ToDecimal(tipoCambioComp) > 0 && tipoCambioUSD != null && Convert.ToDecimal(tipoCambioUSD) > 0)
                     {
-                        valorDolarSumaFraccion9801000100MonedaMercancia = valorDolarFraccion9801000100 * Convert.ToDecimal(Convert.ToDecimal(tipoCambioUSD));
+                        valorDolarSumaFraccion9801000100MonedaMercancia = valorDolarFraccion9801000100 * Convert.ToDecimal(tipoCambioUSD);
                         valorDolarSumaFraccion9801000100TCComp = valorDolarSumaFraccion9801000100MonedaMercancia / Convert.ToDecimal(tipoCambioComp);
 
                         if (desctoTotalMercancia < valorDolarSumaFraccion9801000100TCComp)
@@ -419,7 +419,7 @@ namespace MiteRia.Validaciones
                     }
                 }
                 // REGLA 2.7.4.1.13
-                if (mercanciaAduanaPrecioValido || mercanciaAduanaUnidadValido || mercanciaAduanaDetalleValido || valorNoIdentifConceptos > 1 || valorNoIdentifMercancia > 1)
+                if (mercanciaTieneCantidadAduana || mercanciaTieneUnidadAduana || mercanciaTieneValorUnitarioAduana || valorNoIdentifConceptos > 1 || valorNoIdentifMercancia > 1)
                 {
                     if (mercanciaAduanaConDetalles > 0)
                     {
@@ -427,9 +427,9 @@ namespace MiteRia.Validaciones
                     }
                 }
                 // REGLA 2.7.4.1.14
-                if (mercanciaAduanaUnidadValido)
+                if (mercanciaTieneUnidadAduana)
                 {
-                    if (mercanciaAduanaDetalleValido && nodoMercancia.Attributes["UnidadAduana"].Value != "99")
+                    if (mercanciaTieneValorUnitarioAduana && nodoMercancia.Attributes["UnidadAduana"].Value != "99")
                     {
                         if (Convert.ToDecimal(nodoMercancia.Attributes["ValorUnitarioAduana"].Value) <= 0)
                         {
@@ -438,9 +438,9 @@ namespace MiteRia.Validaciones
                     }
                 }
                 // REGLA 2.7.4.1.15
-                if (mercanciaAduanaPrecioValido)
+                if (mercanciaTieneCantidadAduana)
                 {
-                    if (mercanciaAduanaDetalleValido)
+                    if (mercanciaTieneValorUnitarioAduana)
                     {
                         // The allowed range comes from CantidadAduana × ValorUnitarioAduana, with
                         // a value of exactly 1 always accepted.
@@ -454,7 +454,7 @@ namespace MiteRia.Validaciones
                     }
                 }
                 // REGLA 2.7.4.1.16
-                if (!mercanciaAduanaPrecioValido)
+                if (!mercanciaTieneCantidadAduana)
                 {
                     // Without CantidadAduana, the value in dollars is checked against the
                     // converted importe only when the identifier is one-to-one between concepts
@@ -468,7 +468,7 @@ namespace MiteRia.Validaciones
                                 // A ValorDolares of 0 passes only when the goods item or a related
                                 // concept uses unit '99'. Any non-zero value outside the range is
                                 // reported.
-                                if (!(mercanciaAduanaUnidadValido && nodoMercancia.Attributes["UnidadAduana"].Value == "99" || conceptosConUnidadSi99 > 0) || valorDolarMercanciaStrict != 0)
+                                if (!(mercanciaTieneUnidadAduana && nodoMercancia.Attributes["UnidadAduana"].Value == "99" || conceptosConUnidadSi99 > 0) || valorDolarMercanciaStrict != 0)
                                 {
                                     msgError += formaMsgError("CCE217", $"El atributo cce11:ComercioExterior:Mercancias:ValorDolares <{valorDolarMercanciaStrict}> de cada mercancía registrada debe ser igual al producto del valor del atributo cfdi:Comprobante:Conceptos:Concepto:Importe por el valor del atributo cfdi:Comprobante:TipoCambio y dividido entre el valor del atributo cce11:ComercioExterior:TipoDeCambioUSD donde el atributo cfdi:Comprobante:Conceptos:NoIdentificacion es igual al atributo cce11:ComercioExterior:Mercancias:Mercancia:NoIdentificacion <{valorNoIdentificacion}>, <0> cuando el atributo cce11:ComercioExterior:Mercancias:Mercancia:UnidadAduana o el atributo cfdi:Comprobante:Conceptos:Concepto:Unidad tienen el valor <99>, o <1>, cuando la normatividad lo permita y no debe existir el atributo cce11:ComercioExterior:Mercancias:Mercancia:CantidadAduana");
                                 }
