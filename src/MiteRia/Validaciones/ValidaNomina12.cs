@@ -1000,7 +1000,7 @@ namespace MiteRia.Validaciones
                             this.msgError += formaMsgError(
                                 "NOM174",
                                 string.Format("El valor numerico del atributo Nomina.Receptor.Antigüedad <{0}> no es menor o igual al cociente de (la suma del número de días transcurridos entre la FechaInicioRelLaboral y la FechaFinalPago más uno) dividido entre siete <{1}>",
-                                antiguedad, (int)(numDiasTrans / 7))
+                                antiguedad, numDiasTrans / 7)
                                 );
                         }
                     }
@@ -1719,7 +1719,7 @@ namespace MiteRia.Validaciones
         /// </summary>
         private void validaNodoReceptor()
         {
-            string atribMetodoPago = "";
+            string atribUsoCfdi = "";
             string atribRfc = "";
 
             switch (version)
@@ -1747,7 +1747,7 @@ namespace MiteRia.Validaciones
 
             if (version == versionCFDI.CFDI3_3)
             {
-                atribMetodoPago = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Receptor ", nms).Attributes["UsoCFDI"].Value;
+                atribUsoCfdi = xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Receptor ", nms).Attributes["UsoCFDI"].Value;
 
                 if ((xmlCfdi.DocumentElement.SelectSingleNode("/cfdi:Comprobante/cfdi:Receptor ", nms) as XmlElement).HasAttribute("ResidenciaFiscal"))
                 {
@@ -1765,11 +1765,11 @@ namespace MiteRia.Validaciones
                     );
                 }
 
-                if (!atribMetodoPago.Equals("P01"))
+                if (!atribUsoCfdi.Equals("P01"))
                 {
                     msgError += formaMsgError(
                         "NOM225",
-                        string.Format("Error no clasificado. El atributo cfdi:Comprobante.Receptor.UsoCFDI <{0}> no tiene el valor <P01>", atribMetodoPago)
+                        string.Format("Error no clasificado. El atributo cfdi:Comprobante.Receptor.UsoCFDI <{0}> no tiene el valor <P01>", atribUsoCfdi)
                     );
                 }
             }
