@@ -1121,8 +1121,7 @@ namespace MiteRia.Validaciones
 
             if (!consultaCatSat.esUsoCfdiAcordeATipoPersona(claveUsoCatSat, tp))
             {
-                // tp == 0 is printed as Fisica. This relies on Fisica being the first enum member.
-                msgError += formaMsgError("CFDI33141", String.Format("La clave del campo UsoCFDI <{0}> debe corresponder con el tipo de persona (fisica o moral) <{1}>", claveUsoCatSat, tp == 0 ? "Fisica" : "Moral"));
+                msgError += formaMsgError("CFDI33141", String.Format("La clave del campo UsoCFDI <{0}> debe corresponder con el tipo de persona (fisica o moral) <{1}>", claveUsoCatSat, tp == CatalogosBdSat_DAL.tipoPersona.Fisica ? "Fisica" : "Moral"));
             }
 
         }
@@ -1253,9 +1252,8 @@ namespace MiteRia.Validaciones
             bool existeNominaTotalJubilacionPensionRetiro;
             bool existeAtributoConfirmacion;
             decimal valorMaximoPorTipoComprobante;
-            decimal dblSumaImpTraslFedConceptos;
-            decimal totImpRetenidosConceptos = 0;
-            string formaPagoHuacho;
+            decimal ComplLocal_TotDeTrasladosNum;
+            decimal ComplLocal_TotDeRetencionesNum = 0;
 
             formaPago = xmlCfdi.DocumentElement.HasAttribute("FormaPago") ?
                         xmlCfdi.DocumentElement.Attributes["FormaPago"].Value : null;
@@ -1288,7 +1286,7 @@ namespace MiteRia.Validaciones
             sumaImportesConceptos = resulOperXpath != null ? Convert.ToDecimal(resulOperXpath) : 0;
             sumaImportesConceptos = RedondeaADecimalesMoneda(sumaImportesConceptos, cantDecimMoneda, tipoRedondeo);
 
-            dblSumaImpTraslFedConceptos = 0;
+            ComplLocal_TotDeTrasladosNum = 0;
 
             sDescuento = xmlCfdi.DocumentElement.HasAttribute("Descuento") ?
                                                 xmlCfdi.DocumentElement.Attributes["Descuento"].Value : null;
@@ -1341,10 +1339,10 @@ namespace MiteRia.Validaciones
             if (xmlCfdi.DocumentElement.SelectNodes("/cfdi:Comprobante/cfdi:Complemento/implocal:ImpuestosLocales", nms).Count > 0)
             {
                 resulOperXpath = xDocCfdi.XPathEvaluate("sum(/cfdi:Comprobante/cfdi:Complemento/implocal:ImpuestosLocales/@TotaldeRetenciones)", nms);
-                totImpRetenidosConceptos = resulOperXpath != null ? Convert.ToDecimal(resulOperXpath) : 0;
+                ComplLocal_TotDeRetencionesNum = resulOperXpath != null ? Convert.ToDecimal(resulOperXpath) : 0;
 
                 resulOperXpath = xDocCfdi.XPathEvaluate("sum(/cfdi:Comprobante/cfdi:Complemento/implocal:ImpuestosLocales/@TotaldeTraslados)", nms);
-                dblSumaImpTraslFedConceptos = resulOperXpath != null ? Convert.ToDecimal(resulOperXpath) : 0;
+                ComplLocal_TotDeTrasladosNum = resulOperXpath != null ? Convert.ToDecimal(resulOperXpath) : 0;
             }
 
             resulOperXpath = xDocCfdi.XPathEvaluate("count(/cfdi:Comprobante/cfdi:Conceptos/cfdi:Concepto/cfdi:Impuestos/cfdi:Traslados/cfdi:Traslado[(@Impuesto='002') and (@TipoFactor='Tasa') and (@TasaOCuota='0.080000')])", nms);
@@ -1581,9 +1579,9 @@ namespace MiteRia.Validaciones
             // Total = SubTotal - Descuento + federal transfers + local transfers - federal
             // retentions - local retentions, compared exactly without rounding. Example: 1000 -
             // 100 + 144 + 0 - 0 - 0 = 1044.
-            if (Convert.ToDecimal(sTotal) != Convert.ToDecimal(valSubTotal) - valDescuento + totImpTrasladadosImpuestos + dblSumaImpTraslFedConceptos - totImpRetenidosImpuestos - totImpRetenidosConceptos)
+            if (Convert.ToDecimal(sTotal) != Convert.ToDecimal(valSubTotal) - valDescuento + totImpTrasladadosImpuestos + ComplLocal_TotDeTrasladosNum - totImpRetenidosImpuestos - ComplLocal_TotDeRetencionesNum)
             {
-                msgError += formaMsgError("CFDI33118", String.Format("El campo Total <{0}> no corresponde con la suma del subtotal, menos los descuentos aplicables, más las contribuciones recibidas (impuestos trasladados - federales o locales, derechos, productos, aprovechamientos, aportaciones de seguridad social, contribuciones de mejoras) menos los impuestos retenidos <{1}>", sTotal, Convert.ToDecimal(valSubTotal) - valDescuento + totImpTrasladadosImpuestos + dblSumaImpTraslFedConceptos - totImpRetenidosImpuestos - totImpRetenidosConceptos));
+                msgError += formaMsgError("CFDI33118", String.Format("El campo Total <{0}> no corresponde con la suma del subtotal, menos los descuentos aplicables, más las contribuciones recibidas (impuestos trasladados - federales o locales, derechos, productos, aprovechamientos, aportaciones de seguridad social, contribuciones de mejoras) menos los impuestos retenidos <{1}>", sTotal, Convert.ToDecimal(valSubTotal) - valDescuento + totImpTrasladadosImpuestos + ComplLocal_TotDeTrasladosNum - totImpRetenidosImpuestos - ComplLocal_TotDeRetencionesNum));
             }
 
             if (sTipoCambio != null)
@@ -1687,27 +1685,26 @@ namespace MiteRia.Validaciones
                 }
                 else
                 {
-                    formaPagoHuacho = formaPago;
                     switch (xmlCfdi.DocumentElement.Attributes["MetodoPago"].Value)
                     {
                         // PUE requires FormaPago, and for payroll it must be 99. PPD always
                         // requires FormaPago 99.
                         case "PUE":
-                            if (formaPagoHuacho == null)
+                            if (formaPago == null)
                             {
                                 msgError += formaMsgError("CFDI33196", String.Format("Error no identificado: En caso de que se haya recibido el pago de la contraprestación al momento de la emisión se deberá consignar la clave de la forma en que se recibió el pago.", ""));
                             }
                             else
                             {
-                                if (strTipoComprob == "N" && formaPagoHuacho != "99")
+                                if (strTipoComprob == "N" && formaPago != "99")
                                 {
-                                    msgError += formaMsgError("CFDI33196", String.Format("Error no identificado: En el caso de Comprobante de nomina debe existir la combinación PUE-99 (Existe PUE-{0}).", formaPagoHuacho));
+                                    msgError += formaMsgError("CFDI33196", String.Format("Error no identificado: En el caso de Comprobante de nomina debe existir la combinación PUE-99 (Existe PUE-{0}).", formaPago));
                                 }
                             }
                             break;
 
                         case "PPD":
-                            if (formaPagoHuacho == null ||( formaPagoHuacho != "99"))
+                            if (formaPago == null ||( formaPago != "99"))
                             {
                                 msgError += formaMsgError("CFDI33196", String.Format("Error no identificado: En el caso de que no se reciba el pago de la contraprestación al momento de la emisión del comprobante fiscal (pago en parcialidades o diferido), los contribuyentes deberán seleccionar la clave 99 (Por definir) del catálogo c_FormaPago publicado en el Portal del SAT", ""));
                             }
