@@ -688,12 +688,12 @@ namespace MiteRia.Validaciones
         void validaNodoPago(XmlNode ndPago,  XmlNode ndTotales)
         {
             string MonedaP = ndPago.Attributes["MonedaP"].Value;
-            decimal EquivalenciaVigente = 0;
-            decimal TipoRef = 0;
+            decimal limSupTipoCambioP = 0;
+            decimal limInfTipoCambioP = 0;
             string TipoCambioP = null;
             decimal montoPago = Convert.ToDecimal(ndPago.Attributes["Monto"].Value);
             short numDecimPorMonedaP = 0;
-            decimal montoMaximoBase64 = 0;
+            decimal montoMaximoPermitido = 0;
             decimal limiteMontoConfirmacionPago = 0;
             string cadPatronCtaOrdenante = null;
             string cadPatronCtaBeneficiario = null;
@@ -701,11 +701,12 @@ namespace MiteRia.Validaciones
             decimal numDecimalCalculoImppag = 0;
             decimal totalImpPagados = 0;
             bool todasDoctosRelacionadosTienenMonedaPago = true;
-            // Only these four currencies have reference limits. For any other currency TipoRef and
-            // EquivalenciaVigente stay 0, and the range check below is not applied.
+            // Only these four currencies have reference limits. For any other currency
+            // limInfTipoCambioP and limSupTipoCambioP stay 0, and the range check below is not
+            // applied.
             if (MonedaP == "EUR" || MonedaP == "JPY" || MonedaP == "USD" || MonedaP == "GBP")
             {
-                consultaCatSat40.getTipoCambioOficialPorMoneda(MonedaP, ref EquivalenciaVigente, ref TipoRef);
+                consultaCatSat40.getTipoCambioOficialPorMoneda(MonedaP, ref limSupTipoCambioP, ref limInfTipoCambioP);
             }
             if (ndPago.Attributes["TipoCambioP"] != null)
             {
@@ -716,7 +717,7 @@ namespace MiteRia.Validaciones
             numDecimPorMonedaP = consultaCatSat40.getDecimalesPorMoneda(MonedaP);
 
             //Extrae valor máximo de PAGOS por tipo de comprobante
-            montoMaximoBase64 = consultaCatSat40.getValorMaximoPorTipoComprobante("P", ref limiteMontoConfirmacionPago, ref numDecimalCalculoImppag);
+            montoMaximoPermitido = consultaCatSat40.getValorMaximoPorTipoComprobante("P", ref limiteMontoConfirmacionPago, ref numDecimalCalculoImppag);
 
             consultaCatSat40.getPatronCuentaOrdenanteYBenefByFormaPago(ndPago.Attributes["FormaDePagoP"].Value, ref cadPatronCtaOrdenante, ref cadPatronCtaBeneficiario);
             
@@ -771,11 +772,11 @@ namespace MiteRia.Validaciones
                 {
                     // A rate outside the catalog range is allowed only when the document carries a
                     // Confirmacion attribute.
-                    if (Convert.ToDecimal(TipoCambioP) < TipoRef || Convert.ToDecimal(TipoCambioP) > EquivalenciaVigente)
+                    if (Convert.ToDecimal(TipoCambioP) < limInfTipoCambioP || Convert.ToDecimal(TipoCambioP) > limSupTipoCambioP)
                     {
                         if (!xmlCfdi.DocumentElement.HasAttribute("Confirmacion"))
                         {
-                            msgError += formaMsgError("CRP20216", string.Format("Cuando el valor del campo TipoCambioP <{0}> se encuentre fuera de los límites establecidos (<{1}> - <{2}>), debe existir el campo Confirmacion", TipoCambioP, TipoRef, EquivalenciaVigente));
+                            msgError += formaMsgError("CRP20216", string.Format("Cuando el valor del campo TipoCambioP <{0}> se encuentre fuera de los límites establecidos (<{1}> - <{2}>), debe existir el campo Confirmacion", TipoCambioP, limInfTipoCambioP, limSupTipoCambioP));
                         }
                     }
                 }
@@ -816,9 +817,9 @@ namespace MiteRia.Validaciones
                 // above must run before this line, since they apply to the original Monto.
                 montoPago = montoPago * Convert.ToDecimal(TipoCambioP);
             }
-            if (montoPago > montoMaximoBase64 && !xmlCfdi.DocumentElement.HasAttribute("Confirmacion"))
+            if (montoPago > montoMaximoPermitido && !xmlCfdi.DocumentElement.HasAttribute("Confirmacion"))
             {
-                msgError += formaMsgError("CRP20220", string.Format("Cuando el valor del campo Monto (en MXN) <{0}> se encuentre fuera de los límites establecidos <{1}>, debe existir el campo Confirmacion", montoPago, montoMaximoBase64));
+                msgError += formaMsgError("CRP20220", string.Format("Cuando el valor del campo Monto (en MXN) <{0}> se encuentre fuera de los límites establecidos <{1}>, debe existir el campo Confirmacion", montoPago, montoMaximoPermitido));
 
             }
             //Regla 2.2.1.1.8.2.7
@@ -1236,7 +1237,7 @@ namespace MiteRia.Validaciones
             decimal ImporteDREnDecimal = Convert.ToDecimal(ndRetencionDR.Attributes["ImporteDR"].Value);
             int numDecBaseDR = getLongitudDecimales(baseDR);
             int numDecImporteDR = getLongitudDecimales(importeDR);
-            decimal unoPorCienMil = Convert.ToDecimal(Math.Pow(10, -12));
+            decimal epsilon = Convert.ToDecimal(Math.Pow(10, -12));
             decimal unoPorDiezALimPosBaseP = Convert.ToDecimal(Math.Pow(10, (numDecBaseDR * -1)));
             // The allowed ImporteDR range is the tax on the lowest and highest BaseDR that rounds
             // to the written value. The lower product is truncated and the upper is rounded up,
@@ -1244,8 +1245,8 @@ namespace MiteRia.Validaciones
             // (99.995 × 0.16) = 15.9992 → 15.99 and (100.005 − 1e-12) × 0.16 ≈ 16.0008 → 16.01.
             decimal limiteInfCalculado = TruncateDecimalPlaces((baseDREnDecimal - (unoPorDiezALimPosBaseP / 2)) * TasaOCuotaDREnDecimal, numDecImporteDR);
             // Taking 1e-12 off excludes the exact upper half-unit of BaseDR, which would itself
-            // round up to the next cent. The name says "cien mil", but the value is 10^-12.
-            decimal limiteSupCalculado = RoundUpDecimalPlaces(((baseDREnDecimal + (unoPorDiezALimPosBaseP / 2)) - unoPorCienMil) * TasaOCuotaDREnDecimal, numDecImporteDR);
+            // round up to the next cent.
+            decimal limiteSupCalculado = RoundUpDecimalPlaces(((baseDREnDecimal + (unoPorDiezALimPosBaseP / 2)) - epsilon) * TasaOCuotaDREnDecimal, numDecImporteDR);
             if (!((limiteInfCalculado <= ImporteDREnDecimal) && (ImporteDREnDecimal <= limiteSupCalculado)))
             {
                 msgError += formaMsgError("CRP20254", string.Format("El valor del campo ImporteDR <{0}> que corresponde a Retención <{3}> no se encuentra entre el limite inferior <{1}> y superior <{2}> permitido", ImporteDREnDecimal, limiteInfCalculado, limiteSupCalculado, ImpuestoDR));
@@ -1340,20 +1341,20 @@ namespace MiteRia.Validaciones
             string ImporteDR;
             decimal ImporteDREnDecimal;
             int numDecBaseDR, numDecImporteDR;
-            decimal unoPorCienMil, unoPorDiezALimPosBaseP, limiteInfCalculado, limiteSupCalculado;
+            decimal epsilon, unoPorDiezALimPosBaseP, limiteInfCalculado, limiteSupCalculado;
             if (ndTrasladoDR.Attributes["ImporteDR"] != null)
             {
                 ImporteDR = ndTrasladoDR.Attributes["ImporteDR"].Value;
                 ImporteDREnDecimal = Convert.ToDecimal(ndTrasladoDR.Attributes["ImporteDR"].Value);
                 numDecBaseDR = getLongitudDecimales(baseDR);
                 numDecImporteDR = getLongitudDecimales(ImporteDR);
-                unoPorCienMil = Convert.ToDecimal(Math.Pow(10, -12));
+                epsilon = Convert.ToDecimal(Math.Pow(10, -12));
                 unoPorDiezALimPosBaseP = Convert.ToDecimal(Math.Pow(10, (numDecBaseDR * -1)));
                 // This is the same tolerance as for retentions. If TasaOCuotaDR is absent,
                 // TasaOCuotaDREnDecimal stays 0, so both bounds become 0 and only an ImporteDR of
                 // 0 passes.
                 limiteInfCalculado = TruncateDecimalPlaces((baseDREnDecimal - (unoPorDiezALimPosBaseP / 2)) * TasaOCuotaDREnDecimal, numDecImporteDR);
-                limiteSupCalculado = RoundUpDecimalPlaces(((baseDREnDecimal + (unoPorDiezALimPosBaseP / 2)) - unoPorCienMil) * TasaOCuotaDREnDecimal, numDecImporteDR);
+                limiteSupCalculado = RoundUpDecimalPlaces(((baseDREnDecimal + (unoPorDiezALimPosBaseP / 2)) - epsilon) * TasaOCuotaDREnDecimal, numDecImporteDR);
                 if (!((limiteInfCalculado <= ImporteDREnDecimal) && (ImporteDREnDecimal <= limiteSupCalculado)))
                 {
                     msgError += formaMsgError("CRP20261", string.Format("El valor del campo ImporteDR <{0}> que corresponde a Traslado <{3}> no se encuentra entre el limite inferior <{1}> y superior <{2}> permitido", ImporteDREnDecimal, limiteInfCalculado, limiteSupCalculado, cadImpuestoDR));
