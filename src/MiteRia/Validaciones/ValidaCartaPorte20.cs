@@ -1717,20 +1717,20 @@ namespace MiteRia.Validaciones
                 // Sums PesoNetoMercancia over all containers of this car only.
                 object oSumaPesoNetoMerc = ndCarro.GetXElement().XPathEvaluate("sum(./cartaporte20:Contenedor/@PesoNetoMercancia)", nms);
                 decimal sumaPesoNetoMerc = oSumaPesoNetoMerc == null ? 0 : Convert.ToDecimal(oSumaPesoNetoMerc);
-                // Despite the name, this is in tonnes: kilograms divided by 1000. For example,
-                // containers of 7000 and 5450.5 kg give 12.4505 t.
-                decimal sumaPesoNetoMercKG = sumaPesoNetoMerc / 1000;
+                // Kilograms divided by 1000 give tonnes. For example, containers of 7000 and 5450.5
+                // kg give 12.4505 t.
+                decimal sumaPesoNetoMercToneladas = sumaPesoNetoMerc / 1000;
 
 
                 // ******************************************************************
                 // ***CP169***
                 // ******************************************************************
-                if (Convert.ToDecimal(ndCarro.Attributes["ToneladasNetasCarro"].Value) != RedondeaADecimales(sumaPesoNetoMercKG, 3, tipoRedondeo))
+                if (Convert.ToDecimal(ndCarro.Attributes["ToneladasNetasCarro"].Value) != RedondeaADecimales(sumaPesoNetoMercToneladas, 3, tipoRedondeo))
                 {
                     msgError += formaMsgError("CP169", string.Format("No existe el atributo Carro:ToneladasNetasCarro <{0}>, está vacío, o la suma en kilogramos " +
                                                                      "no corresponde a la conversión a toneladas <{1}> de los valores registrados en el atributo " +
                                                                      "Contenedor:PesoNetoMercancia.",
-                                                                     ndCarro.Attributes["ToneladasNetasCarro"].Value, RedondeaADecimales(sumaPesoNetoMercKG, 3, tipoRedondeo)));
+                                                                     ndCarro.Attributes["ToneladasNetasCarro"].Value, RedondeaADecimales(sumaPesoNetoMercToneladas, 3, tipoRedondeo)));
                 }
             }
             else
@@ -1806,9 +1806,9 @@ namespace MiteRia.Validaciones
             {
                 // Road transport needs at least one figure of type 01.
                 object oFigura = ndCP.GetXElement().XPathEvaluate("count(./cartaporte20:FiguraTransporte/cartaporte20:TiposFigura[@TipoFigura = '01'])", nms);
-                short strNumOperador = oFigura == null ? (short)0 : Convert.ToInt16(oFigura);
+                short numOperadores = oFigura == null ? (short)0 : Convert.ToInt16(oFigura);
 
-                if (strNumOperador == 0)
+                if (numOperadores == 0)
                 {
                     msgError += formaMsgError("CP172", string.Format("No existe el nodo FiguraTransporte:TiposFigura o se registro sin información. (Requerido 1 FiguraTransporte.TiposFigura 01)", ""));
                 }

@@ -295,7 +295,7 @@ namespace MiteRia.Validaciones
         {
             XmlNode ndDeducciones = ndNomina["nomina12:Deducciones"];
             System.Xml.Linq.XElement elemDeducciones = ndDeducciones.GetXElement();
-            System.Xml.Linq.XElement elemVacio = ndNomina.GetXElement();
+            System.Xml.Linq.XElement xeNomina = ndNomina.GetXElement();
 
             object evalXpath;
             int numDeducc006 = 0;
@@ -306,12 +306,12 @@ namespace MiteRia.Validaciones
             // equals their Importe total. For example, 006 deductions of 150 need incapacities
             // summing to 150.
             evalXpath = elemDeducciones.XPathEvaluate("count(./nomina12:Deduccion[@TipoDeduccion='006'])", this.nms);
-            numDeducc006 = (evalXpath == null ? (int)0 : Convert.ToInt16(evalXpath));
+            numDeducc006 = (evalXpath == null ? 0 : Convert.ToInt16(evalXpath));
 
             evalXpath = elemDeducciones.XPathEvaluate("sum(./nomina12:Deduccion[(@TipoDeduccion = '006')]/@Importe)", this.nms);
             sumDeducc006 = (evalXpath == null ? 0.0M : Convert.ToDecimal(evalXpath));
 
-            evalXpath = elemVacio.XPathEvaluate("sum(.//nomina12:Incapacidades/nomina12:Incapacidad/@ImporteMonetario)", this.nms);
+            evalXpath = xeNomina.XPathEvaluate("sum(.//nomina12:Incapacidades/nomina12:Incapacidad/@ImporteMonetario)", this.nms);
             sumIncapacidades = (evalXpath == null ? 0.0M : Convert.ToDecimal(evalXpath));
 
             /* valida suma de attr Deducciones.Deduccion.Importe tipo 002 = attr TotalImpuestosRetenidos */
@@ -385,7 +385,7 @@ namespace MiteRia.Validaciones
         {
             XmlNode ndPercepciones = ndNomina["nomina12:Percepciones"];
             System.Xml.Linq.XElement elemPercepciones = ndPercepciones.GetXElement();
-            System.Xml.Linq.XElement elemVacio = ndNomina.GetXElement();
+            System.Xml.Linq.XElement xeNomina = ndNomina.GetXElement();
 
             Decimal sumTotalGvEx = 0.0M;
             Decimal sumTotals = 0.0M;
@@ -430,23 +430,23 @@ namespace MiteRia.Validaciones
             sumExOtros = (evalXpath == null ? 0.0M : Convert.ToDecimal(evalXpath));
 
             evalXpath = elemPercepciones.XPathEvaluate("count(.//nomina12:Percepcion[(@TipoPercepcion != '022') and (@TipoPercepcion != '023') and (@TipoPercepcion != '025') and (@TipoPercepcion != '039') and (@TipoPercepcion != '044')])", this.nms);
-            otroDif = (evalXpath == null ? (int)0 : Convert.ToInt16(evalXpath));
+            otroDif = (evalXpath == null ? 0 : Convert.ToInt16(evalXpath));
 
             evalXpath = elemPercepciones.XPathEvaluate("count(.//nomina12:Percepcion[(@TipoPercepcion = '022') or (@TipoPercepcion = '023') or (@TipoPercepcion = '025')])", this.nms);
-            por_22_23_25 = (evalXpath == null ? (int)0 : Convert.ToInt16(evalXpath));
+            por_22_23_25 = (evalXpath == null ? 0 : Convert.ToInt16(evalXpath));
 
             evalXpath = elemPercepciones.XPathEvaluate("count(.//nomina12:Percepcion[(@TipoPercepcion = '039') or (@TipoPercepcion = '044')])", this.nms);
-            por_39_44 = (evalXpath == null ? (int)0 : Convert.ToInt16(evalXpath));
+            por_39_44 = (evalXpath == null ? 0 : Convert.ToInt16(evalXpath));
 
             evalXpath = elemPercepciones.XPathEvaluate("count(.//nomina12:Percepcion[(@TipoPercepcion = '014')])", this.nms);
-            para_014 = (evalXpath == null ? (int)0 : Convert.ToInt16(evalXpath));
+            para_014 = (evalXpath == null ? 0 : Convert.ToInt16(evalXpath));
 
             evalXpath = elemPercepciones.XPathEvaluate("sum(.//nomina12:Percepcion[(@TipoPercepcion = '014')]/@ImporteGravado) + sum(.//nomina12:Percepcion[(@TipoPercepcion = '014')]/@ImporteExento)", this.nms);
             suma_014_GvEx = (evalXpath == null ? 0.0M : Convert.ToDecimal(evalXpath));
 
             // Searches the whole Nomina subtree, because Incapacidades sits beside Percepciones,
             // not inside it.
-            evalXpath = elemVacio.XPathEvaluate("sum(.//nomina12:Incapacidades/nomina12:Incapacidad/@ImporteMonetario)", this.nms);
+            evalXpath = xeNomina.XPathEvaluate("sum(.//nomina12:Incapacidades/nomina12:Incapacidad/@ImporteMonetario)", this.nms);
             sumIncapacidades = (evalXpath == null ? 0.0M : Convert.ToDecimal(evalXpath));
 
 
@@ -1446,7 +1446,7 @@ namespace MiteRia.Validaciones
             }
 
             /* El atributo Comrpbanto.TipoCambio, no debe exist */
-            if(((XmlElement)this.xmlCfdi.DocumentElement).HasAttribute("TipoCambio"))
+            if(this.xmlCfdi.DocumentElement.HasAttribute("TipoCambio"))
             {
                 this.msgError += formaMsgError("NOM109", "Error no clasificado. El atributo TipoCambio <" + this.xmlCfdi.DocumentElement.Attributes["TipoCambio"].Value + "> no debe existir");
             }
@@ -1464,7 +1464,7 @@ namespace MiteRia.Validaciones
             }
 
             /* El atributo Condiciones no debe existir */
-            if(((XmlElement)this.xmlCfdi.DocumentElement).HasAttribute("CondicionesDePago"))
+            if(this.xmlCfdi.DocumentElement.HasAttribute("CondicionesDePago"))
             {
                 this.msgError += formaMsgError("NOM109", "Error no clasificado. El atributo CondicionesDePago <" + this.xmlCfdi.DocumentElement.Attributes["CondicionesDePago"].Value + "> no debe existir");
             }
