@@ -181,6 +181,8 @@ namespace MiteRia.Tests
             XmlDocument doc = Cfdi40ToXml.GeneraXmlParaCfdi40(cfdi, info, ref msg, new List<namespaces>(), true);
             Assert.True(doc != null, msg);
             Assert.Equal("@", doc.DocumentElement.GetAttribute("Sello"));
+            XmlElement addenda = (XmlElement)doc.GetElementsByTagName("SectorPrimarioBRALADOR", "SectorPrimario")[0];
+            Assert.Equal("http://signer.example http://signer.example/entidades.xsd", addenda.GetAttribute("schemaLocation", "http://www.w3.org/2001/XMLSchema-instance"));
             string texto = doc.OuterXml;
 
             ReturnTimbre rt = new TimbraBralador().TimbraCfdiSectorPrimario(Tipo, doc, U, P, "SP", "EQ1", ref msg);

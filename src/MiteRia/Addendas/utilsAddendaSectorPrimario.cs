@@ -44,7 +44,7 @@ namespace MiteRia.Addendas
                 xt.Close();
                 
                 UtilsXml.addAttribute(ref doc, "xmlns", "SectorPrimario");
-                UtilsXml.addAttribute(ref doc, "xmlns", "http://signer.example http://signer.example/entidades.xsd");
+                doc.DocumentElement.SetAttribute("schemaLocation", "http://www.w3.org/2001/XMLSchema-instance", "http://signer.example http://signer.example/entidades.xsd");
                 return doc.DocumentElement;
             }
             catch (Exception)
