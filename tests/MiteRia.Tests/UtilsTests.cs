@@ -80,6 +80,8 @@ namespace MiteRia.Tests
             Assert.Equal(doc.OuterXml, back.OuterXml);
             Assert.Null(Compresion.DescomprimeArchivoRespuestaTimbrado(new byte[0], ref msg));
             Assert.Equal("La Respuesta de Timbrado es nula o vacía.", msg);
+            Assert.Null(Compresion.DescomprimeArchivoRespuestaTimbrado(System.Text.Encoding.UTF8.GetBytes("Servicio no disponible"), ref msg));
+            Assert.StartsWith("Error al descomprimir la respuesta de timbrado: ", msg);
         }
     }
 }

@@ -53,10 +53,10 @@ namespace MiteRia.Utils
             //Se abre StreamReader y StreamZip
             Stream s = new MemoryStream(respTimbrado);
             ZipInputStream zipStream = new ZipInputStream(s);
-            // Only the first entry of the reply is read; any further entries are ignored.
-            zipStream.GetNextEntry();
             try
             {
+                // Only the first entry of the reply is read; any further entries are ignored.
+                zipStream.GetNextEntry();
                 byte[] buf = new byte[4096];
                 MemoryStream msOut= new MemoryStream();
                 StreamUtils.Copy(zipStream, msOut, buf);
