@@ -136,6 +136,15 @@ namespace MiteRia.Tests
             Assert.Equal("@", root.GetAttribute("Certificado"));
             Assert.Equal("00000000000000000000", root.GetAttribute("NoCertificado"));
             Assert.Equal("0000000000", ((XmlElement)root.GetElementsByTagName("cfdi:Emisor")[0]).GetAttribute("FacAtrAdquirente"));
+
+            // Built at the same time as ordinary documents, each keeps its own flag.
+            cfdi.NoCertificado = TestCerts.NoCertificado;
+            System.Threading.Tasks.Parallel.For(0, 400, i =>
+            {
+                string error = "";
+                XmlDocument uno = Cfdi40ToXml.GeneraXmlParaCfdi40(cfdi, Info(), ref error, new List<namespaces>(), i % 2 == 0);
+                Assert.Equal(i % 2 == 0 ? "00000000000000000000" : TestCerts.NoCertificado, uno.DocumentElement.GetAttribute("NoCertificado"));
+            });
         }
 
         const string Cfdi33 = "<cfdi:Comprobante xmlns:cfdi=\"http://www.sat.gob.mx/cfd/3\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\""

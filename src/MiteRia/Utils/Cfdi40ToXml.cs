@@ -22,9 +22,10 @@ namespace MiteRia.Utils
         private static XNamespace xsi = rutaNamespaceXsi;
 
         /// <summary>
-        /// Static and set on every call, so two concurrent calls with different flags can see each
-        /// other's value; the writers below read it instead of taking it as a parameter.
+        /// Set on every call and kept per thread, so two concurrent calls with different flags do
+        /// not see each other's value; the writers below read it instead of taking it as a parameter.
         /// </summary>
+        [ThreadStatic]
         private static bool esSectorPrimario = false;
 
         /// <summary>
